@@ -1,0 +1,56 @@
+using System.Linq;
+using System.Text;
+
+namespace Zenriren.Basic
+{
+    public class StringAdd
+    {
+        public StringBuilder sb { get; set; }//main function to hold data
+
+        public StringAdd()
+        {
+            sb = new StringBuilder();
+        }
+        public StringAdd(string s)
+        {
+            sb = new StringBuilder(s);
+        }
+
+        public override string ToString()
+        {
+            return sb.ToString();
+        }
+
+        public void Append(object o)
+        {
+            sb.Append(o);
+        }
+
+        //implicit returns
+        public static StringAdd operator +(StringAdd sb, object o) 
+        {
+            // + mutates and returns the left operand, so a += b and a + b both change a's buffer;
+            // a null left operand throws.
+            sb.Append(o);
+            return sb;
+        }
+
+        /// <summary>
+        /// A null StringAdd throws when converted to string.
+        /// </summary>
+        public static implicit operator string (StringAdd ab)
+        {
+            string h = ab.ToString();
+            return h;
+        }
+
+        /// <summary>
+        /// Each string converts into a fresh buffer.
+        /// </summary>
+        public static implicit operator StringAdd(string s)
+        {
+            StringAdd step1 = new StringAdd(s);
+            return step1;
+        }
+    }
+}

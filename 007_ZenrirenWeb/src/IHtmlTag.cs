@@ -1,0 +1,8 @@
+namespace Zenriren.Web
+{
+    public interface IHtmlTag
+    {
+        string ToString();
+        string Get();
+    }
+}

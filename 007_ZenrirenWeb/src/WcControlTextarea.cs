@@ -1,0 +1,30 @@
+using Zenriren.Basic;
+
+namespace Zenriren.Web {
+	public class WcControlTextarea : WcControl {
+		public WcControlTextarea(string id, string value) {
+			Id = id;
+			Value = value;
+			Init();
+		}
+
+		public override void Init() {
+			controlTyp = WcControlTyp.Textarea;
+			DataControlTag = new HtmlTag("textarea");
+			DataControlTag.Class = _wcControlBaseClassDefault;
+			DataControlTag.id = Id;
+			DataControlTag.name = Id;
+			DataControlTag.Style.height = "50px";
+		}
+		public override HtmlTag RenderTag() {
+			// The content is added on each render, so rendering twice repeats the text.
+			DataControlTag.ContentAdd = Value;
+			if(Disabled) {
+				DataControlTag.Attr("readonly", "readonly");
+				DataControlTag.Class += " WcReadonly";
+			}
+			BaseRender();
+			return PostRender(FrameTag(DataControlTag));
+		}
+	}
+}
