@@ -127,7 +127,7 @@ namespace Zenriren.Basic
             }
             foreach (var logger in hierarchy.GetCurrentLoggers())
             {
-                foreach (var appender in logger.Appenders)
+                foreach (var appender in ((Logger)logger).Appenders)
                 {
                     x = x + "Appender: " + appender.Name;
                 }

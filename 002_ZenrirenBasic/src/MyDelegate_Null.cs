@@ -1,6 +1,5 @@
 namespace Zenriren.Basic
 {
-    public delegate void DelegString(string Text);
     
     public class DelegNull
     {

@@ -45,7 +45,7 @@ namespace Zenriren.Basic
             
             this.openTasks.Inc();
 
-            workerTask.ContinueWith((prevTask) =>
+            workerTask = workerTask.ContinueWith((prevTask) =>
             {
                 log4net.ILog logger = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
