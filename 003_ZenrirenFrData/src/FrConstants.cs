@@ -38,7 +38,8 @@ namespace Zenriren.FrData {
     Firebird,
     Csv,
     Odbc,
-    Webservice
+    Webservice,
+    MySql
   }
 
   /// <summary>

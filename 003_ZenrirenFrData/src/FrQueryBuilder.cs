@@ -322,7 +322,7 @@ namespace Zenriren.FrData {
 
 			// A base-structure row is returned as it is; any other row is copied into a new base
 			// row.
-			if (tab.Typ != FrTabstrucTyp.BaseStructure) {
+			if (tab.Typ != FrQueryTyp.TableWizard) {
 				if (dolog) log.Debug("Create BaseRow and copy Values to BaseRow!");
 				FrRow row2 = row;
 				tab = db.Get_Tabstruc(tab.TableName);

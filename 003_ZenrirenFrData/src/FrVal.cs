@@ -399,6 +399,10 @@ namespace Zenriren.FrData
             // generischer default Wert
             return Get(GetTypeDefault(targetType), targetType);
         }
+        public object Get(FrValueType targetType)
+        {
+            return Get(GetValueType(targetType));
+        }
         public T Get<T>(object defaultValue)
         {
             return (T)Get(defaultValue, typeof(T));

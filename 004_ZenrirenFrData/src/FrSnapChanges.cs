@@ -169,7 +169,7 @@ namespace Zenriren.FrData
 			// that is validfrom = 5 or validuntil = 4.
 			var Q = DbSnap.New_Query("select tablename, pk, validfrom, validuntil, data from data order by tablename, pk, validfrom");
 			Q.WhereInit();
-			Q.Where.NextAndOr = FrLogi.or;
+			Q.Where.NextAndOr = FrLogi.Or;
 			Q.Where.Add("validfrom", ActSnapshot.Nr);
 			Q.Where.Add("validuntil", ActSnapshot.Nr - 1);
 

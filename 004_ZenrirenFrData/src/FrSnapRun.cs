@@ -287,7 +287,7 @@ namespace Zenriren.FrData
 			// to fetch the full row when needed.
 			var Q = DbSnap.New_Query("select pk, validfrom from data");
 			Q.WhereInit();
-			Q.Where.NextAndOr = FrLogi.and;
+			Q.Where.NextAndOr = FrLogi.And;
 			Q.Where.Add("tablename", tabName);
 			Q.Where.Add("validuntil is null");      //Hier rufen wir nur die aktuellen gültigen ab
 
@@ -319,7 +319,7 @@ namespace Zenriren.FrData
 
 			var Q = DbSnap.New_Query("select tablename, pk, validfrom, validuntil, data from data");
 			Q.WhereInit();
-			Q.Where.NextAndOr = FrLogi.and;
+			Q.Where.NextAndOr = FrLogi.And;
 			Q.Where.Add("tablename", tabName);
 			Q.Where.Add("pk", (string)fe.primarykey);
 			Q.Where.Add("validfrom", (int)fe.ext1);
