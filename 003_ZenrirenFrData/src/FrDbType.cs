@@ -29,7 +29,8 @@ namespace Zenriren.FrData
 						{FrDbTypeEnum.Firebird, "Firebird"},
 						{FrDbTypeEnum.Csv, "CSV-File"},
 						{FrDbTypeEnum.Odbc, "ODBC"},
-						{FrDbTypeEnum.Webservice, "Fr-Webservice"}
+						{FrDbTypeEnum.Webservice, "Fr-Webservice"},
+						{FrDbTypeEnum.MySql, "MySQL"}
 					};
 				}
 				return _DbTypeNames;

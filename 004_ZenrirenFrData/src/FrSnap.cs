@@ -200,6 +200,7 @@ namespace Zenriren.FrData
                 return ret;
             }
 
+            newSnapConfig.Name = SnapDbName;
             newSnapConfig.Database = targetFileName;
             // The config takes the new file before the database exists, so a failure below leaves
             // SnapCfg pointing at a file that may not be there.
