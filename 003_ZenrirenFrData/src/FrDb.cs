@@ -329,7 +329,7 @@ namespace Zenriren.FrData {
     }
 
     public FrRow New_Row(FrTabstruc ts) {
-      return new FrRow(ts, new object[ts.ColumnCount]);
+      return new FrRow(ts, Enumerable.Repeat<object>(DBNull.Value, ts.ColumnCount).ToArray());
     }
 
     public FrRow New_Row(FrTabstruc ts, object[] items) {

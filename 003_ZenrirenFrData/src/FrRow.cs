@@ -29,7 +29,7 @@ namespace Zenriren.FrData {
       IsNewRow = true;
     }
 
-    public FrRow(FrTabstruc ts, Dictionary<string, object> values) : this(ts, new object[ts.ColumnCount]) {
+    public FrRow(FrTabstruc ts, Dictionary<string, object> values) : this(ts, Enumerable.Repeat<object>(DBNull.Value, ts.ColumnCount).ToArray()) {
       foreach (var kv in values) {
         if (ts.ContainsColumn(kv.Key)) this[kv.Key] = kv.Value;
       }

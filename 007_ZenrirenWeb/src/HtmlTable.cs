@@ -281,7 +281,7 @@ namespace Zenriren.Web
                 // last width, so colspan then does not move ColumnCounter.
                 ColumnCounter += cellnr;
             }
-            public void Add(String[] txcols)
+            public void Add(params String[] txcols)
             {
                 for (int i = 0; i < txcols.Length; i++)
                 {

@@ -43,7 +43,7 @@ namespace Zenriren.Web {
 		/// The href becomes "javascript:" plus the given code plus "; ".
 		/// </summary>
 		public class AJS : HtmlTagBase,IHtmlTag {
-			public AJS(string _Content, string _Javascript, string _Target, string _Title) : base() {
+			public AJS(string _Content, string _Javascript, string _Target = "", string _Title = "") : base() {
 				this.Init("a");
 				this.Content.Append(_Content);
 				this.href_js=_Javascript;
@@ -58,6 +58,9 @@ namespace Zenriren.Web {
 				this.Content.Append(_Content);
 				href_js=GoScript( targeturl,  pageaction,  pageactionparameter,  controllername,  openrecordid);
 
+			}
+
+			public AGo(string _Content, string targeturl, string pageaction) : this(_Content, targeturl, pageaction, "", "", "") {
 			}
 
 			/// <summary>

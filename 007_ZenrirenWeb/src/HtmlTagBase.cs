@@ -9,7 +9,7 @@ using System.Text;
 
 namespace Zenriren.Web
 {
-    public class HtmlTagBase : IHtmlTag
+    public partial class HtmlTagBase : IHtmlTag
     {
         private string __tagName = "";
         public string tagName
@@ -326,6 +326,28 @@ namespace Zenriren.Web
         {
             return this.ToString();
         }
+
+        #region from HtmlTagBase.2: TagName, Attributes, Attr(key) and GetAttribute
+        public string TagName { get { return tagName; } set { tagName = value; } }
+
+        public Dictionary<String, String> Attributes { get { return AttrDict; } set { AttrDict = value; } }
+
+        public string GetAttribute(String _Key) {
+            return Attr(_Key);
+        }
+        /// <summary>
+        /// A missing attribute, or no attributes at all, reads as "".
+        /// </summary>
+        public string Attr(String _Key) {
+            string retValue = "";
+            if (this.Attributes != null) {
+                if (Attributes.ContainsKey(_Key)) {
+                    retValue = Attributes[_Key];
+                }
+            }
+            return retValue;
+        }
+        #endregion
 
         protected string norm_javascript(string js)
         {

@@ -786,8 +786,8 @@ namespace Zenriren.Web
             if (localpath.Contains("..")) throw new Exception("Error in Request-Url: '..'");
             if (localpath.Contains(":")) throw new Exception("Error in Request-Url: ':'");
             if (localpath.StartsWith("/")) localpath = localpath.Substring(1);
-            localpath = localpath.Replace("/","\\");
-            if (localpath.Contains("\\\\")) throw new Exception("Error in Request-Url: '\\'");
+            localpath = localpath.Replace('/', Path.DirectorySeparatorChar).Replace('\\', Path.DirectorySeparatorChar);
+            if (localpath.Contains(new string(Path.DirectorySeparatorChar, 2))) throw new Exception("Error in Request-Url: '\\'");
 
             // With an empty wwwroot the path is relative to the current working directory.
             localpath = Path.Combine(this.wwwroot, localpath);

@@ -54,7 +54,7 @@ namespace Zenriren.Web {
 		public void RightAdd(HtmlTag rightTag, int pixWidth) {
 			RightAdd_Tag = rightTag; RightAdd_PixelWidth = pixWidth;
 		}
-		public void RightAdd(string rightStr, int pixWidth) { 
+		public void RightAdd(string rightStr, int pixWidth = 40) { 
 			RightAdd_String = rightStr;
 			RightAdd_PixelWidth = pixWidth;
 		}

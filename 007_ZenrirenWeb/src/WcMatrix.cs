@@ -202,6 +202,15 @@ namespace Zenriren.Web
             Add(row, col, 1, 1, txt);
         }
 
+        /// <summary>
+        /// A label in the cell at col and its control's html in the cell beside it.
+        /// </summary>
+        public void Add(int row, int col, string label, string html)
+        {
+            Add(row, col, 1, 1, "<label>" + label + "</label>");
+            Add(row, col + 1, 1, 1, html);
+        }
+
         public bool Add(int row, int col, int ctlRowSpan, int ctlColSpan, WcDataControl dataControl)
         {
             Add(row, col, 1, 1, "<label for='" + dataControl.Control.Id + "'>" + dataControl.Label + "</label>");

@@ -5,6 +5,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 using Zenriren.Basic;
+using Zenriren.FrData;
 using log4net;
 using System.Reflection;
 
@@ -303,7 +304,7 @@ namespace Zenriren.Web
 
             try
             {
-                contentplaces.Debug.Append(loggingStore.GetMemoryAppender(Log4MemoryAppender.GetMemoryAppenderNewLine.OnLIne));
+                contentplaces.Debug.Append(loggingStore.GetMemoryAppender(Log4MemoryAppender.GetMemoryAppenderNewLine.nl2br));
                 loggingStore.StopMemoryAppender();
                 loggingStore.Clear();
             }

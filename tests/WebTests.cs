@@ -1,0 +1,177 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using Xunit;
+using Zenriren.Basic;
+using Zenriren.FrData;
+using Zenriren.Web;
+using Zenriren.Web.JqxGrid;
+
+namespace DokMan.Tests
+{
+    /// <summary>
+    /// A page the router finds by its name: /hallo.aspx.
+    /// </summary>
+    public class hallo_aspx : HttpPage2
+    {
+        public hallo_aspx(HttpRequestWrapper req, HttpResponseWrapper resp) : base(req, resp) { }
+
+        public override void Page_Load()
+        {
+            headline.Text += "Hallo " + PvQv<string>("name");
+            if (RequestWrapper.Files != null)
+            {
+                foreach (UploadFile f in RequestWrapper.Files)
+                    content.Text += "Datei " + f.FileName + ": " + Encoding.UTF8.GetString(f.Content);
+            }
+        }
+    }
+
+    public class WebTests
+    {
+        internal static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void L18_HttpSrv2_Serves_Pages_Files_And_Uploads()
+        {
+            string www = TestDir.Create();
+            Directory.CreateDirectory(Path.Combine(www, "_styles"));
+            File.WriteAllText(Path.Combine(www, "_styles", "a.css"), "body { color: red; }");
+            var loader = new HttpContentLoader(www);
+            var router = new HttpProcRouter(typeof(WebTests).Assembly, "aspx");
+            loader.processRequestProc = router.Route;
+            var srv = new HttpSrv2() { port = FreePort() };
+            srv.Start(loader);
+            try
+            {
+                var http = new HttpClient() { BaseAddress = new Uri(srv.UrlLocalHost) };
+                string page = http.GetStringAsync("/hallo.aspx?name=Welt").Result;
+                Assert.Contains("<div id='headline'>Hallo Welt</div>", page);
+                Assert.Equal("body { color: red; }", http.GetStringAsync("/_styles/a.css").Result);
+                Assert.Equal(HttpStatusCode.NotFound, http.GetAsync("/fehlt.css").Result.StatusCode);
+                Assert.Equal(HttpStatusCode.InternalServerError, http.GetAsync("/fehlt.aspx").Result.StatusCode);
+
+                // the body as a browser's drop zone sends it
+                string boundary = "----WebKitFormBoundaryL18";
+                var form = new StringContent("--" + boundary + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"scan.pdf\"\r\n"
+                    + "Content-Type: application/pdf\r\n\r\n%PDF-Inhalt\r\n--" + boundary + "--\r\n");
+                form.Headers.Remove("Content-Type");
+                form.Headers.TryAddWithoutValidation("Content-Type", "multipart/form-data; boundary=" + boundary);
+                http.DefaultRequestHeaders.ExpectContinue = false;
+                string uploaded = http.PostAsync("/hallo.aspx", form).Result.Content.ReadAsStringAsync().Result;
+                Assert.Contains("Datei scan.pdf: %PDF-Inhalt", uploaded);
+            }
+            finally
+            {
+                srv.Stop();
+            }
+        }
+
+        [Fact]
+        public void L19_Html_And_Wc_Toolkit()
+        {
+            var ts = new FrDb().New_Tabstruc("kunden");
+            ts.Creator_AddColumn(new FrColumn("kundenid", typeof(Guid)) { IsPrimary = true });
+            ts.Creator_AddColumn(new FrColumn("name", 100));
+            ts.Creator_AddColumn(new FrColumn("notiz", 1000));
+            ts.Creator_Finalize();
+            FrRow row = ts.New_Row();
+            row["name"] = "Meier & Co";
+
+            var data = new WcData(row);
+            var matrix = new WcMatrix();
+            matrix.Add(0, 0, data.GetControl("name", "Name"));
+            matrix.Add(1, 0, data.GetControl("notiz", "Notiz", true));
+            matrix.Add(2, 0, "Suche:", "<input id='s'/>");
+            string html = matrix.ToString();
+            Assert.Contains("<label for='wc_kunden_name'>Name</label>", html);
+            Assert.Contains("Meier &amp; Co", html);
+            Assert.Contains("<textarea", html);
+            Assert.Contains("<label>Suche:</label>", html);
+            Assert.Contains("id=\"wc_kunden\"", data.GetRowPrimaryKeyHidden().Get());
+
+            var tab = new HtmlTable();
+            var head = new HtmlTable.Row(HtmlTable.RowType.Headline);
+            head.Add("Datum", "Benutzer");
+            tab.AddRow(head);
+            tab.AddRow(new[] { "01.02.2024", "Anna" });
+            string table = tab.Get();
+            Assert.Contains("Benutzer", table);
+            Assert.Contains("Anna", table);
+
+            var grid = new JqxGridData() { gridname = "jqxgrid1", griddata = new List<Dictionary<string, object>>() { row.ToDict() } };
+            grid.AddDataFields("name");
+            grid.AddColumn("Name", "name", 200);
+            grid.SetOk();
+            string json = Func.ToJson(grid);
+            Assert.Contains("\"rescode\":0", json);
+            Assert.Contains("\"griddata\":[{\"kundenid\":null,\"name\":\"Meier & Co\"", json);
+            Assert.Contains("\"text\":\"Name\"", json);
+        }
+
+        [Fact]
+        public void L21_NethShHttp_Reserves_Ports_Through_Netsh()
+        {
+            StubPath.Use();
+            var acl = new NethShHttp(FreePort());
+            Assert.True(acl.PortFree());
+            Assert.True(acl.PortAdd());
+            Assert.True(acl.PortExists());
+            Assert.False(acl.PortFree());
+            Assert.False(acl.PortAdd());
+            Assert.False(new NethShHttp(acl.Port, "Administrator").PortExists());
+            Assert.True(acl.PortDel());
+            Assert.True(acl.PortFree());
+            Assert.False(acl.PortDel());
+            Assert.True(NethShHttp.IsReservedPort(135));
+        }
+
+        [Fact]
+        public void L23_TcpSrv_Answers_On_Loopback()
+        {
+            int port = FreePort();
+            var srv = new TcpSrv(req => { req.ResponseSend("Echo: " + req.Request_RawString); req.socket.Close(); }, port);
+            srv.Start();
+            try
+            {
+                using (var client = new TcpClient("127.0.0.1", port))
+                {
+                    var stream = client.GetStream();
+                    byte[] ping = Encoding.UTF8.GetBytes("ping");
+                    stream.Write(ping, 0, ping.Length);
+                    var reader = new StreamReader(stream);
+                    Assert.Equal("Echo: ping", reader.ReadToEnd());
+                }
+            }
+            finally
+            {
+                srv.Stop();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Puts stubs/bin (the netsh and cmd stand-ins) first on PATH and gives netsh its own store.
+    /// </summary>
+    static class StubPath
+    {
+        public static void Use()
+        {
+            string stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs", "bin"));
+            string path = Environment.GetEnvironmentVariable("PATH");
+            if (!path.StartsWith(stubs)) Environment.SetEnvironmentVariable("PATH", stubs + Path.PathSeparator + path);
+            Environment.SetEnvironmentVariable("NETSH_URLACL_FILE", Path.Combine(TestDir.Create(), "urlacl"));
+        }
+    }
+}
