@@ -5,6 +5,9 @@ using System.Threading;
 using Xunit;
 using Zenriren.Basic;
 
+// The program's parts keep their state in singletons (Rn), so the tests run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace DokMan.Tests
 {
     public class BasicTests

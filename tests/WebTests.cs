@@ -33,13 +33,25 @@ namespace DokMan.Tests
 
     public class WebTests
     {
+        static readonly Random random = new Random();
+
+        /// <summary>
+        /// A free port in the range the settings accept (80 to 32000).
+        /// </summary>
         internal static int FreePort()
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
+            while (true)
+            {
+                int port = random.Next(10000, 32000);
+                try
+                {
+                    var l = new TcpListener(IPAddress.Any, port);
+                    l.Start();
+                    l.Stop();
+                    return port;
+                }
+                catch (SocketException) { }
+            }
         }
 
         [Fact]

@@ -320,12 +320,12 @@ namespace Zenriren.Project
 						foreach (var diff in compare.Differences)
 						{
 							// Neu hinzugekommene Felder in DB nachziehen
-							if (diff.DiffType == FrTabstrucCompareDiffType.CreateNewColumnInDb)
+							if (diff.DiffType == FrTabstrucCompareDiffType.Column_Missing)
 							{
 								log.Debug("CREATE COLUMN: " + tableName + "." + diff.ObjectName);
 								Db.Exe_AlterTable_AddColumn(tabStruc, diff.ObjectName);
 							}
-							else if (diff.DiffType == FrTabstrucCompareDiffType.ColumnExessively)
+							else if (diff.DiffType == FrTabstrucCompareDiffType.Column_More)
 							{
 								log.Debug("Überflüssige Column: " + tableName + "." + diff.ObjectName);
 							}
@@ -615,7 +615,7 @@ namespace Zenriren.Project
 				Name = "cat";
 				FrTable schemaTable = db.Get_Table(Name);
 				Tabstruc = schemaTable.Tabstruc;
-				Typ = FrQueryTyp.Table;
+				Typ = FrQueryTyp.TableWizard;
 			}
 			FrCache _cache { get; set; }
 			public FrCache cache
@@ -712,7 +712,7 @@ namespace Zenriren.Project
 				Name = "partner";
 				FrTable schemaTable = db.Get_Table(Name);
 				Tabstruc = schemaTable.Tabstruc;
-				Typ = FrQueryTyp.Table;
+				Typ = FrQueryTyp.TableWizard;
 			}
 			FrCache _cache { get; set; }
 			public FrCache cache
@@ -784,7 +784,7 @@ namespace Zenriren.Project
 				Name = "doc";
 				FrTable schemaTable = db.Get_Table(Name);
 				Tabstruc = schemaTable.Tabstruc;
-				Typ = FrQueryTyp.Table;
+				Typ = FrQueryTyp.TableWizard;
 			}
 
 			public List<FrRow> Get_DocsWithOpenSteps(Guid catid)
@@ -833,7 +833,7 @@ namespace Zenriren.Project
 				Name = "step";
 				FrTable schemaTable = db.Get_Table(Name);
 				Tabstruc = schemaTable.Tabstruc;
-				Typ = FrQueryTyp.Table;
+				Typ = FrQueryTyp.TableWizard;
 			}
 			FrCache _cache { get; set; }
 			public FrCache cache
@@ -987,7 +987,7 @@ where o.docid=@docid
 				Name = "doclog";
 				FrTable schemaTable = db.Get_Table(Name);
 				Tabstruc = schemaTable.Tabstruc;
-				Typ = FrQueryTyp.Table;
+				Typ = FrQueryTyp.TableWizard;
 			}
 
 			/// <summary>
@@ -1073,7 +1073,7 @@ where d.doclogid=@doclogid
 				Name = "openstep";
 				FrTable schemaTable = db.Get_Table(Name);
 				Tabstruc = schemaTable.Tabstruc;
-				Typ = FrQueryTyp.Table;
+				Typ = FrQueryTyp.TableWizard;
 			}
 
 			public List<FrRow> Get_ByDocid(Guid docid)
@@ -1095,7 +1095,7 @@ where d.doclogid=@doclogid
 				Name = "user";
 				FrTable schemaTable = db.Get_Table(Name);
 				Tabstruc = schemaTable.Tabstruc;
-				Typ = FrQueryTyp.Table;
+				Typ = FrQueryTyp.TableWizard;
 			}
 
 			FrCache _cache { get; set; }
@@ -1150,7 +1150,7 @@ where d.doclogid=@doclogid
 				Name = "group";
 				FrTable schemaTable = db.Get_Table(Name);
 				Tabstruc = schemaTable.Tabstruc;
-				Typ = FrQueryTyp.Table;
+				Typ = FrQueryTyp.TableWizard;
 			}
 
 			FrCache _cache { get; set; }
@@ -1176,7 +1176,7 @@ where d.doclogid=@doclogid
 				Name = "groupuser";
 				FrTable schemaTable = db.Get_Table(Name);
 				Tabstruc = schemaTable.Tabstruc;
-				Typ = FrQueryTyp.Table;
+				Typ = FrQueryTyp.TableWizard;
 			}
 
 			FrCache _cache { get; set; }
@@ -1202,7 +1202,7 @@ where d.doclogid=@doclogid
 				Name = "groupright";
 				FrTable schemaTable = db.Get_Table(Name);
 				Tabstruc = schemaTable.Tabstruc;
-				Typ = FrQueryTyp.Table;
+				Typ = FrQueryTyp.TableWizard;
 			}
 
 			FrCache _cache { get; set; }
@@ -1230,7 +1230,7 @@ where d.doclogid=@doclogid
 		public int Execute(FrAction action, FrRow row, Guid userid)
 		{
 			ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-			FrActionEventArgs args = new FrActionEventArgs(row.Tabstruc.TableName, action, FrActionStage.Early, userid);
+			FrActionEventArgs args = new FrActionEventArgs(row.Tabstruc.TableName, action, FrActionStage.Pre, userid);
 			args.rowChanges = row;
 			// PrimaryKey
 			if (row.Tabstruc.PrimaryKeyCount == 1 && row.Id != null)
@@ -1297,7 +1297,7 @@ where d.doclogid=@doclogid
 			// Only a cat delete can be vetoed, and only in the Early stage, before any SQL runs.
 			// Setting Cancel makes Execute throw with CancelMessage, so the row is never deleted
 			// while documents still point to the category.
-			if (args.TableName == "cat" && args.Stage == FrActionStage.Early && args.Action == FrAction.Delete)
+			if (args.TableName == "cat" && args.Stage == FrActionStage.Pre && args.Action == FrAction.Delete)
 			{
 				FrResult r = Rn.doc.Get_MatchValue("catid", FrVal.ConvertTo(args.PrimaryKey, typeof(Guid)));
 				if (r.Count > 0)

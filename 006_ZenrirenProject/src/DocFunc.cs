@@ -1,7 +1,6 @@
 using log4net;
 using Zenriren.Basic;
 using Zenriren.FrData;
-using Zenriren.FrData.Manager;
 using Zenriren.Project;
 using System;
 using System.Collections.Generic;

@@ -749,7 +749,7 @@ namespace Zenriren.Project
         /// Adds the extension and, when the name differs from the current one, counts up "-1", "-2"
         /// and so on until no file with that name exists in DoksDir; more than 50 attempts throws.
         /// </summary>
-        public static string FileNameWithExt(FrRow newRow, string partner, string pathMatch)
+        public static string FileNameWithExt(FrRow newRow, string partner, string pathMatch = null)
         {
             string fnBase = DocWorker.FileNameBase(newRow, partner, pathMatch);
             if (string.IsNullOrEmpty(fnBase)) { return fnBase; }
@@ -794,15 +794,16 @@ namespace Zenriren.Project
 
 
         /// <summary>
-        /// Joins with single backslashes after cleaning each part, e.g. ("C:\Doks\", "/2014/a.pdf")
-        /// gives "C:\Doks\2014\a.pdf".
+        /// Joins with single separators after cleaning each part, e.g. ("C:\Doks\", "/2014/a.pdf")
+        /// gives "C:\Doks\2014\a.pdf" on Windows; a path rooted at "/" stays rooted on Unix.
         /// </summary>
         public static string PathCombine(params string[] partsOfPath)
         {
             string path = "";
             foreach (string part in partsOfPath)
             {
-                if (path.Length > 0) { path += "\\"; }
+                if (path.Length > 0) { path += Path.DirectorySeparatorChar; }
+                else if (Path.DirectorySeparatorChar == '/' && part.StartsWith("/")) { path = "/"; } // rooted on Unix
                 path += PathClean(part);
             }
             return path;
@@ -810,12 +811,13 @@ namespace Zenriren.Project
 
         public static string PathClean(string pathPart)
         {
-            // One pass of replacing "\\" collapses only pairs, so three backslashes still leave
+            // One pass of replacing a doubled separator collapses only pairs, so three still leave
             // two.
-            string clean = pathPart.Replace("/", "\\");
-            clean = clean.Replace("\\\\", "\\");
-            if (clean[0] == '\\') { clean = clean.Substring(1); }
-            if (clean.Length > 0 && clean[clean.Length - 1] == '\\') { clean = clean.Substring(0, clean.Length - 1); }
+            char sep = Path.DirectorySeparatorChar;
+            string clean = pathPart.Replace('/', sep).Replace('\\', sep);
+            clean = clean.Replace(new string(sep, 2), sep.ToString());
+            if (clean[0] == sep) { clean = clean.Substring(1); }
+            if (clean.Length > 0 && clean[clean.Length - 1] == sep) { clean = clean.Substring(0, clean.Length - 1); }
             return clean;
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace Zenriren.Project
 {
@@ -10,7 +11,9 @@ namespace Zenriren.Project
             foreach (string part in partsOfPath)
             {
                 if (r.Length > 0)
-                    r = r + @"\";
+                    r = r + Path.DirectorySeparatorChar;
+                else if (Path.DirectorySeparatorChar == '/' && part.StartsWith("/"))
+                    r = "/"; // rooted on Unix
 
                 r = r + PathClean(part);
             }
@@ -19,11 +22,12 @@ namespace Zenriren.Project
 
         public static string PathClean(string pathPart)
         {
-            string r = pathPart.Replace("/", @"\");
-            r = r.Replace(@"\\", @"\");
-            if (r[0] == '\\')
+            char sep = Path.DirectorySeparatorChar;
+            string r = pathPart.Replace('/', sep).Replace('\\', sep);
+            r = r.Replace(new string(sep, 2), sep.ToString());
+            if (r[0] == sep)
                 r = r.Substring(1);
-            if (r.Length > 0 && r[r.Length - 1] == '\\')
+            if (r.Length > 0 && r[r.Length - 1] == sep)
                 r = r.Substring(0, r.Length - 1);
 
             return r;

@@ -275,8 +275,8 @@ namespace Zenriren.Project
                 HttpSrv2.Rn.port = c.WebServerPort;
                 HttpSrv2.Rn.HostName = c.WebHostname;
                 HttpSrv2.Rn.AuthScheme = HttpSrvAuthScheme.None;
-                if (c.Authentifizierung == AuthMode.CurrentUser)
-                    HttpSrv2.Rn.AuthScheme = HttpSrvAuthScheme.Negotiate;
+                if (c.Authentifizierung == DokAuthScheme.WindowsAnmeldung)
+                    HttpSrv2.Rn.AuthScheme = HttpSrvAuthScheme.Ntlm;
 
                 HttpSrv2.Rn.Debug_Footer_ReqVars = false;
                 HttpSrv2.Rn.Start();
@@ -326,7 +326,7 @@ namespace Zenriren.Project
                             }
                             else
                             {
-                                r.MessageInfo = "Datenbank wird erstellt";
+                                r = new MethodResult(false, "Datenbank wird erstellt");
                             }
                         }
                     }

@@ -86,7 +86,7 @@ namespace Zenriren.Project
 			{
 				if (_DbCfg == null)
 				{
-					_DbCfg = FrDbmsManager.Rn.Get_ConfigNew(FrDbTypeEnum.SqLite);
+					_DbCfg = FrDbmsManager.Rn.Get_ConfigNew(FrDbTypeEnum.Sqlite);
 					_DbCfg.Database = Path.Combine(Zenriren.Project.Rn.AppPath, DbFileName);
 				}
 

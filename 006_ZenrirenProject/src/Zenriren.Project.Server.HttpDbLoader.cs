@@ -109,8 +109,8 @@ namespace Zenriren.Project
 					{
 						log.Error("DB-NotFound: " + req.Request_LocalPath);
 						res.MimeType = "text/html";
-						res.httpCode = HttpCode.NotFound;
-						res.TextContent = CreateDocument(HttpCode.NotFound + " Not found. " ,
+						res.httpCode = HttpCode.Not_Found;
+						res.TextContent = CreateDocument(HttpCode.Not_Found + " Not found. " ,
 							"File not found: " + req.Request_Script);
 					} else {
 						//Cache ist leer - etwas aus der Datenbank laden

@@ -34,7 +34,7 @@ namespace Zenriren.Project
 				this.Name = "scripts";
 				var tabDef = db.Get_Table(this.Name);
 				Tabstruc = tabDef.Tabstruc;
-				Typ = FrQueryTyp.Select;
+				Typ = FrQueryTyp.SqlSelect;
 			}
 
 			/// <summary>

@@ -235,7 +235,7 @@ namespace Zenriren.Project
 		/// </summary>
 		public ConfigFrDb GetDbConfig(string DbFileName)
 		{
-			var dbCfg = FrDbmsManager.Rn.Get_ConfigNew(FrDbTypeEnum.SqLite);
+			var dbCfg = FrDbmsManager.Rn.Get_ConfigNew(FrDbTypeEnum.Sqlite);
 			dbCfg.Database = Path.Combine(this.DatabaseDir, DbFileName);
 			return dbCfg;
 		}

@@ -1,6 +1,5 @@
 using Zenriren.Basic;
 using Zenriren.FrData;
-using Zenriren.FrDataManager;
 using Zenriren.Math;
 using Zenriren.Web;
 using System;

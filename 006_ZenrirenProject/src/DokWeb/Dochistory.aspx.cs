@@ -1,6 +1,5 @@
 using Zenriren.Basic;
 using Zenriren.FrData;
-using Zenriren.FrDataManager;
 using Zenriren.Math;
 using Zenriren.Web;
 using System;
@@ -98,7 +97,7 @@ namespace Zenriren.Project.DokWeb
                 List<FrRow> rows = DB.Rn.doclog.Get_History(id);
                 log.Debug("History Count: " + rows.Count);
                 HtmlTable tab = new HtmlTable();
-                HtmlTable.Row hrow = new HtmlTable.Row(HtmlTable.RowType.th);
+                HtmlTable.Row hrow = new HtmlTable.Row(HtmlTable.RowType.Headline);
                 hrow.Add("Datum", "Benutzer", "Aktion");
                 tab.AddRow(hrow);
                 foreach (FrRow r in rows)

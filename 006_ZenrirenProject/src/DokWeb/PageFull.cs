@@ -4,8 +4,6 @@ using Zenriren.Basic;
 using System.Windows.Forms;
 using Zenriren.FrData;
 using System.Collections.Concurrent;
-using Zenriren.FrDataManager;
-using Zenriren.FrDataSqLite;
 using System.Reflection;
 
 namespace Zenriren.Project.DokWeb

@@ -4,8 +4,6 @@ using Zenriren.Basic;
 using Zenriren.Math;
 using Zenriren.Web;
 
-using Zenriren.Web.JxControls;
-using Zenriren.Web.ObjSel;
 
 using Zenriren.FrData;
 

@@ -62,13 +62,13 @@ namespace Zenriren.Project.DokWeb
                 catch (TargetInvocationException tie)
                 {
                     log4net.ILog log = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-                    flashinfo.Text += ssr.Flashinfo_Create(tie.Message, Web.FlashinfoTyp.ERROR);
+                    flashinfo.Text += ssr.Flashinfo_Create(tie.Message, Web.FlashinfoTyp.Error);
                     log.Error(NetBaseObjects.PpString(tie));
                 }
                 catch (Exception ex)
                 {
                     log4net.ILog log = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-                    flashinfo.Text += ssr.Flashinfo_Create(ex.Message, Web.FlashinfoTyp.ERROR);
+                    flashinfo.Text += ssr.Flashinfo_Create(ex.Message, Web.FlashinfoTyp.Error);
                     log.Error(NetBaseObjects.PpString(ex));
                 }
                 return true;

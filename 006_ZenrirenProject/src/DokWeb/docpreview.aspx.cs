@@ -66,7 +66,7 @@ namespace Zenriren.Project.DokWeb
 			{
 				try
 				{
-					MemberInfo mi = MethodBase.GetCurrentMethod().ReflectedType.GetMethod(this.PageAction);
+					MethodInfo mi = MethodBase.GetCurrentMethod().ReflectedType.GetMethod(this.PageAction);
 					mi.Invoke(this, new object[0] { });
 				}
 				catch (Exception ex)

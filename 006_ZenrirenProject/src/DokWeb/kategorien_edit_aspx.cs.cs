@@ -93,8 +93,8 @@ namespace Zenriren.Project.DokWeb
 
             m.Add(rowindex++, 0, dat.GetControl("name", "Name"));
             m.Add(rowindex++, 0, dat.GetControl("path", "Pfad"));
-            m.Add(rowindex++, 0, dat.GetControl("created", "Erstellt am", WcControlTyp.TextBox, true));
-            m.Add(rowindex++, 0, dat.GetControl("userights", "Zugriff einschränken", WcControlTyp.Checkbox));
+            m.Add(rowindex++, 0, dat.GetControl("created", "Erstellt am", WcControlTyp.Text, true));
+            m.Add(rowindex++, 0, dat.GetControl("userights", "Zugriff einschränken", WcControlTyp.CheckBox));
 
             return r + (string)m.ToString()
                 + "<h5>Vorschau-Pfad:</h5>"

@@ -5,8 +5,6 @@ using Zenriren.Basic;
 using Zenriren.Math;
 using Zenriren.Web;
 
-using Zenriren.Web.JxControls;
-using Zenriren.Web.ObjSel;
 
 using Zenriren.FrData;
 
@@ -92,7 +90,7 @@ namespace Zenriren.Project.DokWeb
        {
           string webAppFile = "C:\\UserSharedProjects\\SampleClient\\1611-MocTest\\_Db-MocTest.db";
 
-          ConfigFrDb config = FrDbmsManager.Rn.Get_ConfigNew(FrDbTypeEnum.SqLite);
+          ConfigFrDb config = FrDbmsManager.Rn.Get_ConfigNew(FrDbTypeEnum.Sqlite);
           config.Database = webAppFile;
           return config.Create_FrDb();
        }

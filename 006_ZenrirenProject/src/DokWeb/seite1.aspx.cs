@@ -4,11 +4,8 @@ using Zenriren.Basic;
 using Zenriren.Math;
 using Zenriren.Web;
 
-using Zenriren.Web.JxControls;
-using Zenriren.Web.ObjSel;
 
 using Zenriren.FrData;
-using Zenriren.FrData.Code;
 
 
 namespace Zenriren.Project.DokWeb

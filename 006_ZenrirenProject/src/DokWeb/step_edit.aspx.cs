@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Web;
 
 using System.Data.SqlClient;
 using System.Reflection;
@@ -9,7 +8,6 @@ using Zenriren;
 using Zenriren.FrData;
 using Zenriren.Web;
 using Zenriren.Basic;
-using FrDataManager;
 
 namespace Zenriren.Project.DokWeb
 {
@@ -101,7 +99,7 @@ namespace Zenriren.Project.DokWeb
       m.Add(r++, 0, wcData.GetControl("prestepid", "Nur nach Schritt", DB.Rn.step.Get_OtherStepsDict(catid, row.Get<Guid>("stepid"), true)));
       m.Add(r++, 0, wcData.GetControl("prestepanswer", "- Antwort", new Dictionary<string, string> { {"", "" }}));
 
-      m.Add(r++, 0, wcData.GetControl("userights", "Zugriff einschränken", WcControlTyp.YesNoCheck));
+      m.Add(r++, 0, wcData.GetControl("userights", "Zugriff einschränken", WcControlTyp.YesNo));
 
 
       if (row.IsNewRow)

@@ -1,5 +1,4 @@
 using System;
-using System.Web;
 
 using System.Data.SqlClient;
 using System.Reflection;
@@ -8,7 +7,6 @@ using Zenriren;
 using Zenriren.FrData;
 using Zenriren.Web;
 using Zenriren.Basic;
-using FrDataManager;
 
 namespace Zenriren.Project.DokWeb
 {

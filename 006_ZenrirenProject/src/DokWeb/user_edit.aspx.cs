@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Web;
 using System.Data;
 
 using System.Data.SqlClient;
@@ -10,7 +9,6 @@ using Zenriren;
 using Zenriren.FrData;
 using Zenriren.Web;
 using Zenriren.Basic;
-using FrDataManager;
 
 namespace Zenriren.Project.DokWeb
 {
@@ -89,7 +87,7 @@ namespace Zenriren.Project.DokWeb
       m.Add(r++, 0, wcData.GetControl("domainlogon", "Login"));
 
       bool isLastAdmin = row.Get<int>("isadmin") == 1 && DB.Rn.user.AdminCount() == 1;
-      WcDataControl wcCtrl = wcData.GetControl("isadmin", "Administrator", WcControlTyp.YesNoCheck, isLastAdmin);
+      WcDataControl wcCtrl = wcData.GetControl("isadmin", "Administrator", WcControlTyp.YesNo, isLastAdmin);
       m.Add(r++, 0, wcCtrl);
 
       return s + m.ToString();

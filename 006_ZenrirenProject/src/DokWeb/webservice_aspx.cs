@@ -73,7 +73,7 @@ namespace Zenriren.Project.DokWeb {
 
         private bool ProcessPageParameter(string cmd) {            
             var log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-            SR.Set(ServiceResponse.RespCode.Fail, "Unknown Call");
+            SR.Set(ServiceResponse.RespCode.ERROR, "Unknown Call");
             if(cmd.Length > 0) {
                 try {
                     MethodInfo mi = MethodBase.GetCurrentMethod().ReflectedType.GetMethod(cmd);
@@ -83,19 +83,19 @@ namespace Zenriren.Project.DokWeb {
                         log.Debug("Done: " + mi.Name);
                     }
                     else {
-                        SR.Set(ServiceResponse.RespCode.MethodNotFound, "Command not found '" + cmd + "'");
+                        SR.Set(ServiceResponse.RespCode.WRONGPARA, "Command not found '" + cmd + "'");
                     }
                 }
                 catch(TargetInvocationException te) {
-                    SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(te));
+                    SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(te));
                 }
                 catch(Exception e) {
-                    SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                    SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
                 }
                 return true;
             }
 
-            SR.Set(ServiceResponse.RespCode.MethodNotFound, "Command not recognized");
+            SR.Set(ServiceResponse.RespCode.WRONGPARA, "Command not recognized");
             return false;
         }
 
@@ -120,7 +120,7 @@ namespace Zenriren.Project.DokWeb {
                 SR.SetOk();
             }
             catch(Exception e) {
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
         }
 
@@ -130,7 +130,7 @@ namespace Zenriren.Project.DokWeb {
             var log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
             try {
                 string settingsDb = @"C:\UserSharedProjects\Customer\1611-MocTest\_Db-MocTest.db";
-                var cfg = FrDbmsManager.Rn.Get_ConfigNew(FrDbTypeEnum.FrSQLite);
+                var cfg = FrDbmsManager.Rn.Get_ConfigNew(FrDbTypeEnum.Sqlite);
                 cfg.Database = settingsDb;
                 var db = cfg.Create_FrDb();
                 var qry = db.New_Query("Select * from protokoll");
@@ -168,7 +168,7 @@ namespace Zenriren.Project.DokWeb {
                 SR = jgd;
             }
             catch(Exception e) {
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
         }
 
@@ -203,7 +203,7 @@ namespace Zenriren.Project.DokWeb {
                 SR = jgd;
             }
             catch(Exception e) {
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
         }
 
@@ -242,7 +242,7 @@ namespace Zenriren.Project.DokWeb {
                 SR = jgd;
             }
             catch(Exception e) {
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
         }
 
@@ -362,7 +362,7 @@ namespace Zenriren.Project.DokWeb {
                 SR = jgd;
             }
             catch(Exception e) {
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
         }
 
@@ -493,7 +493,7 @@ namespace Zenriren.Project.DokWeb {
             }
             catch(Exception e) {
                 log.Error(NetBaseObjects.PpString(e, true));
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
         }
 
@@ -528,7 +528,7 @@ namespace Zenriren.Project.DokWeb {
                 SR = jgd;
             }
             catch(Exception e) {
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
         }
 
@@ -564,7 +564,7 @@ namespace Zenriren.Project.DokWeb {
                 SR = jgd;
             }
             catch(Exception e) {
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
         }
 
@@ -599,7 +599,7 @@ namespace Zenriren.Project.DokWeb {
                 SR = jgd;
             }
             catch(Exception e) {
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
         }
 
@@ -619,7 +619,7 @@ namespace Zenriren.Project.DokWeb {
                 SR.SetOk("Combo ...");
             }
             catch(Exception e) {
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
 
         }
@@ -635,7 +635,7 @@ namespace Zenriren.Project.DokWeb {
                 SR.SetOk("Antworten ...");
             }
             catch(Exception e) {
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
 
         }
@@ -649,10 +649,10 @@ namespace Zenriren.Project.DokWeb {
                 var userid = PvQv<Guid>("userid");
 
                 if( userid == Guid.Empty) {
-                    SR.Set(ServiceResponse.RespCode.NoRights, "Sie haben keine Zugriffsrechte");
+                    SR.Set(ServiceResponse.RespCode.AUTH, "Sie haben keine Zugriffsrechte");
                 }
                 else if(!string.IsNullOrEmpty(Rn.dokCacheResult.Name)) {
-                    SR.Set(ServiceResponse.RespCode.NoRights, Rn.dokCacheResult.Name);
+                    SR.Set(ServiceResponse.RespCode.AUTH, Rn.dokCacheResult.Name);
                 }
                 else {
                     SR.SetOk("Ok.");
@@ -661,7 +661,7 @@ namespace Zenriren.Project.DokWeb {
             }
             catch(Exception e) {
                 log.Error(NetBaseObjects.PpString(e));
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
 
         }
@@ -717,7 +717,7 @@ namespace Zenriren.Project.DokWeb {
                 }
             }
             catch(Exception e) {
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
         }
 
@@ -733,7 +733,7 @@ namespace Zenriren.Project.DokWeb {
                 SR.SetOk("ok");
             }
             catch(Exception e) {
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
         }
 
@@ -749,7 +749,7 @@ namespace Zenriren.Project.DokWeb {
             }
             catch(Exception e) {
                 log.Error(NetBaseObjects.PpString(e));
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
         }
 
@@ -766,12 +766,12 @@ namespace Zenriren.Project.DokWeb {
                     log.Debug(k + " » " + headerValue);
                 }
                 log.Debug("---------BODY:");
-                log.Debug(RequestWrapper.Request_ParaPost.Substring(0, Math.Min(200, RequestWrapper.Request_ParaPost.Length)));
+                log.Debug(RequestWrapper.Request_ParaPost.Substring(0, System.Math.Min(200, RequestWrapper.Request_ParaPost.Length)));
  
             }
             catch (Exception e) {
                 log.Error(NetBaseObjects.PpString(e));
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
         }
 
@@ -810,7 +810,7 @@ namespace Zenriren.Project.DokWeb {
                     return;
                 }
 
-                DB.Rn.Execute(FrAction.INSERT, to.docRow, AuthUserId);
+                DB.Rn.Execute(FrAction.Create, to.docRow, AuthUserId);
                 SR.SetOk("Aufgenommen als: " + to.docRow.Get<string>("filename"));
                 SR.data = to.docRow.Get<Guid>("docid");
                 var catName = DB.Rn.cat.CacheGet(to.docRow.Get<Guid>("catid")).Get<string>("name");
@@ -821,7 +821,7 @@ namespace Zenriren.Project.DokWeb {
             }
             catch(Exception e) {
                 log.Error(NetBaseObjects.PpString(e));
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
         }
 
@@ -865,7 +865,7 @@ namespace Zenriren.Project.DokWeb {
                     return;
                 }
 
-                DB.Rn.Execute(FrAction.UPDATE, to.docRow, AuthUserId);
+                DB.Rn.Execute(FrAction.Update, to.docRow, AuthUserId);
 
                 if(cat != sourceCatId) {
                     var catName = DB.Rn.cat.CacheGet(to.docRow.Get<Guid>("catid")).Get<string>("name");
@@ -879,7 +879,7 @@ namespace Zenriren.Project.DokWeb {
             }
             catch(Exception e) {
                 log.Error(NetBaseObjects.PpString(e));
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
 
         }
@@ -917,13 +917,13 @@ namespace Zenriren.Project.DokWeb {
 
                     SR.data = "insert";
                     log.Debug("Execute Insert");
-                    rc_exe = DB.Rn.Execute(FrAction.INSERT, row, AuthUserId);
+                    rc_exe = DB.Rn.Execute(FrAction.Create, row, AuthUserId);
                     rcid = nid.ToString();
                 }
                 else {
                     SR.data = "update";
                     log.Debug("Execute Update");
-                    rc_exe = DB.Rn.Execute(FrAction.UPDATE, row, AuthUserId);
+                    rc_exe = DB.Rn.Execute(FrAction.Update, row, AuthUserId);
                 }
                 if(rc_exe == 1) {
                     var xrow = table.Get_Key(rcid);
@@ -931,12 +931,12 @@ namespace Zenriren.Project.DokWeb {
                     SR.SetOk("Aktualisierung durchgeführt");
                 }
                 else {
-                    SR.Set(ServiceResponse.RespCode.Fail, "Aktualisierungen konnten nicht gespeichert werden.");
+                    SR.Set(ServiceResponse.RespCode.ERROR, "Aktualisierungen konnten nicht gespeichert werden.");
                 }
                 SR.SetOk();
             }
             catch(Exception e) {
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
         }
 
@@ -958,12 +958,12 @@ namespace Zenriren.Project.DokWeb {
                     SR.SetOk("Datensatz gelöscht.");
                 }
                 else {
-                    SR.Set(ServiceResponse.RespCode.Fail, "Aktualisierungen konnten nicht gespeichert werden.");
+                    SR.Set(ServiceResponse.RespCode.ERROR, "Aktualisierungen konnten nicht gespeichert werden.");
                 }
                 SR.SetOk();
             }
             catch(Exception e) {
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e, false));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e, false));
             }
         }
 
@@ -981,16 +981,16 @@ namespace Zenriren.Project.DokWeb {
                 rec["state"] = state;
 
                 log.Debug("Execute SetState:" + state);
-                if(DB.Rn.Execute(FrAction.UPDATE, rec, AuthUserId) == 1) {
+                if(DB.Rn.Execute(FrAction.Update, rec, AuthUserId) == 1) {
                     SR.SetOk("Datensatz Status gesetzt: " + state);
                 }
                 else {
-                    SR.Set(ServiceResponse.RespCode.Fail, "Aktualisierungen konnten nicht gespeichert werden.");
+                    SR.Set(ServiceResponse.RespCode.ERROR, "Aktualisierungen konnten nicht gespeichert werden.");
                 }
                 SR.SetOk();
             }
             catch(Exception e) {
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
         }
 
@@ -1002,7 +1002,7 @@ namespace Zenriren.Project.DokWeb {
                 log.Debug("NnUpdate: " + nnupdate.table + ", PK:" + nnupdate.pkfield + "=" + nnupdate.pkvalue + ", FK:" + nnupdate.fkfield);
 
                 if(!IsSqlName(nnupdate.table) || !IsSqlName(nnupdate.pkfield) || !IsSqlName(nnupdate.fkfield)) {
-                    SR.Set(ServiceResponse.RespCode.Fail, "Invalid table or field name");
+                    SR.Set(ServiceResponse.RespCode.ERROR, "Invalid table or field name");
                     return;
                 }
 
@@ -1032,7 +1032,7 @@ namespace Zenriren.Project.DokWeb {
             }
             catch(Exception e) {
                 log.Error(NetBaseObjects.PpString(e));
-                SR.Set(ServiceResponse.RespCode.RuntimeError, NetBaseObjects.PpString(e));
+                SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
             }
         }
 

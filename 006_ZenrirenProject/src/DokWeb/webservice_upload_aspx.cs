@@ -111,12 +111,12 @@ namespace Zenriren.Project.DokWeb
 
                 }
 
-                SR.Set(ServiceResponse.RespCode.Ok, "Files Uploaded.");
+                SR.Set(ServiceResponse.RespCode.OK, "Files Uploaded.");
             }
             catch (Exception ex)
             {
                 log.Error(ex.PpString());
-                SR.Set(ServiceResponse.RespCode.Error, ex.PpString());
+                SR.Set(ServiceResponse.RespCode.ERROR, ex.PpString());
             }
         }
 
