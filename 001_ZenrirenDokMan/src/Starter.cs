@@ -6,11 +6,10 @@ using System.Reflection;
 using System.Drawing;
 using System.Diagnostics;
 
-using Pp;
 using Zenriren.Basic;
 using Zenriren.Web;
 
-using Pp.Math;
+using Zenriren.Math;
 
 using Zenriren.Project;
 
@@ -215,7 +214,11 @@ namespace Zenriren.DokMan
             log4net.ILog Logger = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
             Logger.Debug("Context Start Browser");
 
-            Process.Start(HttpSrv2.Rn.UrlHostName);
+            // Mono's shell execute cannot open a URL on Linux, so there it goes to xdg-open.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                Process.Start("xdg-open", HttpSrv2.Rn.UrlHostName);
+            else
+                Process.Start(HttpSrv2.Rn.UrlHostName);
         }
 
         public void Context_StartBrowser_Chrome(object sender, EventArgs e)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Zenriren.Basic;
 using Zenriren.FrData;
+using Zenriren.Web;
 using System.Reflection;
 using System.IO;
 using Zenriren.Project.DokWeb;
@@ -354,7 +355,7 @@ namespace Zenriren.Project
 			return result;
 		}
 
-		public MethodResult DefaultDbContentInsert()
+		public MethodResult DefaultDbContentInsert(ConfigProject c)
 		{
 			ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 			MethodResult result = new MethodResult(false);
@@ -376,9 +377,12 @@ namespace Zenriren.Project
 			int affected = 0;
 			try
 			{
+				// The seed data comes from where the web content of these settings comes from.
+				HttpContentLoader loader = c.HttpContentFromDir ? new HttpContentLoader(c.WwwDir) : MyWeb.loaderDb;
+
 				// Create Cats
 				string path = "/_data/cat.json";
-				string catjson = MyWeb.loaderDb.GetContent_Text(path, true);
+				string catjson = loader.GetContent_Text(path, true);
 				log.Debug(path + " - JsonSize:" + Func.HumanReadable(catjson.Length));
 				FrResult resCats = new FrResultSerialized(cat.Tabstruc, catjson).ToResult(Db);
 				foreach (var row in resCats.Rows.Get())
@@ -390,7 +394,7 @@ namespace Zenriren.Project
 
 				// Create Steps
 				string stepPath = "/_data/step.json";
-				string stepjson = MyWeb.loaderDb.GetContent_Text(stepPath, true);
+				string stepjson = loader.GetContent_Text(stepPath, true);
 				log.Debug(stepPath + " - JsonSize:" + Func.HumanReadable(stepjson.Length));
 				FrResult resSteps = new FrResultSerialized(step.Tabstruc, stepjson).ToResult(Db);
 				foreach (var row in resSteps.Rows.Get())
@@ -401,7 +405,7 @@ namespace Zenriren.Project
 
 				// Create Partners
 				string partnerPath = "/_data/partner.json";
-				string partnerjson = MyWeb.loaderDb.GetContent_Text(partnerPath, true);
+				string partnerjson = loader.GetContent_Text(partnerPath, true);
 				log.Debug(partnerPath + " - JsonSize:" + Func.HumanReadable(partnerjson.Length));
 				FrResult resPartners = new FrResultSerialized(partner.Tabstruc, partnerjson).ToResult(Db);
 				foreach (var row in resPartners.Rows.Get())

@@ -246,7 +246,7 @@ namespace Zenriren.Project
                 {
                     r = db.TableStrucTest();
                     if (!r.Errors)
-                        r = db.DefaultDbContentInsert();
+                        r = db.DefaultDbContentInsert(c);
                     else
                         log.Debug("Error, Skip Insert Default Content");
                 }
@@ -339,7 +339,7 @@ namespace Zenriren.Project
 
                     if (!r.Errors)
                     {
-                        r = db.DefaultDbContentInsert();
+                        r = db.DefaultDbContentInsert(cnew);
                     }
 
                 }

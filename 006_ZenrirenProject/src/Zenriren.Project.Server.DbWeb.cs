@@ -233,7 +233,7 @@ namespace Zenriren.Project
 			int deleted = Rn.Db.Exe_NonQuery("delete from scripts");
 			log.Debug("Deleted old Content:" + deleted);
 
-			string wwwroot = "C:\\UserSharedProjects\\Developer\\1701-DokMan\\Zenriren.wwwroot";
+			string wwwroot = wwwDevRoot;
 			// scan all scripts
 
 			string[] files = System.IO.Directory.GetFiles(wwwroot, "*.*", SearchOption.AllDirectories);
@@ -286,7 +286,7 @@ namespace Zenriren.Project
 			int deleted = Rn.Db.Exe_NonQuery("delete from scripts where scriptname LIKE '%"+safeName+"%'");
 			log.Debug("Deleted old Content for '"+scriptname+"':" + deleted);
 
-			string wwwroot = "C:\\UserSharedProjects\\Developer\\1701-DokMan\\Zenriren.wwwroot";
+			string wwwroot = wwwDevRoot;
 			// scan all scripts
 
 			string[] files = System.IO.Directory.GetFiles(wwwroot, "*.*", SearchOption.AllDirectories);

@@ -35,7 +35,7 @@ namespace Zenriren.Project.DokWeb
 				{
 					// Assigns through the property setter, so _loaderFile is set before the next
 					// lines dereference it.
-					loaderFile = new HttpContentLoader(@"C:\UserSharedProjects\Melririo\1701-DokMan\Zenriren.wwwroot");
+					loaderFile = new HttpContentLoader(DbWeb.Rn.wwwDevRoot);
 					// Reading router here creates the shared router if it does not exist yet.
 					_loaderFile.processRequestProc = router.Route;
 					_loaderFile.defaultDocument = "index.aspx";
