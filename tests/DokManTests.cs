@@ -119,10 +119,11 @@ namespace DokMan.Tests
     }
 
     /// <summary>
-    /// The program started from its settings, as Starter.Init does after loading them. The
-    /// settings file of this machine is kept and put back afterwards.
+    /// The program started from its settings, as Starter.Init does after loading them, in the
+    /// German culture of its users. The settings file of this machine is kept and put back
+    /// afterwards.
     /// </summary>
-    public class DokManTests : IDisposable
+    public partial class DokManTests : IDisposable
     {
         readonly string settingsFile = ConfigProject.Get_FileName();
         readonly string savedSettings;
@@ -130,6 +131,7 @@ namespace DokMan.Tests
         public DokManTests()
         {
             savedSettings = File.Exists(settingsFile) ? File.ReadAllText(settingsFile) : null;
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("de-DE");
             StubPath.Use();
             FrDbmsManager.Rn.CheckDlls();
         }

@@ -127,7 +127,8 @@ namespace DokMan.Tests
             grid.AddColumn("Name", "name", 200);
             grid.SetOk();
             string json = Func.ToJson(grid);
-            Assert.Contains("\"rescode\":0", json);
+            Assert.Contains("\"rescode\":\"OK\"", json);
+            Assert.Contains("\"selectionmode\":\"none\"", json);
             Assert.Contains("\"griddata\":[{\"kundenid\":null,\"name\":\"Meier & Co\"", json);
             Assert.Contains("\"text\":\"Name\"", json);
         }

@@ -46,7 +46,7 @@ namespace Zenriren.Basic
 
         public static string ToJson(this object o)
         {
-            return JsonConvert.SerializeObject(o);
+            return JsonConvert.SerializeObject(o, new Newtonsoft.Json.Converters.StringEnumConverter());
         }
 
         public static T FromJson<T>(this string json)
@@ -159,7 +159,8 @@ namespace Zenriren.Basic
         }
 
         /// <summary>
-        /// Converts an HTML file to PDF with wkhtmltopdf; true when the PDF was written.
+        /// Converts an HTML file to PDF with wkhtmltopdf; true when the PDF was written (wkhtmltopdf
+        /// also ends with 1 when a linked file of the page could not be loaded).
         /// </summary>
         public static bool Html2Pdf(string wkhtmltopdfPath, string fnHtml, string fnPdf)
         {
@@ -167,9 +168,9 @@ namespace Zenriren.Basic
             string output = exec.StartAndWaitForExit();
             if (exec.ExitCode != 0)
             {
-                log4net.LogManager.GetLogger(typeof(Func)).Error("Html2Pdf ExitCode " + exec.ExitCode + ": " + output);
+                log4net.LogManager.GetLogger(typeof(Func)).Warn("Html2Pdf ExitCode " + exec.ExitCode + ": " + output);
             }
-            return exec.ExitCode == 0 && File.Exists(fnPdf);
+            return File.Exists(fnPdf);
         }
 
         /// <summary>

@@ -192,12 +192,14 @@ namespace Zenriren.FrData {
 
     /// <summary>
     /// The rows of a query. The table is named after the one base table all its columns come
-    /// from, so that rows of a plain table query can be written back.
+    /// from, so that rows of a plain table query can be written back. The keys of the joined
+    /// tables are not enforced: an outer join gives rows with an empty key.
     /// </summary>
     public virtual DataTable Exe_QueryAdo(string sql, KeyValueList p, int timeout) {
       return Run(sql, p, timeout, CommandType.Text, cmd => {
         using (DbDataReader reader = cmd.ExecuteReader()) {
           DataTable dt = new DataTable(BaseTableName(reader.GetSchemaTable()));
+          new DataSet() { EnforceConstraints = false }.Tables.Add(dt);
           dt.Load(reader);
           return dt;
         }

@@ -379,7 +379,7 @@ namespace Zenriren.Project
                     // loop.
                     foreach (Guid stepid in lstOpenSteps.ToList())
                     {
-                        FrRow rFound = lstStepsOfCat.Get_ByFldVal("stepid", stepid)[0];
+                        FrRow rFound = lstStepsOfCat.Get_ByFldVal("stepid", DB.Rn.step.Tabstruc.ConvertValueFor("stepid", stepid))[0];
                         // Type 5 steps are logged as done whatever the copy result; the result
                         // message is stored as the step answer.
                         if (rFound.Get<int>("steptyp") == 5) // Autocopy Filesystem
@@ -646,7 +646,7 @@ namespace Zenriren.Project
 
         /// <summary>
         /// Unlike StrClean_FnPart, backslash and braces are kept so folder levels and {0}-style
-        /// placeholders survive; "/" turns into "\".
+        /// placeholders survive; "/" turns into the folder separator.
         /// </summary>
         public static string StrClean_PathMatch(string inTx)
         {
@@ -665,7 +665,7 @@ namespace Zenriren.Project
             };
             Dictionary<int, int> replList = new Dictionary<int, int>
             {
-                { (int)'/',(int)'\\'},{ (int)' ',(int)'-'}
+                { (int)'/',(int)Path.DirectorySeparatorChar},{ (int)' ',(int)'-'}
             };
 
             return Func.StrClean(inTx, plainList, symListSingle, replList, "");
@@ -726,7 +726,7 @@ namespace Zenriren.Project
             if (string.IsNullOrEmpty(fnFinal)) { lg.Error("Datei-Name ist leer!"); return null; }
 
             // Bugfix
-            if (fnFinal.StartsWith("\\")) { 
+            if (fnFinal.StartsWith(Path.DirectorySeparatorChar.ToString())) { 
                 fnFinal = fnFinal.Substring(1);
             }
             // One pass only: "---" becomes "--", not "-".

@@ -15,9 +15,13 @@ namespace Zenriren.Project
         private static object ctorLock = new object();
         private static Inbox _Rn;
         public static Inbox Rn { get {
-             // Double-checked lock: the outer null test skips locking once built, the inner one
-             // stops two threads that both saw null from each creating an instance.
-             if (_Rn == null) { lock (ctorLock) { if (_Rn == null) { _Rn = new Inbox(); } } } return _Rn; } }
+             // Double-checked lock: the outer test skips locking once built, the inner one stops
+             // two threads that both saw it missing from each creating an instance. An InboxDir
+             // changed in the settings gets a new instance with its own watcher.
+             if (_Rn == null || _Rn.dir != Project.Rn.cfgProj.InboxDir) { lock (ctorLock) { if (_Rn == null || _Rn.dir != Project.Rn.cfgProj.InboxDir) {
+                 if (_Rn != null && _Rn.watcher != null) { _Rn.watcher.Dispose(); }
+                 _Rn = new Inbox(); } } } return _Rn; } }
+        private readonly string dir = Project.Rn.cfgProj.InboxDir;
 
         private string InitResult { get; set; } 
         /// <summary>

@@ -62,6 +62,7 @@ namespace Zenriren.Project.DokWeb
 						_user["name"] = AuthUserName;
 						_user["isadmin"] = 0;
 						int c = DB.Rn.Db.QueryBuilder.Insert(_user).Exe_NonQuery();
+						DB.Rn.user.cache.Reload_Cache();
 						log.Debug("Created User: " + c);
 					}
 					_AuthUserId = _user.Get<Guid>("userid");

@@ -41,6 +41,7 @@ namespace Zenriren.Project.DokWeb {
                         userRow["name"] = AuthUserName;
                         userRow["isadmin"] = 0;
                         var recscreated = DB.Rn.Db.QueryBuilder.Insert(userRow).Exe_NonQuery();
+                        DB.Rn.user.cache.Reload_Cache();
                         log.Debug("Created User: " + recscreated);
                     }
                     _AuthUserId = userRow.Get<Guid>("userid");

@@ -49,6 +49,7 @@ namespace Zenriren.Project.DokWeb
                         fur["name"] = AuthUserName;
                         fur["isadmin"] = 0;
                         int cntIns = DB.Rn.Db.QueryBuilder.Insert(fur).Exe_NonQuery();
+                        DB.Rn.user.cache.Reload_Cache();
                         log.Debug("Created User: " + cntIns);
                     }
                     _AuthUserId = fur.Get<Guid>("userid");
