@@ -191,9 +191,10 @@ namespace Zenriren.FrData {
     }
 
     /// <summary>
-    /// The rows of a query. The table is named after the one base table all its columns come
-    /// from, so that rows of a plain table query can be written back. The keys of the joined
-    /// tables are not enforced: an outer join gives rows with an empty key.
+    /// The rows of a query. The table is named after the base table of its first column, so that
+    /// rows of a plain table query can be written back and the rows of a join count as rows of
+    /// its first table. The keys of the joined tables are not enforced: an outer join gives rows
+    /// with an empty key.
     /// </summary>
     public virtual DataTable Exe_QueryAdo(string sql, KeyValueList p, int timeout) {
       return Run(sql, p, timeout, CommandType.Text, cmd => {
@@ -224,10 +225,8 @@ namespace Zenriren.FrData {
     }
 
     static string BaseTableName(DataTable schema) {
-      if (schema == null || !schema.Columns.Contains("BaseTableName")) return "";
-      var names = schema.Rows.Cast<DataRow>().Select(r => r["BaseTableName"] as string)
-        .Where(n => !string.IsNullOrEmpty(n)).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
-      return names.Count == 1 ? names[0] : "";
+      if (schema == null || schema.Rows.Count == 0 || !schema.Columns.Contains("BaseTableName")) return "";
+      return schema.Rows[0]["BaseTableName"] as string ?? "";
     }
 
     public FrResult Exe_Table(FrParaStatement statement) {

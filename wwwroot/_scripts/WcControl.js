@@ -36,6 +36,33 @@ var WC = {
         }, 'json');
     },
 
+    // Saves the record of an edit page (a new one with all its fields, else the changed ones);
+    // the list page around the frame shows its grid again.
+    SaveRecord: function (table, done) {
+        var key = $('#wc_' + table);
+        WC.Service({ cmd: 'createupdate', table: table, rcid: key.val(), rc: WC.Record(table, !key.val()) }, function (r) {
+            key.val(r.data2[key.attr('data-primarykeyfield')]);
+            $('[data-dirty]').attr('data-dirty', '0');
+            if (parent.GridLoad) parent.GridLoad();
+            if (done) done(r);
+        });
+    },
+
+    // Deletes the record of an edit page (para: the service call); the frame then offers a new one.
+    DeleteRecord: function (para) {
+        WC.Service($.extend({ rcid: $('#wc_' + para.table).val() }, para), function () {
+            if (parent.GridLoad) parent.GridLoad();
+            location.href = location.pathname + location.search.replace(/([?&]id=)[^&]*/, '$1');
+        });
+    },
+
+    // The pairs of the page's nnupdate: its key with each key whose yes/no choice nn_<key> is yes.
+    SaveNnUpdate: function () {
+        nnupdate.fkvalues = $('input[type=hidden][id^="nn_"]').filter(function () { return /^(1|true)$/i.test(this.value); })
+            .map(function () { return this.id.substr(3); }).get();
+        WC.Service({ cmd: 'nnupdate', nnupdate: encodeURIComponent(JSON.stringify(nnupdate)) });
+    },
+
     Flash: function (text, typ) {
         var box = $('#flashalertbox').length ? $('#flashalertbox') : $('#flashinfo');
         box.empty().append($('<p id="Flashinfo"/>').addClass(typ).text(text));
@@ -47,8 +74,9 @@ $(document).ready(function () {
         $(this).attr('data-dirty', '1');
     });
 
-    $.datetimepicker.setLocale('de');
-    $('input[data-controltype=DateTime]').each(function () {
+    var dates = $('input[data-controltype=DateTime]');
+    if (dates.length) $.datetimepicker.setLocale('de');
+    dates.each(function () {
         var input = $(this);
         var time = input.attr('data-showtime') == 'True';
         if (input.is(':disabled')) return;

@@ -20,6 +20,22 @@ var xrmgrid = {
         }, 'json');
     },
 
+    // A list page: GridLoad shows the grid of cmd; a selected row (RowSelect) or a new record
+    // (NewRec) is edited in the middle frame by the page edit (?id=, and the further para).
+    ListPage: function (cmd, edit, para) {
+        var query = para ? '&' + $.param(para) : '';
+        window.GridLoad = function () {
+            xrmgrid.Load('jqxgrid1', $.extend({ cmd: cmd, callbacktarget: 'RowSelect' }, para));
+        };
+        window.RowSelect = function (row, r) {
+            $('#imid').attr('src', edit + '?id=' + row[r.entityidfield] + query);
+        };
+        window.NewRec = function () {
+            $('#imid').attr('src', edit + '?id=' + query);
+        };
+        GridLoad();
+    },
+
     // The options that are set, without the lists and the event scripts.
     Set: function (config) {
         var options = {};

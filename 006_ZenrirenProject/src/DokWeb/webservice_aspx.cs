@@ -934,7 +934,6 @@ namespace Zenriren.Project.DokWeb {
                 else {
                     SR.Set(ServiceResponse.RespCode.ERROR, "Aktualisierungen konnten nicht gespeichert werden.");
                 }
-                SR.SetOk();
             }
             catch(Exception e) {
                 SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
@@ -961,7 +960,6 @@ namespace Zenriren.Project.DokWeb {
                 else {
                     SR.Set(ServiceResponse.RespCode.ERROR, "Aktualisierungen konnten nicht gespeichert werden.");
                 }
-                SR.SetOk();
             }
             catch(Exception e) {
                 SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e, false));
@@ -988,7 +986,6 @@ namespace Zenriren.Project.DokWeb {
                 else {
                     SR.Set(ServiceResponse.RespCode.ERROR, "Aktualisierungen konnten nicht gespeichert werden.");
                 }
-                SR.SetOk();
             }
             catch(Exception e) {
                 SR.Set(ServiceResponse.RespCode.EXCEPTION, NetBaseObjects.PpString(e));
