@@ -50,7 +50,7 @@ public class ControllerBase : IController
         // Looks up a public instance method by exact, case-sensitive name on the runtime type, so
         // actions defined in subclasses are found; a method with parameters fails at Invoke
         // because an empty argument array is passed.
-        MethodInfo method = MethodInfo.GetCurrentMethod().ReflectedType.GetMethod(ControllerName);
+        MethodInfo method = GetType().GetMethod(ControllerName);
         if (method == null)
         {
             // An unknown action is only logged at debug level and the end marker is still written,

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" MasterPageFile="~/Site.master" Inherits="DefaultPage" AutoEventWireup="false" %>
