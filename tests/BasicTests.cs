@@ -49,11 +49,12 @@ namespace DokMan.Tests
             cache.Add(a, "A");
             cache.Add(b, "B", 0);
             Assert.Equal("A", cache.Get(a).obj);
-            Assert.NotNull(cache.Get(b));   // handed out once while it is removed
+            Assert.False(cache.Contains(b));   // expired: gone
             Assert.Null(cache.Get(b));
             cache.Add(b, "B");
             cache.Add(c, "C");
-            cache.Add(Guid.NewGuid(), "D");  // trims the oldest before adding
+            cache.Add(Guid.NewGuid(), "D");  // trims the oldest after adding
+            Assert.Equal(2, cache.CountAll);
             Assert.Null(cache.Get(a));
             Assert.Equal("C", cache.Get(c).obj);
         }
@@ -89,12 +90,13 @@ namespace DokMan.Tests
                         Interlocked.Increment(ref done);
                     }, i));
                 }
-                tm.WaitForFinish();
-                for (int w = 0; w < 100 && tm.tWatcher.finishedOk.Val < 6; w++) Thread.Sleep(50);
+                Assert.True(tm.AddTask(o => { throw new InvalidOperationException("L4"); }, null));
+                tm.WaitForFinish();   // also waits for the actions queued on a worker
+                Assert.Equal(6, done);
                 Assert.Equal(6, tm.tWatcher.finishedOk.Val);
-                Assert.Equal(6, tm.tWatcher.overallStartedTask.Val);
+                Assert.Equal(1, tm.tWatcher.finishedErr.Val);
+                Assert.Equal(7, tm.tWatcher.overallStartedTask.Val);
             }
-            Assert.Equal(6, done);
             Assert.InRange(maxSeen, 1, 2);
         }
 
@@ -102,10 +104,10 @@ namespace DokMan.Tests
         public void L5_ThreadedObjectProcessor_Processes_Queue()
         {
             var seen = new SafeList<int>();
-            var proc = new ThreadedObjectProcessor(o => seen.Add((int)o), 3);
-            for (int i = 0; i < 20; i++) proc.AddObject(i);
-            proc.WaitUntilDone();
-            Assert.Equal(20, seen.Count);
+            var proc = new ThreadedObjectProcessor(o => { Thread.Sleep(150); seen.Add((int)o); }, 3);
+            for (int i = 0; i < 6; i++) proc.AddObject(i);
+            proc.WaitUntilDone();   // also waits for the items still in Process
+            Assert.Equal(6, seen.Count);
         }
 
         [Fact]
@@ -122,6 +124,35 @@ namespace DokMan.Tests
             th.Join(5000);
             Assert.True(second);
             Assert.False(PpLockValue.Rn.IsLocked("L6"));
+
+            // Many callers on one key: one holder at a time, nothing throws, the queue ends empty.
+            int holders = 0, maxHolders = 0;
+            var errors = new SafeList<Exception>();
+            var workers = new List<Thread>();
+            for (int t = 0; t < 8; t++)
+            {
+                var w = new Thread(() =>
+                {
+                    try
+                    {
+                        for (int i = 0; i < 1000; i++)
+                        {
+                            PpLockValue.Rn.Lock("k");
+                            int now = Interlocked.Increment(ref holders);
+                            if (now > maxHolders) maxHolders = now;
+                            Interlocked.Decrement(ref holders);
+                            PpLockValue.Rn.Release("k");
+                        }
+                    }
+                    catch (Exception ex) { errors.Add(ex); }
+                });
+                workers.Add(w);
+                w.Start();
+            }
+            workers.ForEach(w => Assert.True(w.Join(60000)));
+            Assert.Equal(0, errors.Count);
+            Assert.Equal(1, maxHolders);
+            Assert.StartsWith("QueueSize: 0", PpLockValue.Rn.GetInfo());
 
             string dump = new ObjectAnalyser(new KeyValue("farbe", "blau")).Get_Values();
             Assert.Contains("farbe", dump);
@@ -147,6 +178,7 @@ namespace DokMan.Tests
             var tables = new StringManager("select * from Kunde as k, Auftrag where k.id = 1").GetWords_SQL_RelTable(out alias);
             Assert.Equal(new[] { "Kunde", "Auftrag" }, tables.ToArray());
             Assert.Equal("k", alias["Kunde"]);
+            Assert.Equal("kunde", new StringManager("kunde").GetLastSqlWord(5).Text);
         }
 
         [Fact]

@@ -71,6 +71,14 @@ namespace DokMan.Tests
             q.Where.Add("umsatz", 15);
             FrResult res = q.Exe();
             Assert.Equal("Meier", res.Rows.Get().Single().Get<string>("name"));
+            FrQuery like = table.Get_BaseQuery();
+            like.Filter.Add_Cond("name", FrComp.Contains, "ube");
+            Assert.Equal("Huber", like.Exe().Rows.Get().Single().Get<string>("name"));
+            like.Filter = null;
+            like.Where.Add("name%", "Me");
+            like.TopCount = 1;
+            Assert.Equal("Meier", like.Exe().Rows.Get().Single().Get<string>("name"));
+            Assert.Single(like.Exe().Rows.Get());   // LIMIT is set once, not appended again
             Assert.Equal(35L, db.QueryBuilder.Select_ExecSkalar("select sum(umsatz) from kunden").Exe_QuerySkalar().Get<long>());
             Assert.Equal(2, table.Get_Count());
 

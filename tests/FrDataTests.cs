@@ -33,6 +33,11 @@ namespace DokMan.Tests
             Assert.Equal(Guid.Empty, new FrVal(DBNull.Value).Get<Guid>());
             Assert.True(new FrVal(null).IsNull);
             Assert.Equal(new DateTime(2024, 3, 5), new FrVal("2024-03-05").Get<DateTime>());
+            Assert.True(new FrVal(1).Get<bool>());
+            Assert.False(new FrVal((byte)0).Get<bool>());
+            Assert.Equal(5000000000L, FrVal.String2Int64("5000000000"));
+            Assert.Equal(3000000000.50m, FrVal.String2Decimal("3000000000.50"));
+            Assert.Equal(3000000000.5, FrVal.String2Double("3000000000,5"));
         }
 
         [Fact]

@@ -130,8 +130,7 @@ namespace Zenriren.Basic
 
         }
         /// <summary>
-        /// If the item has expired, it is removed from the list but still returned to the caller.
-        /// Callers therefore get an expired item once, and null on the next lookup.
+        /// If the item has expired, it is removed from the list and null is returned.
         /// </summary>
         private ObjectCacheItem Get_UNLOCK(String id)
         {
@@ -152,6 +151,7 @@ namespace Zenriren.Basic
                     {
                         if (dolog) log.Debug("Object Found but Time-Invalid, Removing");
                         Delete_UNLOCK(id);
+                        res = null;
                     }
                 }
                 return res;
@@ -369,10 +369,9 @@ namespace Zenriren.Basic
             }
 
 
-            // Trimming happens before the add, so the count can end up at CountMax + 1. With
-            // CountMax 2000, a full cache of 2001 items stays at 2001 after one more add.
-            ClearOversize();
+            // Trimming happens after the add, so the count stays at CountMax at most.
             objectItems.Add(item);
+            ClearOversize();
             if (dolog) log.Debug("Item Added: " + item.id.ToString());
 
             return true;
@@ -1108,8 +1107,8 @@ namespace Zenriren.Basic
 
         /// <summary>
         /// This removes the running entry for the key and wakes the oldest waiter for the same key.
-        /// It marks that waiter as Running only after it wakes. Releasing a key that holds no lock
-        /// is just logged.
+        /// It marks that waiter as Running when it is handed the lock. Releasing a key that holds no
+        /// lock is just logged.
         /// </summary>
         private void Lock_SetDone_WITHLOCK(string keyName)
         {
@@ -1137,6 +1136,7 @@ namespace Zenriren.Basic
                 else
                 {
                     var doNext = lstQueue[indexNext];
+                    doNext.Running = true;
                     doNext.MyEvent.Set();
                 }
 
@@ -1222,7 +1222,7 @@ namespace Zenriren.Basic
 
                 lock (queueLock)
                 {
-                    if (Lock_FirstIndexOf_NOLOCK(keyValue, true) > -1)
+                    if (lstQueue[Lock_FirstIndexOf_NOLOCK(keyValue, true)] != myPackage)
                     {
                         throw new Exception("UNLOCK, BUT STILL RUNNING");
 

@@ -287,10 +287,9 @@ namespace Zenriren.Basic
                 actPos--;
 
                 logger.Debug("Start Pos: " + actPos);
-                // The loop stops at i > 0, so index 0 is never examined. Without a separator, and
-                // on an out-of-range error that is logged, the result is the empty word from 0 to
-                // 0, whose Text stays null.
-                for (int i = actPos ; i > 0; i--)
+                // Without a separator the word starts at index 0. On an out-of-range error that is
+                // logged, the result is the empty word from 0 to 0, whose Text stays null.
+                for (int i = actPos ; i >= 0; i--)
                 {
                     int charInt = inStr[i];
 
@@ -306,6 +305,7 @@ namespace Zenriren.Basic
                         return lastWord;
                     }
                 }
+                return new StringManagerWord(0, actPos + 1, this);
             }
             catch (Exception ex)
             {

@@ -35,8 +35,8 @@ namespace Zenriren.Basic
 
         /// <summary>
         /// The count is raised before the continuation is chained so that a concurrent continueOk
-        /// check already sees this action. TaskWatcher counts the action as finished even when it
-        /// threw, because the error is only logged.
+        /// check already sees this action. An action that throws is logged and counted as finished
+        /// with error.
         /// </summary>
         public void Start(Action<object> _workerAction,object _workerParameter)
         {
@@ -54,12 +54,13 @@ namespace Zenriren.Basic
                 try
                 {
                     _workerAction.Invoke(_workerParameter);
+                    parMT.tWatcher.TaskIsFinishedOk();
                 }
                 catch (Exception ex)
                 {
                     logger.Error("Error in Task:\r\n" + Func.GetExceptionText(ex,true));
+                    parMT.tWatcher.TaskIsFinishedErr();
                 }
-                parMT.tWatcher.TaskIsFinishedOk();
 
                 this.openTasks.Dec();
                 if (parMT.doLog) logger.Debug("Task done...");
@@ -208,6 +209,12 @@ namespace Zenriren.Basic
 
         public void WaitForFinish()
         {
+            // Actions queued on a worker are not running yet; wait until every worker is empty.
+            while (lstWorker.Exists(w => w.openTasks.Val > 0))
+            {
+                System.Threading.Thread.Sleep(WaitMsTaskFinish);
+                System.Windows.Forms.Application.DoEvents();
+            }
             tWatcher.WaitForFinish();
         }
 

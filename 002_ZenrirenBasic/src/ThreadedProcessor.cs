@@ -67,6 +67,7 @@ namespace Zenriren.Basic
         protected Semaphore semInQueue;
         protected List<ThreadedObjectQueue> threadPool;        
         protected bool run = true;
+        protected SafeCounter openObjects = new SafeCounter();
 
         public PerformanceCounter perf { get; set; }
 
@@ -162,7 +163,7 @@ namespace Zenriren.Basic
         /// <summary>
         /// Waits until every queue is empty, then stops the loops. Each worker thread gets one
         /// extra release so that it wakes from WaitOne, sees run set to false, and exits. An item
-        /// already dequeued but still in Process is not counted as open. The monitor task is not
+        /// counts as open from AddObject until its Process has returned. The monitor task is not
         /// released.
         /// </summary>
         public void WaitUntilDone()
@@ -186,6 +187,7 @@ namespace Zenriren.Basic
 
         public bool openRunning()
         {
+            if (openObjects.Val > 0) return true;
             if (inQueue.Count > 0) return true;
             for (int index = 0; index < threadPool.Count; index++)
             {
@@ -230,6 +232,7 @@ namespace Zenriren.Basic
             }
 
 
+            openObjects.Inc();
             inQueue.Enqueue(context);
             semInQueue.Release();
         }
@@ -269,6 +272,7 @@ namespace Zenriren.Basic
                 {
                     Process(context);
                     perf.Inc();
+                    openObjects.Dec();
                 }
 
             }

@@ -143,10 +143,10 @@ namespace Zenriren.FrData
 					throw new Exception(Operator.ToString() + " needs 1 Parameter");
 				string name=Statement.AutoPara_GetNext();
 				
-				// The wildcard is placed on both sides of the parameter, so the value matches
-				// anywhere in the column; the value itself is still bound, not quoted in.
-				Statement.Sqltext+=string.Format("{1} like N'{0}' + {2} + N'{0}'", db.LikeWildCard, db.Esc(ColumnName), name);
-				Statement.Add_Para(name, Parameters[0]);
+				// The wildcard is placed on both sides of the bound value, so the value matches
+				// anywhere in the column.
+				Statement.Sqltext+=string.Format("{0} like {1}", db.Esc(ColumnName), name);
+				Statement.Add_Para(name, string.Format("{0}{1}{0}", db.LikeWildCard, Parameters[0].Get_Value()));
 			}
 			
 			else if (Operator==FrComp.StartsWith)
@@ -154,9 +154,9 @@ namespace Zenriren.FrData
 				if (Parameters==null || Parameters.Length!=1)
 					throw new Exception(Operator.ToString() + " needs 1 Parameter");
 				string name=Statement.AutoPara_GetNext();
-				// Wildcard only after the parameter, so the column must begin with the value.
-				Statement.Sqltext+=string.Format("{1} like {2} + N'{0}'", db.LikeWildCard, db.Esc(ColumnName), name);
-				Statement.Add_Para(name, Parameters[0]);
+				// Wildcard only after the value, so the column must begin with the value.
+				Statement.Sqltext+=string.Format("{0} like {1}", db.Esc(ColumnName), name);
+				Statement.Add_Para(name, string.Format("{1}{0}", db.LikeWildCard, Parameters[0].Get_Value()));
 			}
 			
 			

@@ -596,16 +596,13 @@ namespace Zenriren.FrData
                         if (IsNumericDecimal)
                         {
                             double intValue = Convert.ToDouble(Value);
-                            // A zero value maps to true and any other number keeps the default;
-                            // callers rely on this exact mapping.
-                            if (intValue == 0) result = true;
+                            // Zero is false, any other number true.
+                            result = intValue != 0;
                         }
                         else
                         {
                             Int64 intValue = Convert.ToInt64(Value);
-                            // An integer zero returns true at once, without recording the
-                            // conversion, so LastConversion still holds its earlier state.
-                            if (intValue == 0) return true;
+                            result = intValue != 0;
                         }
                         convSuccess = true;
                     }
@@ -909,7 +906,7 @@ namespace Zenriren.FrData
 
             int len = str.Length;
             int i = 0;
-            int ans = 0;
+            long ans = 0;
 
             // Skip leading spaces/non-digits
             while (i < len && (str[i] < '0' || str[i] > '9') && str[i] != '-') i++;
@@ -958,7 +955,7 @@ namespace Zenriren.FrData
 
                 int len = str.Length;
                 int sPos = 0;
-                int i1 = 0, i2, i3;
+                long i1 = 0; int i2, i3;
                 bool neg = false;
                 while (sPos < len && (str[sPos] < '0' || str[sPos] > '9') && str[sPos] != '-' && str[sPos] != dSep) sPos++;
                 if (str[sPos] == '-') { neg = true; sPos++; } // Negative?
@@ -1019,7 +1016,7 @@ namespace Zenriren.FrData
 
                 int len = str.Length;
                 int sPos = 0;
-                int i1 = 0, i2, i3;
+                long i1 = 0; int i2, i3;
                 bool neg = false;
                 while (sPos < len && (str[sPos] < '0' || str[sPos] > '9') && str[sPos] != '-' && str[sPos] != dSep) sPos++;
                 if (str[sPos] == '-') { neg = true; sPos++; } // Negative?

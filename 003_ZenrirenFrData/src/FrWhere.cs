@@ -48,24 +48,23 @@ namespace Zenriren.FrData {
     }
 
     /// <summary>
-    /// A leading or trailing '%' on the field name makes a LIKE with the wildcard added around the
-    /// parameter. Example: "%Name" gives Name like N'%' + the parameter. The N'' literal and +
-    /// joining follow SQL Server syntax. An empty name throws.
+    /// A leading or trailing '%' on the field name makes a LIKE with the wildcard added to the
+    /// bound value. Example: "%Name" gives Name like @p with the value '%' + value. An empty name
+    /// throws.
     /// </summary>
     public void Add(string FieldName, object paraValue) {
       string autoPara = Statement.AutoPara_GetNext();
       string onlyFieldName = FieldName;
       if (onlyFieldName[0] == '%' || onlyFieldName[onlyFieldName.Length - 1] == '%') {
-        string autoParaWild = autoPara;
         if (onlyFieldName[0] == '%') {
           onlyFieldName = onlyFieldName.Substring(1, onlyFieldName.Length - 1);
-          autoParaWild = "N'%' + " + autoParaWild;
+          paraValue = db.LikeWildCard + "" + paraValue;
         }
         if (onlyFieldName[onlyFieldName.Length - 1] == '%') {
           onlyFieldName = onlyFieldName.Substring(0, onlyFieldName.Length - 1);
-          autoParaWild += " + N'%' ";
+          paraValue = paraValue + "" + db.LikeWildCard;
         }
-        string wStr = String.Format("{0} like {1}", db.Esc(onlyFieldName), autoParaWild);
+        string wStr = String.Format("{0} like {1}", db.Esc(onlyFieldName), autoPara);
         Add(wStr, autoPara, paraValue);
       } else {
         string wStr = string.Format("{0}={1}", db.Esc(onlyFieldName), autoPara);

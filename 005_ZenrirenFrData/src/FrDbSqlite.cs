@@ -179,9 +179,9 @@ namespace Zenriren.FrData
 				return;
 			}
 		
-			// Appended after ORDER BY, e.g. TopCount 10 gives " LIMIT 10 "; zero means no limit
+			// Set after ORDER BY, e.g. TopCount 10 gives " LIMIT 10 "; zero means no limit
 			// and adds nothing.
-			SqlParts.Select_7_AfterOrder += " LIMIT " + TopCount + " ";
+			SqlParts.Select_7_AfterOrder = " LIMIT " + TopCount + " ";
 		}
 
 		public override int Exe_NonQuery(string ExecuteSQL, KeyValueList ParameterSql, int Timeout, CommandType cmdType)
