@@ -148,6 +148,7 @@ namespace DokMan.Tests
                     Assert.Equal(HttpStatusCode.Found, response.StatusCode);
                     Assert.Equal("/", response.Headers["Location"]);
                 }
+                Assert.Contains("Für diese Seite ist eine Anmeldung erforderlich.", host.Page("/Default.aspx"));
 
                 string page = host.Page("/Default.aspx", "CtlAction=Login&user=anna");
                 Assert.Contains("Anmeldung erfolgreich.", page);
@@ -158,7 +159,10 @@ namespace DokMan.Tests
                 string form = "CtlAction=Count&CtlProcessId=" + processId(page);
                 page = host.Page("/konto/Default.aspx", form);
                 Assert.Contains("<p id='count'>1</p>", page);
-                Assert.Contains("<p id='count'>1</p>", host.Page("/konto/Default.aspx", form));
+                page = host.Page("/konto/Default.aspx", form);   // sent twice: not counted again, its result resent
+                Assert.Contains("<p id='count'>1</p>", page);
+                Assert.Contains("<p id='result'>Gezählt: 1</p>", page);
+                Assert.Contains("<a id=\"id_htmlregister_menu_0\" href=", page);
                 Assert.Contains("<p id='count'>2</p>", host.Page("/konto/Default.aspx", "CtlAction=Count&CtlProcessId=" + processId(page)));
 
                 page = host.Page("/Default.aspx", "CtlAction=Logout");
@@ -189,12 +193,20 @@ namespace DokMan.Tests
                 Assert.True(navigating.Cancel);
 
                 const string emulationKey = "SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION";
-                Registry.LocalMachine.CreateSubKey(emulationKey).Dispose();  // made by IE's setup on Windows
                 var ie = new BrowseCheckIe("DokMan.Tests.exe");
+                Registry.LocalMachine.DeleteSubKeyTree(emulationKey, false);
+                using (var answers = new DialogAnswers())
+                {
+                    ie.CheckBrowserType();   // no key: the error message, with real line breaks
+                    Assert.DoesNotContain("\\r\\n", answers.Asked.Single());
+                }
+                Registry.LocalMachine.CreateSubKey(emulationKey).Dispose();  // made by IE's setup on Windows
                 try
                 {
                     using (var answers = new DialogAnswers())
                     {
+                        ie.CheckBrowserType();
+                        Assert.NotNull(Registry.LocalMachine.OpenSubKey(emulationKey).GetValue("DokMan.Tests.exe"));
                         ie.SetIeEmluation(11000);
                         Assert.Contains(": Die Internetbrowsereinstellungen wurden erfolgreich gesetzt.", answers.Asked);
                     }

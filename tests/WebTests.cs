@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Xunit;
 using Zenriren.Basic;
 using Zenriren.FrData;
@@ -22,6 +23,7 @@ namespace DokMan.Tests
 
         public override void Page_Load()
         {
+            master.MasterFileName = "/_styles/hallo.html";
             headline.Text += "Hallo " + PvQv<string>("name");
             if (RequestWrapper.Files != null)
             {
@@ -60,6 +62,8 @@ namespace DokMan.Tests
             string www = TestDir.Create();
             Directory.CreateDirectory(Path.Combine(www, "_styles"));
             File.WriteAllText(Path.Combine(www, "_styles", "a.css"), "body { color: red; }");
+            File.WriteAllText(Path.Combine(www, "_styles", "hallo.html"),
+                "<html><head><style>.leer{}</style></head><body><div id='headline'>{headline}</div>{content}</body></html>");
             var loader = new HttpContentLoader(www);
             var router = new HttpProcRouter(typeof(WebTests).Assembly, "aspx");
             loader.processRequestProc = router.Route;
@@ -69,7 +73,8 @@ namespace DokMan.Tests
             {
                 var http = new HttpClient() { BaseAddress = new Uri(srv.UrlLocalHost) };
                 string page = http.GetStringAsync("/hallo.aspx?name=Welt").Result;
-                Assert.Contains("<div id='headline'>Hallo Welt</div>", page);
+                Assert.Contains("<div id='headline'>Hallo Welt</div>", page);   // replaced past the empty {}
+                Assert.Matches("<hr size=1/>.*</body></html>$", page.Replace("\n", ""));   // debug footer inside the body
                 Assert.Equal("body { color: red; }", http.GetStringAsync("/_styles/a.css").Result);
                 Assert.Equal(HttpStatusCode.NotFound, http.GetAsync("/fehlt.css").Result.StatusCode);
                 Assert.Equal(HttpStatusCode.InternalServerError, http.GetAsync("/fehlt.aspx").Result.StatusCode);
@@ -113,6 +118,16 @@ namespace DokMan.Tests
             Assert.Contains("<label>Suche:</label>", html);
             Assert.Contains("id=\"wc_kunden\"", data.GetRowPrimaryKeyHidden().Get());
 
+            var form = new HtmlForm() { columns = 2 };
+            form.AddField(form.NewField("Name", "name", "Meier", HtmlForm.Field.Typ.text));
+            form.AddField(form.NewField("Ort", "ort", "Bonn", HtmlForm.Field.Typ.text));
+            form.AddField(form.NewField("Aktiv", "aktiv", "1", HtmlForm.Field.Typ.yesno));
+            form.AddField_FullRow(form.NewField("Notiz", "notiz", "", HtmlForm.Field.Typ.textarea));
+            string formHtml = form.Get();
+            // the half-filled row is padded and closed before the full row
+            Assert.Matches("&nbsp;</td></tr>\\s*<tr class=\"R0\" >\\s*<td class=\"WebForm\" colspan=\"4\" >Notiz:", formHtml);
+            Assert.Contains("Value=\"0\" name=\"aktiv\" class=\"WebForm inputc2\" id=\"aktiv_0\"", formHtml);
+
             var tab = new HtmlTable();
             var head = new HtmlTable.Row(HtmlTable.RowType.Headline);
             head.Add("Datum", "Benutzer");
@@ -138,6 +153,9 @@ namespace DokMan.Tests
         {
             StubPath.Use();
             var acl = new NethShHttp(FreePort());
+            var office = new NethShHttp(FreePort(), "buchhaltung");
+            Assert.True(office.PortAdd());
+            Assert.True(office.PortExists());
             Assert.True(acl.PortFree());
             Assert.True(acl.PortAdd());
             Assert.True(acl.PortExists());
@@ -165,6 +183,21 @@ namespace DokMan.Tests
                     stream.Write(ping, 0, ping.Length);
                     var reader = new StreamReader(stream);
                     Assert.Equal("Echo: ping", reader.ReadToEnd());
+                }
+                new TcpClient("127.0.0.1", port).Close();   // connects, sends nothing: dropped
+                Thread.Sleep(1000);
+            }
+            finally
+            {
+                srv.Stop();
+            }
+            srv.Start();   // listens again after Stop
+            try
+            {
+                using (var client = new TcpClient("127.0.0.1", port))
+                {
+                    client.GetStream().Write(Encoding.UTF8.GetBytes("pong"), 0, 4);
+                    Assert.Equal("Echo: pong", new StreamReader(client.GetStream()).ReadToEnd());
                 }
             }
             finally

@@ -46,7 +46,7 @@ namespace Zenriren.Basic
             {
                 return "[" + s.RemoteEndPoint + "]";
             }
-            catch (ObjectDisposedException)
+            catch (Exception)
             {
                 return "[closed]";
             }

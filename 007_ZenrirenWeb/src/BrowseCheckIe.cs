@@ -243,7 +243,7 @@ namespace Zenriren.Web
                 log.Debug(NetBaseObjects.PpString(ex));
                 MessageBox.Show("Das Programm konnte nicht die erforderlichen Einstellungen \r\n"
                     + "für den Internetbrowser vornehmen. \r\n"
-                    + "Bitte starten sie einmal mit Administratorrechten! (i=" + step +")\\r\\n\r\n\r\n"
+                    + "Bitte starten sie einmal mit Administratorrechten! (i=" + step +")\r\n\r\n\r\n"
                     + Func.GetExceptionText(ex, true));
             }
         }
@@ -260,8 +260,7 @@ namespace Zenriren.Web
             try
             {
                 string s1 = "SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION";
-                // Unlike the other methods this uses a fixed program name, not programName.
-                string s2 = "kpa.exe";
+                string s2 = programName;
                 step = 1;
                 OperatingSystem osInfo = System.Environment.OSVersion;
                 step = 2;
@@ -288,7 +287,7 @@ namespace Zenriren.Web
             {
                 MessageBox.Show("Das Programm konnte nicht die erforderlichen Einstellungen \r\n"
                     + "für den Internetbrowser vornehmen. \r\n"
-                    + "Bitte starten sie einmal mit Administratorrechten! (i=" + step + ")\\r\\n\r\n\r\n"
+                    + "Bitte starten sie einmal mit Administratorrechten! (i=" + step + ")\r\n\r\n\r\n"
                     + Func.GetExceptionText( ex, true));
             }
         }

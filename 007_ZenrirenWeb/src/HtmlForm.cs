@@ -88,7 +88,7 @@ namespace Zenriren.Web {
       var cell1 = FormTable.NewCell(field.Descr + ":");
       HtmlTag inputtag = field.InputTag;
       // Adds a width class per layout, for example "inputc2" when two fields share a row.
-      inputtag.Class = inputtag.Class + ", inputc" + columns;
+      inputtag.Class = inputtag.Class + " inputc" + columns;
       HtmlTable.Cell cell2 = FormTable.NewCell(field.Get());
       AddFieldCells(new HtmlTable.Cell[] { cell1, cell2 });
     }
@@ -114,7 +114,7 @@ namespace Zenriren.Web {
         ActualRow = FormTable.NewRow();
       }
 
-      field.InputTag.Class += ", inputc1";
+      field.InputTag.Class += " inputc1";
       HtmlTable.Cell cell2 = FormTable.NewCell(field.Get());
       cell2.colspan = Columns.ToString();
       ActualRow.Add(cell2);
@@ -174,7 +174,7 @@ namespace Zenriren.Web {
     /// </summary>
     public void CloseOpenRows() {
       if (ActualRow == null) { ActualRow = FormTable.NewRow(); }
-      if (ActualRow.Content.Length == 0) { return; }
+      if (ActualRow.Content.Length == 0 && (ActualRow.SubHtmlTags == null || ActualRow.SubHtmlTags.Count == 0)) { return; }
 
       var rest = colcounter % Columns;
 
@@ -461,16 +461,19 @@ namespace Zenriren.Web {
         // RADIO REALISIERUNG
         else if (FieldType == Typ.yesno) {
           log.Debug("RADIO Yes/No: Value=" + InputTag.Value);
-          // Renders the same input twice as a Ja/Nein radio pair; exactly one is checked. The
-          // shared name makes them one group.
+          // Renders the input twice as a Ja/Nein radio pair with the values 1 and 0; exactly one is
+          // checked. The shared name makes them one group.
           bool _bool = false;
           if (InputTag.Value == "1" || InputTag.Value == "True" || InputTag.Value == "true") { _bool = true; }
           HtmlTable htmlTable = new HtmlTable(HtmlTable.RowType.InvisibleTable) { Class = "inv" };
           HtmlTable.Row row = htmlTable.NewRow();
           InputTag.Checked = _bool;
+          InputTag.Value = "1";
           row.Add(InputTag.ToString());
           row.Add("Ja ");
           InputTag.Checked = !_bool;
+          InputTag.Value = "0";
+          InputTag.id = InputTag.name + "_0";
           row.Add(InputTag.ToString());
           row.Add("Nein ");
           htmlTable.AddRow(row);

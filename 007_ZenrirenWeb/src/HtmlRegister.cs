@@ -43,7 +43,7 @@ namespace Zenriren.Web {
         log.Debug("Adding Tab: " + TabCounter);
         string aClass = "htmlregister_menu";
 
-        TabMenu += "<a id=\"id_htmlregister_menu_" + TabCounter + "\"href=\"javascript:htmlregister_show('" + TabCounter + "');\" class=\"" + aClass + "\">" + ActTabMenu + "</a>";
+        TabMenu += "<a id=\"id_htmlregister_menu_" + TabCounter + "\" href=\"javascript:htmlregister_show('" + TabCounter + "');\" class=\"" + aClass + "\">" + ActTabMenu + "</a>";
 
         string str = "";
         str += "<div id=\"id_htmlregister_content_" + (TabCounter) + "\" class='htmlregister_content'>";

@@ -142,9 +142,8 @@ namespace Zenriren.Web
                 if (cellAlign == CellAlign.right)
                 {
                     // Each call to Get appends the class again, so rendering the same cell twice
-                    // repeats "textright". The class is joined with ", ", matching the other class
-                    // joins in this file.
-                    Class += (Class.Length > 0 ? ", " : "") + "textright";
+                    // repeats "textright". Class tokens are joined with a space.
+                    Class += (Class.Length > 0 ? " " : "") + "textright";
                 }
                 // Content and child tags move into a div carrying the size, since a div can hold a
                 // fixed height or width with the "fixy"/"fixx" classes.
@@ -166,12 +165,12 @@ namespace Zenriren.Web
 
                     if (FixedHeigth > 0)
                     {
-                        div.Class += (div.Class.Length > 0 ? ", " : "") + "fixy";
+                        div.Class += (div.Class.Length > 0 ? " " : "") + "fixy";
                         div.style += "height:" + FixedHeigth + "px;";
                     }
                     if (FixedWidth > 0)
                     {
-                        div.Class += (div.Class.Length > 0 ? ", " : "") + "fixx";
+                        div.Class += (div.Class.Length > 0 ? " " : "") + "fixx";
                         div.style += "width:" + FixedWidth + "px;";
                     }
                     AddSubHtmlTag(div);

@@ -122,9 +122,9 @@ namespace Zenriren.Web
             while (IsNext)
             {
                 StringMakroReplacer.Match m = smr.Get_Next();
-                // The loop ends at the first match with empty content, and a placeholder with no
-                // key in the dictionary is left as it is.
-                if (String.IsNullOrEmpty(m.Content)) IsNext = false;
+                // The loop ends when no further match is found; an empty "{}" and a placeholder
+                // with no key in the dictionary are left as they are.
+                if (!m.Found) IsNext = false;
                 else
                 {
                     if (dct.ContainsKey(m.Content))

@@ -381,9 +381,8 @@ namespace Zenriren.Web
                     if (f > 0)
                     {
                         bodyStart = html.Substring(0, f);
-                        // The closing "</body>" itself is dropped, so the result keeps whatever
-                        // followed it but no longer has a body end tag.
-                        bodyEnd = html.Substring(f + "</body>".Length);
+                        // The footer goes before the closing "</body>", which stays.
+                        bodyEnd = html.Substring(f);
                     }
 
                     html = bodyStart + footer + bodyEnd;

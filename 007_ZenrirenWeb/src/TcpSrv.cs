@@ -55,8 +55,7 @@ namespace Zenriren.Web {
 		/// </summary>
 		public void Start() {
 			log4net.ILog logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
-			// Calling Start a second time only logs a warning. Stop never resets this flag, so the
-			// server cannot be restarted.
+			// Calling Start a second time only logs a warning; Stop resets the flag.
 			if(started) { logger.Warn("TCPSRV Server allready running !"); return; }
 			logger.Debug("TCPSRV Webserver starting ....");
 			// At most maxThreads sockets are handled at the same time by StartRequest.
@@ -86,6 +85,7 @@ namespace Zenriren.Web {
 			logger.Debug("TCPSRV Wait for Threads");
 			threadedProcessor.WaitUntilDone();
 			threadedProcessor = null;
+			started = false;
 			logger.Debug("TCPSRV Stopped!");
 		}
 		/// <summary>
@@ -95,7 +95,15 @@ namespace Zenriren.Web {
 		public virtual void StartRequest(Object reqSocket) {
 			log4net.ILog logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 			Socket sock = (Socket)reqSocket;
-			TcpReq req = new TcpReq(sock);
+			TcpReq req;
+			try {
+				req = new TcpReq(sock);
+			} catch(Exception ex) {
+				// Nothing received in time, or the client is gone: the request is logged and dropped.
+				logger.Error(sock.PpToShort() + " " + ex.PpString());
+				sock.Close();
+				return;
+			}
 			logger.Debug(sock.PpToShort() + " Got Request from: " + req.Request_RemoteEndpoint);
 			if(ProcessRequest != null) {
 				ProcessRequest(req);

@@ -147,7 +147,6 @@ namespace Zenriren.Web
             log.Debug("Actual RequestedProcessId: " + actualReqProcessId.ToString());
 
             this.controllerProcessedTwice = false;
-            isessionServer.LastProcessResult = new MethodResult(false, "");
             if (actualReqProcessId == isessionServer.LastProcessId)
             {
                 controllerProcessedTwice = true;
@@ -155,6 +154,7 @@ namespace Zenriren.Web
             }
             else
             {
+                isessionServer.LastProcessResult = new MethodResult(false, "");
                 isessionServer.LastProcessId = actualReqProcessId;
                 log.Debug("Controller first run ... LastProcessID is set to Requested - OK.");
             }
@@ -206,8 +206,9 @@ namespace Zenriren.Web
 
                     isessionRequest.Flashinfo("Für diese Seite ist eine Anmeldung erforderlich.", FlashinfoTyp.Info);
 
-                    // RedirectActive makes PageBase_MyPreRender return early, so the session is
-                    // not saved for a redirected request.
+                    // RedirectActive makes PageBase_MyPreRender return early, so the session, with
+                    // the queued flash, is saved here before the redirect.
+                    isessionServer.Save();
                     RedirectActive = true;
                     Response.Redirect("../");
                 }

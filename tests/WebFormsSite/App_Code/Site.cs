@@ -64,6 +64,7 @@ public class CountController : ControllerBase
     {
         int count = ISSa.KeyValueStore.ContainsKey("count") ? int.Parse(ISSa.KeyValueStore["count"]) : 0;
         ISSa.KeyValueStore["count"] = (count + 1).ToString();
+        LastResult = new MethodResult(false, "Gezählt: " + (count + 1));
     }
 }
 
@@ -79,7 +80,11 @@ public class DefaultPage : HtmlpageBase
         if (!PageBase_MyInit()) return;
         contentplaces.Headline.Append(AuthOk ? "Angemeldet: " + isessionServer.userid : "Nicht angemeldet");
         string count = isessionServer.KeyValueStore.ContainsKey("count") ? isessionServer.KeyValueStore["count"] : "0";
-        contentplaces.Content.Append("<p id='count'>" + count + "</p>");
+        var register = new HtmlRegister(contentplaces);
+        register.NewTab("Konto");
+        register.Add("<p id='count'>" + count + "</p>");
+        if (controller != null) register.Add("<p id='result'>" + controller.LastResult.Message + "</p>");
+        contentplaces.Content.Append(register.Get());
     }
 
     protected override void OnPreRender(EventArgs e)
