@@ -50,6 +50,7 @@ namespace DokMan.Tests
 
                 Assert.Equal("OK", (string)Save(cfg, "cat", catid, new { name = "Steuern" })["rescode"]);
                 Assert.Equal("Steuern", DB.Rn.cat.CacheGet(new Guid(catid)).Get<string>("name"));
+                Assert.Contains("id=\"wc_cat_userights_radio1\"", Get(cfg.WebServerPort, "/kategorien_edit.aspx?id=" + catid));   // "Zugriff einschränken": Ja/Nein
                 Assert.Equal("Steuer/" + DateTime.Now.Year + "/MusterfirmaGmbH-4711.pdf",
                     (string)Service(cfg, "cmd", "get_fnpreview", "path", "Steuer/{jahr}/{partner}-{belegnr}")["data"]);
 
@@ -78,7 +79,7 @@ namespace DokMan.Tests
 
                 var answers = (JObject)Service(cfg, "cmd", "get_combo_stepanswer", "stepid", stepid)["data"];
                 Assert.Equal(new[] { "Rot", "Gelb", "Grün" }, answers.Properties().Select(p => (string)p.Value).Where(v => v != "-"));
-                Assert.Contains("Ampel", (string)Service(cfg, "cmd", "get_steppreview", "catid", catid)["data"]);
+                Assert.Matches("<br/>(&nbsp; ){4,}Ampel", (string)Service(cfg, "cmd", "get_steppreview", "catid", catid)["data"]);   // indented under its answer
                 Assert.Contains("Ampel", Service(cfg, "cmd", "get_grid_step", "catid", catid)["griddata"].Select(r => (string)r["name"]));
 
                 Assert.Equal("OK", (string)Service(cfg, "cmd", "setstate", "table", "step", "rcid", stepid, "state", "1")["rescode"]);
@@ -151,6 +152,13 @@ namespace DokMan.Tests
                 NnUpdate(cfg, "groupright", "groupid", group, "rightkey", "partner");
                 Assert.False(seesFolders());
                 Assert.False(seesDocument());
+
+                // a deleted group's grants give its members no rights
+                NnUpdate(cfg, "groupright", "groupid", group, "rightkey", "cat");
+                Save(cfg, "group", "", new { name = "Empfang" });
+                Assert.True(seesFolders());
+                Assert.Equal("OK", (string)Service(cfg, "cmd", "delete", "table", "group", "rcid", group.ToString())["rescode"]);
+                Assert.False(seesFolders());
             });
         }
 
@@ -183,7 +191,7 @@ namespace DokMan.Tests
             UiThread.Run(() =>
             {
                 ConfigProject cfg = Start();
-                string[] testDbs = { "C:\\UserSharedProjects\\SampleClient\\1611-MocTest\\_Db-MocTest.db", "C:\\UserSharedProjects\\Customer\\1611-MocTest\\_Db-MocTest.db" };
+                string[] testDbs = { "C:\\UserSharedProjects\\SampleClient\\1611-MocTest\\_Db-MocTest.db" };   // the pages' and the grid service's file
                 try
                 {
                     foreach (string file in testDbs)

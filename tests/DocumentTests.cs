@@ -110,6 +110,7 @@ namespace DokMan.Tests
 
                 Assert.Equal("OK", (string)Service(cfg, "cmd", "get_inboxdelete", "hash", hash)["rescode"]);
                 Assert.False(File.Exists(Path.Combine(cfg.InboxDir, "brief.pdf")));
+                Assert.Contains("acceptedFiles = 'application/pdf,.pdf'", Get(cfg.WebServerPort, "/_scripts/docdetails.js"));   // the drop zone takes PDFs only
             });
         }
 
@@ -143,6 +144,7 @@ namespace DokMan.Tests
                 string page = Get(cfg.WebServerPort, "/index.aspx");
                 Assert.Contains("/_scripts/index.js", page);
                 Assert.Contains("id='jqxgrid1'", page);
+                Assert.Contains("$('#id').val(), hash = $('#hash').val()", Get(cfg.WebServerPort, "/_scripts/index.js"));   // Historie/Dokument without a selected row
 
                 Func<string, string, string, int> count = (catid, openstep, suche) => Service(cfg, "cmd", "get_grid_docs",
                     "catid", catid, "openstep", openstep, "suche", suche)["griddata"].Count(r => (Guid)r["docid"] == docid);
@@ -170,6 +172,10 @@ namespace DokMan.Tests
 
                 Assert.Equal(docid, (Guid)Service(cfg, "cmd", "get_grid_docs", "partnerid", finanzamt.ToString())["griddata"].Single()["docid"]);
                 Assert.Empty(Service(cfg, "cmd", "get_grid_docs", "partnerid", DB.Rn.partner.CacheGet("Stadtwerke").Get<Guid>("partnerid").ToString())["griddata"]);
+
+                Assert.Single(Service(cfg, "cmd", "get_grid_docs", "datevon", "01.03.2026", "datebis", "05.03.2026")["griddata"]);
+                Assert.Empty(Service(cfg, "cmd", "get_grid_docs", "datevon", "01.11.2026", "datebis", "30.11.2026")["griddata"]);
+                Assert.Contains("id=\"actFilter_suche\" name=\"actFilter_suche\" onchange=\"docfilter_FilterSet(this)\" Value=\"\"", Get(cfg.WebServerPort, "/docfilter.aspx"));   // "Filter löschen"
             });
         }
 
@@ -214,24 +220,27 @@ namespace DokMan.Tests
             {
                 ConfigProject cfg = Start();
                 Guid docid = FileDocument(cfg, "Eingangsrechnungen", "Stadtwerke");
-                var created = Service(cfg, "cmd", "createupdate", "table", "step", "rcid", "", "rc", Rc(new
-                {
-                    catid = Folder("Eingangsrechnungen"), name = "Kopie Buchhaltung", steptyp = 5, stepoptions = "Buchhaltung/{jahr}/{partner}-{belegnr}",
-                    prestepid = Step("Rechnung bezahlt"), prestepanswer = "1", state = 0, userights = 0
-                }));
-                Assert.True("OK" == (string)created["rescode"], (string)created["message"]);
 
                 DB.Rn.Db.Exe_NonQuery(new FrParaStatement("delete from openstep"));
-                Post(cfg, "/docdetails.aspx", "id", docid.ToString(), "PageAction", "Action_RecalcSteps");
+                string recalculated = Post(cfg, "/docdetails.aspx", "id", docid.ToString(), "PageAction", "Action_RecalcSteps");
                 Assert.Equal(new[] { "Rechnung sachlich geprüft" }, OpenSteps(docid));
+                Assert.Contains("<div id='steps' class='col s12 tab-content'><label>Rechnung sachlich geprüft</label>", recalculated);
 
                 Post(cfg, "/docdetails.aspx", "id", docid.ToString(), "PageAction", "Action_SaveSteps", "step" + Step("Rechnung sachlich geprüft"), "1");
                 Assert.Equal(new[] { "Rechnung bezahlt" }, OpenSteps(docid));
 
+                // a copy step after the answer already given: saving it copies the open document
+                var created = Service(cfg, "cmd", "createupdate", "table", "step", "rcid", "", "rc", Rc(new
+                {
+                    catid = Folder("Eingangsrechnungen"), name = "Kopie Buchhaltung", steptyp = 5, stepoptions = "Buchhaltung/{jahr}/{partner}-{belegnr}",
+                    prestepid = Step("Rechnung sachlich geprüft"), prestepanswer = "1", state = 0, userights = 0
+                }));
+                Assert.True("OK" == (string)created["rescode"], (string)created["message"]);
+                Assert.Equal(PdfBytes, File.ReadAllBytes(Path.Combine(cfg.DoksDir, "Buchhaltung", "2026", "Stadtwerke-RE-1.pdf")));
+
                 string page = Post(cfg, "/docdetails.aspx", "id", docid.ToString(), "PageAction", "Action_SaveSteps", "step" + Step("Rechnung bezahlt"), "1");
                 Assert.Empty(OpenSteps(docid));
                 Assert.Contains("Dokument ist als Erledigt markiert.", page);
-                Assert.Equal(PdfBytes, File.ReadAllBytes(Path.Combine(cfg.DoksDir, "Buchhaltung", "2026", "Stadtwerke-RE-1.pdf")));
                 Assert.Equal("Arbeitsschritte in Kategorie 'Eingangsrechnungen' beendet.", DB.Rn.doclog.Get_History(docid).Last().Get<string>("stepanswer"));
             });
         }
@@ -257,6 +266,9 @@ namespace DokMan.Tests
                 Assert.Contains("Storniert", page);
                 Assert.Contains("wurde storniert", page);
                 WaitForFile(history);
+                using (var client = new WebClient())
+                using (var button = new System.Drawing.Bitmap(new MemoryStream(client.DownloadData("http://127.0.0.1:" + cfg.WebServerPort + "/_images/btn_ok_24.png"))))
+                    Assert.Equal(255, button.GetPixel(12, 12).A);   // the note's save button can be seen
             });
         }
     }

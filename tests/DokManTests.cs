@@ -252,6 +252,13 @@ namespace DokMan.Tests
                 MyWeb.loaderFile = null;
                 Assert.False(Rn.PublishConfigAndStartWebsrv(cfg).Errors);
                 Assert.Equal("body { color: green; }", Get(cfg.WebServerPort, "/_styles/styles.css"));
+                using (var client = new System.Net.Sockets.TcpClient("127.0.0.1", cfg.WebServerPort))
+                {
+                    byte[] request = Encoding.ASCII.GetBytes("GET /../geheim.txt HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n");
+                    client.GetStream().Write(request, 0, request.Length);
+                    client.ReceiveTimeout = 5000;
+                    Assert.StartsWith("HTTP/1.1 500", new StreamReader(client.GetStream()).ReadLine());   // answered, not left waiting
+                }
 
                 ConfigFrDb contentDb = DbWeb.Rn.DbCfg;
                 try

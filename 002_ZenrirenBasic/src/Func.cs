@@ -174,12 +174,13 @@ namespace Zenriren.Basic
         }
 
         /// <summary>
-        /// HTML-encodes the text and turns its line breaks into &lt;br/&gt;.
+        /// HTML-encodes the text and turns its line breaks into &lt;br/&gt;; runs of spaces, such as an
+        /// indentation, stay visible.
         /// </summary>
         public static string Text2Html(this string text)
         {
             if (string.IsNullOrEmpty(text)) return "";
-            return WebUtility.HtmlEncode(text).Replace("\r\n", "<br/>").Replace("\n", "<br/>");
+            return WebUtility.HtmlEncode(text).Replace("\r\n", "<br/>").Replace("\n", "<br/>").Replace("  ", "&nbsp; ");
         }
     }
 }

@@ -817,7 +817,7 @@ namespace Zenriren.Project
 				FrQuery q = db.New_Query(
 					@"select 
                         d.docid, d.name, d.filename, d.ext,
-                        d.created, d.catid, d.partnerid, d.docnr, o.doclogid
+                        d.created, d.catid, d.partnerid, d.docnr, d.docdate, o.doclogid
 
                     from doc d
                     left join doclog o on o.docid = d.docid and o.stepid=@catid

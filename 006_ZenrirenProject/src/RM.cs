@@ -61,14 +61,10 @@ namespace Zenriren.Project
             foreach (var r in grouprightrows)
             {
                 // Grants whose key is not in the catalogue are ignored, for example a grant for a
-                // deleted folder.
+                // deleted folder, and so are grants of a group that no longer exists.
                 if(RightKeyName.ContainsKey(r.Get<string>("rightkey")))
                 {
-                    // A grant can name a group that is not in the group cache; it gets its own set
-                    // here.
-                    if(!GroupRights.ContainsKey(r.Get<Guid>("groupid")))
-                        GroupRights.Add(r.Get<Guid>("groupid"), new HashSet<string>() { r.Get<string>("rightkey") });
-                    else
+                    if(GroupRights.ContainsKey(r.Get<Guid>("groupid")))
                         GroupRights[r.Get<Guid>("groupid")].Add(r.Get<string>("rightkey"));
 
                 }

@@ -233,6 +233,12 @@ namespace Zenriren.Web
             catch (Exception ex)
             {
                 lg.Error("TCPSRV ERROR before initalizing Request:\r\n" + ex.PpString());
+                // The request still gets the error page, which also closes it.
+                try
+                {
+                    this.RespondError(new HttpRequestWrapper() { Context = reqcontext, httpSrv = this }, ex);
+                }
+                catch {}
             }
 
 
@@ -499,8 +505,8 @@ namespace Zenriren.Web
         {
             ILog lg = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
-            // An empty URL fails here, which StartRequest logs as an error before initializing the
-            // request.
+            // An empty URL fails here, which StartRequest logs and answers as an error before
+            // initializing the request.
             if (string.IsNullOrEmpty(RawUrl)) throw new Exception("Empty Request");
 
             Request_ScriptWithPara = RawUrl;

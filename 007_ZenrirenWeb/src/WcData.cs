@@ -117,6 +117,7 @@ namespace Zenriren.Web
                     break;
 
                 case WcControlTyp.YesNo:
+                case WcControlTyp.CheckBox:
                     _wcControl = new WcControlYesNo(Get_Id(fldName), row.Get<String>(fldName));
                     break;
                 

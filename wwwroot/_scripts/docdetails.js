@@ -21,7 +21,9 @@ $(document).ready(function () {
     var form = $('form.dropzone')[0];
     if (form) {
         Dropzone.autoDiscover = false;
-        (form.dropzone || new Dropzone(form)).on('success', function (file, r) {
+        var dropzone = form.dropzone || new Dropzone(form);
+        dropzone.options.acceptedFiles = 'application/pdf,.pdf';
+        dropzone.on('success', function (file, r) {
             if (typeof r == 'string') r = JSON.parse(r);
             docdetails_Show('hash=' + r.data);
         });

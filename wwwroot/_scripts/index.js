@@ -33,10 +33,19 @@ function Preview_Suche() {
     $('#imid').attr('src', 'docfilter.aspx?filter=' + encodeURIComponent(JSON.stringify(actFilter)));
 }
 
+// The row selected in the grid, else the document the page was opened for (its reposted id/hash).
+function docs_Current() {
+    if (docs_selected) return docs_selected;
+    var id = $('#id').val(), hash = $('#hash').val();
+    return hash != 0 || /[1-9a-f]/.test(id) ? { docid: id, inboxhash: hash || 0 } : null;
+}
+
 function Preview_Hist() {
-    if (docs_selected && docs_selected.inboxhash == 0) $('#imid').attr('src', 'dochistory.aspx?id=' + docs_selected.docid);
+    var row = docs_Current();
+    if (row && row.inboxhash == 0) $('#imid').attr('src', 'dochistory.aspx?id=' + row.docid);
 }
 
 function Preview_Doc() {
-    if (docs_selected) $('#imid').attr('src', 'docpreview.aspx?' + docs_Key(docs_selected));
+    var row = docs_Current();
+    if (row) $('#imid').attr('src', 'docpreview.aspx?' + docs_Key(row));
 }

@@ -34,7 +34,8 @@ namespace Zenriren.Project.DokWeb
             log.Debug("FILTER: " + filterjson);
             try
             {
-                actFilter = Func.FromJson<DokFilterClass>(filterjson);
+                // Without ?filter ("Filter löschen") there is nothing to read: an empty filter.
+                actFilter = Func.FromJson<DokFilterClass>(filterjson) ?? new DokFilterClass();
             }
             catch (Exception err)
             {

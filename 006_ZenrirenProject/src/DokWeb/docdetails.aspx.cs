@@ -521,6 +521,7 @@ namespace Zenriren.Project.DokWeb
         {
             DocWorker dw = new DocWorker(row);
             dw.RecalcOpenSteps(AuthUserId,true);
+            openSteps = null;
 
             showPage = 0;
         }

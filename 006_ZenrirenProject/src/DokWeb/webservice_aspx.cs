@@ -130,7 +130,7 @@ namespace Zenriren.Project.DokWeb {
         public void get_prot_grid() {
             var log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
             try {
-                string settingsDb = @"C:\UserSharedProjects\Customer\1611-MocTest\_Db-MocTest.db";
+                string settingsDb = @"C:\UserSharedProjects\SampleClient\1611-MocTest\_Db-MocTest.db";
                 var cfg = FrDbmsManager.Rn.Get_ConfigNew(FrDbTypeEnum.Sqlite);
                 cfg.Database = settingsDb;
                 var db = cfg.Create_FrDb();
@@ -432,6 +432,14 @@ namespace Zenriren.Project.DokWeb {
                     if(partnerId != System.Guid.Empty) {
                         selectPart3 += " and partnerid=@pid";
                         para.Add_Para("@pid", DB.Rn.doc.Tabstruc.ConvertValueFor("partnerid", partnerId));
+                    }
+                    if(dateVon != DateTime.MinValue) {
+                        selectPart3 += " and d.docdate >= @datevon";
+                        para.Add_Para("@datevon", DB.Rn.doc.Tabstruc.ConvertValueFor("docdate", dateVon.Date));
+                    }
+                    if(dateBis != DateTime.MinValue) {
+                        selectPart3 += " and d.docdate < @datebis";
+                        para.Add_Para("@datebis", DB.Rn.doc.Tabstruc.ConvertValueFor("docdate", dateBis.Date.AddDays(1)));
                     }
                     para.Sqltext = selectPart1 + " " + selectPart2 + " " + selectPart3 + " " + selectPart5;
                     log.Debug("----------- SQL Doc Select");
