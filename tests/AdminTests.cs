@@ -25,23 +25,12 @@ namespace DokMan.Tests
             return (string)Service(cfg, "cmd", "nnupdate", "nnupdate", Rc(new { table, pkfield, pkvalue, fkfield, fkvalues }))["rescode"];
         }
 
-        /// <summary>
-        /// The logon of every request here (no Windows login under Mono), registered by its first
-        /// visit of an edit page.
-        /// </summary>
-        static Guid Visitor(ConfigProject cfg)
-        {
-            Get(cfg.WebServerPort, "/kategorien_edit.aspx?id=");
-            return DB.Rn.user.cache.Get_ByFldValFirst("domainlogon", "Unknown").Get<Guid>("userid");
-        }
-
         [Fact]
         public void D16_Folders_Created_Changed_Previewed_And_Deleted()
         {
             UiThread.Run(() =>
             {
                 ConfigProject cfg = Start();
-                Visitor(cfg);
                 Assert.Contains("/_scripts/kategorien.js", Get(cfg.WebServerPort, "/kategorien.aspx"));
                 var created = Save(cfg, "cat", "", new { name = "Steuer", path = "Steuer/{jahr}/{partner}-{belegnr}", userights = 0 });
                 Assert.Equal("OK", (string)created["rescode"]);
@@ -84,6 +73,17 @@ namespace DokMan.Tests
 
                 Assert.Equal("OK", (string)Service(cfg, "cmd", "setstate", "table", "step", "rcid", stepid, "state", "1")["rescode"]);
                 Assert.DoesNotContain("Ampel", Service(cfg, "cmd", "get_grid_step", "catid", catid)["griddata"].Select(r => (string)r["name"]));
+
+                // deleting a step recalculates the open steps of its folder's documents
+                Guid docid = FileDocument(cfg, "Eingangsrechnungen", "Stadtwerke");
+                Assert.Equal("OK", (string)Service(cfg, "cmd", "delete", "table", "step", "rcid", Step("Rechnung sachlich geprüft").ToString())["rescode"]);
+                Assert.Empty(OpenSteps(docid));
+
+                // a tree deeper than seven steps
+                string prestep = Step("Antwort").ToString();
+                for (int i = 0; i < 8; i++)
+                    prestep = (string)Save(cfg, "step", "", new { catid, name = "Stufe" + i, steptyp = 1, prestepid = prestep, prestepanswer = "", state = 0 })["data2"]["stepid"];
+                Assert.Contains("Stufe7", (string)Service(cfg, "cmd", "get_steppreview", "catid", catid)["data"]);
             });
         }
 
@@ -110,9 +110,13 @@ namespace DokMan.Tests
         {
             UiThread.Run(() =>
             {
-                ConfigProject cfg = Start();
-                Guid me = Visitor(cfg);
+                ConfigProject cfg = Start(null, false);
+                // the licence allows no new users (AU), so visits of edit pages and the service
+                // register nobody; the test registers the visitor behind that gate
                 Get(cfg.WebServerPort, "/partner_edit.aspx?id=");
+                Service(cfg, "cmd", "get_grid_user");
+                Assert.Equal(0, DB.Rn.user.Get_Count());
+                Guid me = Visitor();
                 Assert.Equal(1, DB.Rn.user.Get_Count());
                 Assert.Equal(0, DB.Rn.user.CacheGet(me).Get<int>("isadmin"));
 
@@ -137,7 +141,7 @@ namespace DokMan.Tests
             {
                 ConfigProject cfg = Start();
                 Guid docid = FileDocument(cfg, "Eingangsrechnungen", "Stadtwerke");
-                Guid me = Visitor(cfg);
+                Guid me = Visitor();
                 Guid folder = Folder("Eingangsrechnungen");
                 Save(cfg, "cat", folder.ToString(), new { userights = 1 });
                 Guid group = new Guid((string)Save(cfg, "group", "", new { name = "Buchhaltung" })["data2"]["groupid"]);
@@ -182,6 +186,11 @@ namespace DokMan.Tests
 
                 Assert.Contains("Resolved", Post(cfg, "/info.aspx", "PageAction", "Action_Integ_CreateHistory", "PageActionParameter", id));
                 WaitForFile(history);
+
+                // a run that fails (the documents folder is gone) does not block the next one
+                Rn.cfgProj.DoksDir = Path.Combine(cfg.DoksDir, "fehlt");
+                Assert.ThrowsAny<Exception>(() => new Zenriren.Project.DokWeb.CheckInteg().Start());
+                Assert.False(Zenriren.Project.DokWeb.CheckInteg.Running);
             });
         }
 
@@ -208,6 +217,10 @@ namespace DokMan.Tests
                     Assert.Contains("&#39;anna&#39;", Get(cfg.WebServerPort, "/seite_prot.aspx"));
                     Assert.Contains("/_scripts/seite_prot2.js", Get(cfg.WebServerPort, "/seite_prot2.aspx"));
                     Assert.Equal("10.0.0.5", (string)Service(cfg, "cmd", "get_prot_grid")["griddata"].Single()["lastip"]);
+                    // without the right "user" (a group exists, so nobody is admin by default)
+                    Save(cfg, "group", "", new { name = "Empfang" });
+                    Assert.DoesNotContain("anna", Get(cfg.WebServerPort, "/seite_prot.aspx"));
+                    Assert.Equal("AUTH", (string)Service(cfg, "cmd", "get_prot_grid")["rescode"]);
                     Assert.Contains("test/index.aspx", Get(cfg.WebServerPort, "/test.aspx"));
                     Assert.Contains("test__index_aspx", Get(cfg.WebServerPort, "/test/index.aspx"));
                 }

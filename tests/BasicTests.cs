@@ -19,6 +19,11 @@ namespace DokMan.Tests
             dict.Add("Name", 1);
             Assert.Equal(1, dict[" NAME "]);
             Assert.True(dict.ContainsKey("name"));
+            foreach (string key in dict.Keys) dict.Remove(key);   // the keys are a copy
+            Assert.False(dict.ContainsKey("name"));
+            var safe = new SafeDictionary<string, int>();
+            safe["a"] = 1;
+            foreach (string key in safe.Keys) safe.Remove(key);
 
             var list = new SafeStringList(new[] { "a", "A", "b" });
             Assert.Equal(2, list.Count);
@@ -62,6 +67,11 @@ namespace DokMan.Tests
         [Fact]
         public void L3_DelayedCall_Runs_When_Its_Time_Has_Come()
         {
+            // the timer runs on the thread pool, where the servers of earlier tests may still have
+            // blocking work queued (Mono adds a pool thread about every half second)
+            var poolFree = new ManualResetEventSlim();
+            ThreadPool.QueueUserWorkItem(o => poolFree.Set());
+            Assert.True(poolFree.Wait(60000));
             var ran = new ManualResetEventSlim();
             DateTime at = DateTime.Now.AddMilliseconds(400);
             DateTime ranAt = DateTime.MinValue;
@@ -70,6 +80,14 @@ namespace DokMan.Tests
             Assert.False(ran.Wait(200));
             Assert.True(ran.Wait(5000));
             Assert.True(ranAt >= at.AddMilliseconds(-20));
+
+            // a call further off than a timer can wait (about 24.8 days), the only one pending
+            DelayedCallMan.Rn.Remove("L3Test");
+            DelayedCallMan.Rn.Remove("DbBackup");
+            DelayedCallMan.Rn.Add(TimeSpan.FromDays(30), () => { }, "L3Later", "");
+            DelayedCallMan.Rn.SetNextTimer();
+            Assert.True(DelayedCallMan.Rn.Contains("L3Later"));
+            DelayedCallMan.Rn.Remove("L3Later");
         }
 
         [Fact]
@@ -104,9 +122,9 @@ namespace DokMan.Tests
         public void L5_ThreadedObjectProcessor_Processes_Queue()
         {
             var seen = new SafeList<int>();
-            var proc = new ThreadedObjectProcessor(o => { Thread.Sleep(150); seen.Add((int)o); }, 3);
-            for (int i = 0; i < 6; i++) proc.AddObject(i);
-            proc.WaitUntilDone();   // also waits for the items still in Process
+            var proc = new ThreadedObjectProcessor(o => { Thread.Sleep(150); if ((int)o == 6) throw new InvalidOperationException("L5"); seen.Add((int)o); }, 3);
+            for (int i = 0; i <= 6; i++) proc.AddObject(i);
+            proc.WaitUntilDone();   // also waits for the items still in Process; one that throws is logged
             Assert.Equal(6, seen.Count);
         }
 
@@ -179,6 +197,7 @@ namespace DokMan.Tests
             Assert.Equal(new[] { "Kunde", "Auftrag" }, tables.ToArray());
             Assert.Equal("k", alias["Kunde"]);
             Assert.Equal("kunde", new StringManager("kunde").GetLastSqlWord(5).Text);
+            Assert.False(new StringManager("kunde ").GetLastSqlWord(6).IsZahl());   // the empty word after the blank
         }
 
         [Fact]

@@ -106,6 +106,9 @@ namespace DokMan.Tests
                     var answer = JObject.Parse(Encoding.UTF8.GetString(client.UploadFile("http://127.0.0.1:" + cfg.WebServerPort + "/webservice_upload.aspx", upload)));
                     Assert.Equal(PdfBytes, File.ReadAllBytes(Path.Combine(cfg.InboxDir, "neu.pdf")));
                     Assert.Equal((string)answer["data"], (string)InboxRow(cfg, "neu.pdf")["inboxhash"]);
+                    // without the right "inbox" (a group exists, so nobody is admin by default)
+                    Save(cfg, "group", "", new { name = "Empfang" });
+                    Assert.NotEqual(PdfBytes, client.DownloadData("http://127.0.0.1:" + cfg.WebServerPort + "/docpreview.aspx?hash=" + (string)answer["data"]));
                 }
 
                 Assert.Equal("OK", (string)Service(cfg, "cmd", "get_inboxdelete", "hash", hash)["rescode"]);
@@ -155,6 +158,7 @@ namespace DokMan.Tests
                 Assert.Equal(1, count(Guid.Empty.ToString(), "0", "Stadtwerke"));
                 Assert.Equal(0, count(Guid.Empty.ToString(), "0", "Gaswerk"));
                 Assert.Equal("Keine gültige Lizenz vorhanden.", (string)Service(cfg, "cmd", "get_sysinfo", "userid", Guid.NewGuid().ToString())["message"]);
+                Assert.Equal("WRONGPARA", (string)Service(cfg, "cmd", "get_AuthUserId")["rescode"]);   // a property, no command
             });
         }
 
@@ -190,6 +194,10 @@ namespace DokMan.Tests
                 {
                     Assert.Equal(PdfBytes, client.DownloadData("http://127.0.0.1:" + cfg.WebServerPort + "/docpreview.aspx?id=" + docid));
                     Assert.StartsWith("application/pdf", client.ResponseHeaders["Content-Type"]);
+                    // a restricted folder, without its view right
+                    Save(cfg, "cat", Folder("Verträge").ToString(), new { userights = 1 });
+                    Save(cfg, "group", "", new { name = "Empfang" });
+                    Assert.NotEqual(PdfBytes, client.DownloadData("http://127.0.0.1:" + cfg.WebServerPort + "/docpreview.aspx?id=" + docid));
                 }
             });
         }
@@ -226,6 +234,13 @@ namespace DokMan.Tests
                 Assert.Equal(new[] { "Rechnung sachlich geprüft" }, OpenSteps(docid));
                 Assert.Contains("<div id='steps' class='col s12 tab-content'><label>Rechnung sachlich geprüft</label>", recalculated);
 
+                // a restricted step, without its right, is not answered
+                Save(cfg, "step", Step("Rechnung sachlich geprüft").ToString(), new { userights = 1 });
+                string group = (string)Save(cfg, "group", "", new { name = "Empfang" })["data2"]["groupid"];
+                Post(cfg, "/docdetails.aspx", "id", docid.ToString(), "PageAction", "Action_SaveSteps", "step" + Step("Rechnung sachlich geprüft"), "1");
+                Assert.Equal(new[] { "Rechnung sachlich geprüft" }, OpenSteps(docid));
+                Service(cfg, "cmd", "delete", "table", "group", "rcid", group);
+
                 Post(cfg, "/docdetails.aspx", "id", docid.ToString(), "PageAction", "Action_SaveSteps", "step" + Step("Rechnung sachlich geprüft"), "1");
                 Assert.Equal(new[] { "Rechnung bezahlt" }, OpenSteps(docid));
 
@@ -259,8 +274,14 @@ namespace DokMan.Tests
                 Post(cfg, "/docdetails.aspx", "id", docid.ToString(), "PageAction", "Action_SaveNotiz", "newnotiz", "Termin vereinbart");
                 Guid note = DB.Rn.doclog.Get_History(docid).Last().Get<Guid>("doclogid");
                 Post(cfg, "/docdetails.aspx", "id", docid.ToString(), "PageAction", "Action_Storno", "PageActionParameter", note.ToString());
+                string details = Post(cfg, "/docdetails.aspx", "id", docid.ToString(), "PageAction", "Action_SaveNotiz", "newnotiz", "<b>Frist</b>");
+                Assert.Contains("&lt;b&gt;Frist&lt;/b&gt;", details);   // shown as text
 
                 Assert.Equal(1, DB.Rn.doclog.Get_Key(note).Get<int>("storniert"));
+                // an entry of another document is not cancelled from this one
+                Guid other = DB.Rn.doclog.Get_History(FileDocument(cfg, "Verträge", "Stadtwerke")).Single().Get<Guid>("doclogid");
+                Post(cfg, "/docdetails.aspx", "id", docid.ToString(), "PageAction", "Action_Storno", "PageActionParameter", other.ToString());
+                Assert.Equal(0, DB.Rn.doclog.Get_Key(other).Get<int>("storniert"));
                 string page = Get(cfg.WebServerPort, "/dochistory.aspx?id=" + docid);
                 Assert.True(page.Contains("Termin vereinbart"), page);
                 Assert.Contains("Storniert", page);

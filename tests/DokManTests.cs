@@ -158,7 +158,7 @@ namespace DokMan.Tests
             };
         }
 
-        internal static ConfigProject Start(List<string> asked = null)
+        internal static ConfigProject Start(List<string> asked = null, bool visitor = true)
         {
             ConfigProject cfg = NewSettings();
             using (var answers = new DialogAnswers())
@@ -167,7 +167,29 @@ namespace DokMan.Tests
                 Assert.False(r.Errors, r.Message);
                 if (asked != null) asked.AddRange(answers.Asked);
             }
+            if (visitor) Visitor();
             return cfg;
+        }
+
+        /// <summary>
+        /// The logon of every request here (no Windows login under Mono). The pages register a new
+        /// logon only while the licence allows new users (AU), which it never does here, so it is
+        /// registered as they do behind that gate: a non-admin user named after the logon.
+        /// </summary>
+        static Guid Visitor()
+        {
+            FrRow user = DB.Rn.user.Get_ByLogon("Unknown");
+            if (user.IsNewRow)
+            {
+                user["userid"] = Guid.NewGuid();
+                user["domainlogon"] = "Unknown";
+                user["name"] = "Unknown";
+                user["isadmin"] = 0;
+                DB.Rn.Db.QueryBuilder.Insert(user).Exe_NonQuery();
+                DB.Rn.user.cache.Reload_Cache();
+                RM.Rn.ReInitalize();
+            }
+            return user.Get<Guid>("userid");
         }
 
         static string Get(int port, string path)
@@ -232,6 +254,8 @@ namespace DokMan.Tests
                 Assert.Contains(new VersionBase(typeof(Rn)).Version, info);
                 Assert.Contains("Lizenz-Status", info);
                 Assert.Contains("Nicht lizenziert", info);
+                // only the page's Action_ methods are actions
+                Assert.DoesNotContain("jqx-all.js", Post(cfg, "/info.aspx", "PageAction", "Add_JsWidgetHeader_Grid"));
             });
         }
 
@@ -252,12 +276,17 @@ namespace DokMan.Tests
                 MyWeb.loaderFile = null;
                 Assert.False(Rn.PublishConfigAndStartWebsrv(cfg).Errors);
                 Assert.Equal("body { color: green; }", Get(cfg.WebServerPort, "/_styles/styles.css"));
-                using (var client = new System.Net.Sockets.TcpClient("127.0.0.1", cfg.WebServerPort))
+                string secret = Path.Combine(TestDir.Create(), "geheim.txt");
+                File.WriteAllText(secret, "geheim");
+                foreach (string path in new[] { "/../geheim.txt", "/" + secret })   // a parent folder, a doubled slash
                 {
-                    byte[] request = Encoding.ASCII.GetBytes("GET /../geheim.txt HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n");
-                    client.GetStream().Write(request, 0, request.Length);
-                    client.ReceiveTimeout = 5000;
-                    Assert.StartsWith("HTTP/1.1 500", new StreamReader(client.GetStream()).ReadLine());   // answered, not left waiting
+                    using (var client = new System.Net.Sockets.TcpClient("127.0.0.1", cfg.WebServerPort))
+                    {
+                        byte[] request = Encoding.ASCII.GetBytes("GET " + path + " HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n");
+                        client.GetStream().Write(request, 0, request.Length);
+                        client.ReceiveTimeout = 5000;
+                        Assert.StartsWith("HTTP/1.1 500", new StreamReader(client.GetStream()).ReadLine());   // answered, not left waiting
+                    }
                 }
 
                 ConfigFrDb contentDb = DbWeb.Rn.DbCfg;
@@ -270,6 +299,14 @@ namespace DokMan.Tests
                     Assert.Equal(2, scripts.Get_Count());
                     Assert.Equal("body { color: green; }", scripts.Get_Key("/_styles/styles.css").Get<string>("content"));
                     Assert.Equal("iVBORw==", scripts.Get_Key("/_images/x.png").Get<string>("content"));
+
+                    Assert.Equal("", MyPath.GetRelativePath(www, www));
+                    DbWeb.Rn.Refresh_Script("dokman-tests");   // in the folder's path, in no script name
+                    DbWeb.Rn.Refresh_Script(null);   // every script
+                    Assert.Equal(2, scripts.Get_Count());
+                    Rn.cfgProj.WwwDir = Path.Combine(www, "fehlt");
+                    Assert.Throws<DirectoryNotFoundException>(() => DbWeb.Rn.Refresh_Scripts());
+                    Assert.Equal(2, scripts.Get_Count());   // the content stays
                 }
                 finally
                 {
@@ -308,7 +345,7 @@ static class Tray {
         /// Runs the tray program, clicks the menu item; returns its exit code and output. PATH
         /// starts with a folder of browser stand-ins that record the url they get in opened.txt.
         /// </summary>
-        static int Tray(string menuItem, string proxy, out string output, out string dir)
+        static int Tray(string menuItem, string proxy, out string output, out string dir, string configHome = null)
         {
             dir = TestDir.Create();
             string program = AppDomain.CurrentDomain.BaseDirectory;
@@ -319,7 +356,7 @@ static class Tray {
             }
             Run("chmod", "+x xdg-open chrome.exe", dir, null);
             Assert.Equal(0, Run("mcs", "-out:tray.exe -r:\"" + Path.Combine(program, "DokMan.exe") + "\" -r:System.Windows.Forms.dll tray.cs", dir, null));
-            return Run("mono", "tray.exe \"" + menuItem + "\" " + proxy, dir, program, out output);
+            return Run("mono", "tray.exe \"" + menuItem + "\" " + proxy, dir, program, out output, configHome);
         }
 
         static int Run(string program, string args, string dir, string monoPath)
@@ -328,11 +365,12 @@ static class Tray {
             return Run(program, args, dir, monoPath, out output);
         }
 
-        static int Run(string program, string args, string dir, string monoPath, out string output)
+        static int Run(string program, string args, string dir, string monoPath, out string output, string configHome = null)
         {
             var psi = new ProcessStartInfo(program, args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true };
             psi.EnvironmentVariables["PATH"] = dir + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
             if (monoPath != null) psi.EnvironmentVariables["MONO_PATH"] = monoPath;
+            if (configHome != null) psi.EnvironmentVariables["XDG_CONFIG_HOME"] = configHome;   // the user's Mono certificate store
             using (Process p = Process.Start(psi))
             {
                 output = p.StandardOutput.ReadToEnd();
@@ -363,42 +401,81 @@ static class Tray {
         public void D5_Tray_Installs_The_Update_The_Feed_Lists()
         {
             // the update server: this machine, reached as the feed's host through a proxy setting
-            var listener = new HttpListener();
-            int port = WebTests.FreePort();
-            listener.Prefixes.Add("http://+:" + port + "/");
+            // that tunnels (CONNECT) to TLS with a certificate for that host, which the tray's
+            // certificate store trusts
+            string certs = TestDir.Create();
+            Assert.Equal(0, Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=updates.vendor.example"
+                + " -addext subjectAltName=DNS:updates.vendor.example -keyout key.pem -out cert.pem", certs, null));
+            Assert.Equal(0, Run("openssl", "pkcs12 -export -passout pass: -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1"
+                + " -inkey key.pem -in cert.pem -out cert.pfx", certs, null));
+            string hash;
+            Run("openssl", "x509 -hash -noout -in cert.pem", certs, null, out hash);
+            string trust = Path.Combine(certs, ".mono", "new-certs", "Trust");
+            Directory.CreateDirectory(trust);
+            File.Copy(Path.Combine(certs, "cert.pem"), Path.Combine(trust, hash.Trim() + ".0"));
+            var certificate = new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(certs, "cert.pfx"), "");
+
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var requested = new List<string>();
             new Thread(() =>
             {
-                while (listener.IsListening)
+                while (true)
                 {
-                    HttpListenerContext ctx;
-                    try { ctx = listener.GetContext(); } catch (HttpListenerException) { return; }
-                    requested.Add(ctx.Request.Url.ToString());
-                    string body = ctx.Request.Url.AbsolutePath.EndsWith("Dokman-Updater.xml")
-                        ? "<Feed><Update file=\"update-test.txt\" url=\"update-test.txt\" /></Feed>"
-                        : "neue Version";
-                    byte[] data = Encoding.UTF8.GetBytes(body);
-                    ctx.Response.OutputStream.Write(data, 0, data.Length);
-                    ctx.Response.Close();
+                    try
+                    {
+                        using (var client = listener.AcceptTcpClient())
+                        {
+                            var stream = client.GetStream();
+                            requested.Add(FirstLine(stream));
+                            byte[] established = Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n");
+                            stream.Write(established, 0, established.Length);
+                            using (var tls = new System.Net.Security.SslStream(stream))
+                            {
+                                tls.AuthenticateAsServer(certificate);
+                                string path = FirstLine(tls).Split(' ')[1];
+                                requested.Add(path);
+                                byte[] body = Encoding.UTF8.GetBytes(path.EndsWith("Dokman-Updater.xml")
+                                    ? "<Feed><Update file=\"update-test.txt\" url=\"update-test.txt\" /></Feed>"
+                                    : "neue Version");
+                                byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                                tls.Write(head, 0, head.Length);
+                                tls.Write(body, 0, body.Length);
+                            }
+                        }
+                    }
+                    catch (System.Net.Sockets.SocketException) { return; }   // stopped
+                    catch (Exception) { }   // e.g. a plain request where TLS was expected
                 }
             }) { IsBackground = true }.Start();
             try
             {
                 string output, dir;
-                Assert.Equal(3, Tray("Auf Updates prüfen", "http://127.0.0.1:" + port, out output, out dir));
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                Assert.Equal(3, Tray("Auf Updates prüfen", "http://127.0.0.1:" + port, out output, out dir, certs));
                 Assert.Contains("(1 total)", output);
                 Assert.Contains("Updates sind bereit zum installieren", output);
                 Assert.Contains("Updates erfolgreich installiert.", output);
                 Assert.Equal("neue Version", File.ReadAllText(Path.Combine(dir, "update-test.txt")));
-                Assert.StartsWith("http://updates.vendor.example", requested[0]);
-                Assert.EndsWith("/Dokman-Updater.xml", requested[0]);
+                Assert.Equal("CONNECT updates.vendor.example:443 HTTP/1.1", requested[0]);   // HTTPS
+                Assert.EndsWith("/Dokman-Updater.xml", requested[1]);
                 Assert.StartsWith("xdg-open http://", File.ReadAllText(Path.Combine(dir, "opened.txt")));
             }
             finally
             {
                 listener.Stop();
             }
+        }
+
+        /// <summary>
+        /// The first line of a request's head, reading the head up to its empty line.
+        /// </summary>
+        static string FirstLine(Stream stream)
+        {
+            var reader = new StreamReader(stream, Encoding.ASCII);
+            string first = reader.ReadLine();
+            while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+            return first;
         }
     }
 }

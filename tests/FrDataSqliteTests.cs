@@ -73,12 +73,26 @@ namespace DokMan.Tests
             Assert.Equal("Meier", res.Rows.Get().Single().Get<string>("name"));
             FrQuery like = table.Get_BaseQuery();
             like.Filter.Add_Cond("name", FrComp.Contains, "ube");
+            like.Filter.AddFilters(new FrFilter());   // no conditions yet
             Assert.Equal("Huber", like.Exe().Rows.Get().Single().Get<string>("name"));
+            like.WhereInit();
+            like.Where.Add("umsatz", 20);
+            Assert.Single(like.Exe().Rows.Get());
+            Assert.Equal(like.Get_Statement().Sqltext, like.Get_Statement().Sqltext);   // Where and Filter built again, not grown
+            like.WhereInit();
             like.Filter = null;
             like.Where.Add("name%", "Me");
             like.TopCount = 1;
             Assert.Equal("Meier", like.Exe().Rows.Get().Single().Get<string>("name"));
             Assert.Single(like.Exe().Rows.Get());   // LIMIT is set once, not appended again
+            Assert.Equal(1, like.Exe_CountStatement());
+            Assert.Equal(1, like.TopCount);   // the count keeps the query's limit
+            Assert.Equal(1, q.Exe_CountStatement());   // with the query's Where
+            FrQuery own = db.New_Query("select name from kunden where name = @p0p");
+            own.Statement.Add_Para("@p0p", "Huber");
+            own.WhereInit();
+            own.Where.Add("name", "Meier");   // replaces the text's WHERE, with a parameter of the same name
+            Assert.Equal("Meier", own.Exe().Rows.Get().Single().Get<string>("name"));
             Assert.Equal(35L, db.QueryBuilder.Select_ExecSkalar("select sum(umsatz) from kunden").Exe_QuerySkalar().Get<long>());
             Assert.Equal(2, table.Get_Count());
 
@@ -172,6 +186,12 @@ namespace DokMan.Tests
             Assert.Equal(3, set.Write_ToDirectory("paket", dir, ex));
             Assert.Equal(1, set.Write_ToPackageFile("paket", dir, ex));
             Assert.True(File.Exists(Path.Combine(dir, "setdb-kunden-frtable.json")));
+            var sync = new ConfigFrSync(new FrSync() { Name = "abgleich" });
+            FrSetFile.Write(sync, dir, ex);
+            Assert.True(File.Exists(Path.Combine(dir, "abgleich-frsync.json")));
+            FrSetFile.Delete(sync, dir, ex);
+            Assert.False(File.Exists(Path.Combine(dir, "abgleich-frsync.json")));
+            Assert.Equal(0, ex.Count);
 
             foreach (string source in new[] { Path.Combine(dir, "paket-frpackage.json"), Path.Combine(TestDir.Create(), "x") })
             {
@@ -243,6 +263,7 @@ namespace DokMan.Tests
             FrTabstruc ts;
             FrDb db = NewDb("l12", out ts);
             FrRow meier = Insert(db, ts, "Meier", 1);
+            Insert(db, ts, "Zander", 2);
             var gv = new FrDataGridView(db.Get_Table("kunden").Get_All());
             Form form = gv.Show_DefaultGridForm();
             try
@@ -253,6 +274,20 @@ namespace DokMan.Tests
                 gv.dataGrid_RowValidated(grid, new DataGridViewCellEventArgs(1, 0));
                 Assert.Equal("Maier", db.Get_Table("kunden").Get_Key(meier.IdGuid).Get<string>("name"));
                 Assert.False(gv.FrRowByIndex(0).IsDirty());
+
+                grid.ClearSelection();
+                grid.Rows[grid.NewRowIndex].Cells["name"].Selected = true;   // the empty new-row line
+                Assert.Null(gv.SelectedFrRow);
+                grid.Sort(grid.Columns["name"], System.ComponentModel.ListSortDirection.Descending);
+                Assert.Equal("Zander", grid.Rows[0].Cells["name"].Value);
+                var sorted = (System.ComponentModel.IBindingList)grid.DataSource;   // what the grid reads to toggle
+                Assert.Equal(System.ComponentModel.ListSortDirection.Descending, sorted.SortDirection);
+                Assert.Equal("name", sorted.SortProperty.Name);
+
+                db.Exe_NonQuery(new FrParaStatement("drop table kunden"));
+                grid.Rows[0].Cells["name"].Value = "Mayer";
+                gv.dataGrid_RowValidated(grid, new DataGridViewCellEventArgs(1, 0));
+                Assert.NotEqual("", grid.Rows[0].ErrorText);   // the failed save shows on the row
             }
             finally
             {

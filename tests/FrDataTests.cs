@@ -38,6 +38,26 @@ namespace DokMan.Tests
             Assert.Equal(5000000000L, FrVal.String2Int64("5000000000"));
             Assert.Equal(3000000000.50m, FrVal.String2Decimal("3000000000.50"));
             Assert.Equal(3000000000.5, FrVal.String2Double("3000000000,5"));
+            Assert.Equal(0.12345678901m, FrVal.String2Decimal("0,12345678901"));   // ten and more fraction digits
+            Assert.Equal(0.12345678901, FrVal.String2Double("0.12345678901"), 12);
+
+            var text = new FrVal("abc");
+            Assert.Equal(5, text.ToNumeric(5));
+            Assert.Equal(7, text.ToNumeric(7));   // a failed conversion gives each call its default
+            var date = new FrVal(new DateTime(2024, 3, 5));
+            Assert.Equal("2024", date.ToString("", "yyyy"));
+            Assert.Equal("05.03", date.ToString("", "dd.MM"));
+            Assert.True(new FrVal(null).Equals(new FrVal(null)));
+            Assert.False(new FrVal(1).Equals(null));
+            Assert.Single(new HashSet<FrVal>() { new FrVal(null), new FrVal(null) });
+            Assert.Equal("a=b", FrVal.DeserializeFromString(FrVal.SerializeToString("a=b")));
+
+            var own = new FrParaStatement("x=@p0p");
+            own.Add_Para("@p0p", 1);
+            var other = new FrParaStatement("y=@p0p");
+            other.Add_Para("@p0p", 2);
+            Assert.Equal("y=@p1p", own.Migrate(other));
+            Assert.Equal("@p0p", other.Parameters.Single().Name);   // the other statement stays usable
         }
 
         [Fact]
@@ -47,6 +67,8 @@ namespace DokMan.Tests
             var back = FrTabstruc.FromJson(ts.ToJson());
             Assert.True(ts.Equals(back));
             Assert.Equal("kundenid", back.PriKey());
+            Assert.Equal("kundenid", ts.Clone().PriKey());
+            Assert.True(ts.Clone().ContainsColumn("umsatz"));
             Assert.Equal(typeof(decimal), back.GetColumn("UMSATZ").DataType());
             Assert.Equal(100, back.GetColumn("name").MaxLength);
             back.Columns[1] = new FrColumn("name", 50);
@@ -104,6 +126,9 @@ namespace DokMan.Tests
             Assert.Equal(FrTabstrucCompareDiffType.Column_More, diffs["alt"]);
             Assert.Equal(FrTabstrucCompareDiffType.Column_Missing, diffs["umsatz"]);
             Assert.Equal(3, diffs.Count);
+            Assert.StartsWith("Column_Diff: name", string.Format("{0}", cmp.Differences.First(d => d.ObjectName == "name")));
+            var connection = new ConnectionStringManager("Data Source=x.db");
+            Assert.Equal(connection.Get(), string.Format("{0}", connection));
             Assert.True(cmp.IsEqual_Pk);
             Assert.True(new FrTabstrucCompare(code, Kunden()).IsEqual_All);
         }

@@ -60,6 +60,20 @@ namespace DokMan.Tests
         public void D7_DbBackup_Copies_The_Db_And_Keeps_The_Newest()
         {
             ConfigProject cfg = ProjectEnv.Create();
+            // a copy that fails (an old file under this minute's name) still leaves the next run
+            // scheduled
+            string[] taken = new[] { DateTime.Now, DateTime.Now.AddMinutes(1) }
+                .Select(t => Path.Combine(cfg.DatabaseDir, "DokMan-Autobackup-" + t.ToString("yyMMdd-HHmm") + ".db")).ToArray();
+            foreach (string file in taken)
+            {
+                File.WriteAllText(file, "alt");
+                File.SetLastWriteTime(file, DateTime.Now.AddHours(-7));
+            }
+            DelayedCallMan.Rn.Remove("DbBackup");
+            DB.Rn.CheckDbBackup();
+            Assert.True(DelayedCallMan.Rn.Contains("DbBackup"));
+            foreach (string file in taken) File.Delete(file);
+
             for (int i = 1; i <= 12; i++)
             {
                 string old = Path.Combine(cfg.DatabaseDir, "DokMan-Autobackup-0001" + i.ToString("00") + "-1200.db");

@@ -28,6 +28,7 @@ namespace DokMan.Tests
             var first = new SessionServerRam(new HttpRequest("", "http://localhost/a.aspx", ""), hiddenField);
             Assert.True(first.NewSession);
             first.userid = "anna";
+            first.filialenid = 7;
             first.KeyValueStore["filter"] = "offen";
             first.ClickCounter++;
             first.Save();
@@ -36,8 +37,11 @@ namespace DokMan.Tests
             var next = new SessionServerRam(new HttpRequest("", "http://localhost/a.aspx", "sessionid=" + sessionid), new StringBuilder());
             Assert.False(next.NewSession);
             Assert.Equal("anna", next.userid);
+            Assert.Equal(7, next.filialenid);
             Assert.Equal("offen", next.KeyValueStore["filter"]);
             Assert.Equal(1, next.ClickCounter);
+            Assert.Equal("?seite=2&sessionid=" + sessionid, HtmlTag.AttachSessionToHref("?seite=2", next));
+            Assert.Equal("https://example.org/", HtmlTag.AttachSessionToHref("https://example.org/", next));   // not to other sites
 
             var unknown = new SessionServerRam(new HttpRequest("", "http://localhost/a.aspx", "sessionid=" + Guid.NewGuid()), new StringBuilder());
             Assert.True(unknown.NewSession);

@@ -93,6 +93,37 @@ namespace DokMan.Tests
             {
                 srv.Stop();
             }
+
+            var master = new HttpPageMaster(new HttpRequestWrapper());   // the built-in template
+            Assert.Contains("Gespeichert.", master.Render(master.Get_HtmlTemplate(), new Dictionary<string, string>() { { "flashinfo", "Gespeichert." } }));
+
+            var secured = new HttpSrv2() { port = FreePort(), AuthScheme = HttpSrvAuthScheme.Basic };   // not the Rn server
+            secured.Start(loader);
+            try
+            {
+                Assert.Equal(HttpStatusCode.Unauthorized, new HttpClient().GetAsync(secured.UrlLocalHost + "/_styles/a.css").Result.StatusCode);
+            }
+            finally
+            {
+                secured.Stop();
+            }
+            Assert.NotNull(new HttpProcRouter(typeof(IHtmlTag).Assembly).lstPageClasses);   // an assembly with interfaces
+
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var query = new HtmlDictionary(new System.Collections.Specialized.NameValueCollection() { { "betrag", "1.5" }, { "leer", "" }, { "wahl", "a|b" } });
+                Assert.Equal(1.5, query.GetDouble("betrag", 0));
+                var back = new HtmlDictionary(query.JoinAsKeyValue());
+                Assert.Equal(new[] { "betrag", "leer", "wahl" }, back.Collection.AllKeys);
+                Assert.Equal("a|b", back.GetString("wahl"));
+                Assert.Equal("application/pdf", string.Format("{0}", HttpMime.Get_Mime("pdf")));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -105,6 +136,7 @@ namespace DokMan.Tests
             ts.Creator_Finalize();
             FrRow row = ts.New_Row();
             row["name"] = "Meier & Co";
+            row["notiz"] = "<b>fett</b>";
 
             var data = new WcData(row);
             var matrix = new WcMatrix();
@@ -115,8 +147,14 @@ namespace DokMan.Tests
             Assert.Contains("<label for='wc_kunden_name'>Name</label>", html);
             Assert.Contains("Meier &amp; Co", html);
             Assert.Contains("<textarea", html);
+            Assert.Contains("&lt;b&gt;fett&lt;/b&gt;</textarea>", html);
             Assert.Contains("<label>Suche:</label>", html);
             Assert.Contains("id=\"wc_kunden\"", data.GetRowPrimaryKeyHidden().Get());
+            string content = "";
+            data.Add_RowPrimaryKeyHidden(ref content);
+            Assert.Contains("id=\"wc_kunden\"", content);
+            Assert.Equal("<p>x</p>", string.Format("{0}", new ContentBuilder("<p>x</p>")));
+            Assert.Contains("Value=\"0\"", new WcControlYesNo("aktiv", null).RenderTag().Get());
 
             var form = new HtmlForm() { columns = 2 };
             form.AddField(form.NewField("Name", "name", "Meier", HtmlForm.Field.Typ.text));
@@ -127,6 +165,7 @@ namespace DokMan.Tests
             // the half-filled row is padded and closed before the full row
             Assert.Matches("&nbsp;</td></tr>\\s*<tr class=\"R0\" >\\s*<td class=\"WebForm\" colspan=\"4\" >Notiz:", formHtml);
             Assert.Contains("Value=\"0\" name=\"aktiv\" class=\"WebForm inputc2\" id=\"aktiv_0\"", formHtml);
+            Assert.Contains("Value=\"DE\"", new HtmlForm.Field("Land", "land", "DE", HtmlForm.Field.Typ.select) { ReadOnly = true }.Get());
 
             var tab = new HtmlTable();
             var head = new HtmlTable.Row(HtmlTable.RowType.Headline);
@@ -184,8 +223,17 @@ namespace DokMan.Tests
                     var reader = new StreamReader(stream);
                     Assert.Equal("Echo: ping", reader.ReadToEnd());
                 }
-                new TcpClient("127.0.0.1", port).Close();   // connects, sends nothing: dropped
-                Thread.Sleep(1000);
+                using (var client = new TcpClient("127.0.0.1", port))
+                {
+                    string request = new string('x', 3000);   // longer than one read
+                    client.GetStream().Write(Encoding.UTF8.GetBytes(request), 0, request.Length);
+                    Assert.Equal("Echo: " + request, new StreamReader(client.GetStream()).ReadToEnd());
+                }
+                using (var silent = new TcpClient("127.0.0.1", port))   // connects, sends nothing: closed
+                {
+                    silent.ReceiveTimeout = 5000;
+                    Assert.Equal(0, silent.GetStream().Read(new byte[1], 0, 1));
+                }
             }
             finally
             {

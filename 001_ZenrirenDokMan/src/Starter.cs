@@ -255,7 +255,7 @@ namespace Zenriren.DokMan
             }
 
             updateManager.UpdateSource = new NAppUpdate.Framework.Sources.SimpleWebSource(
-                "http://updates.vendor.example/upd/82C22515-5E80-4A14-B5BB-8F9260B8275F/Dokman-Updater.xml");
+                "https://updates.vendor.example/upd/82C22515-5E80-4A14-B5BB-8F9260B8275F/Dokman-Updater.xml");
 
             // check for updates
             try

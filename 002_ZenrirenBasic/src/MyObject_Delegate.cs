@@ -128,13 +128,17 @@ namespace Zenriren.Basic
         {
             ILog lg = log4net.LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 
-            lstCalls.Add(dc);
-
             // The timer is re-armed only when the new call is earlier than the pending one. Later
-            // calls are picked up when ExecuteScheduled runs SetNextTimer again.
-            if (dc.ExecuteTime < NextExecution)
+            // calls are picked up when ExecuteScheduled runs SetNextTimer again. Adding and the
+            // check share SetNextTimer's lock, so a re-arm running at the same time either sees
+            // the new call or has set the NextExecution that the check reads.
+            lock (setNextTimerLock)
             {
-                SetNextTimer();
+                lstCalls.Add(dc);
+                if (dc.ExecuteTime < NextExecution)
+                {
+                    SetNextTimer();
+                }
             }
 
         }
@@ -262,24 +266,27 @@ namespace Zenriren.Basic
         {
             ILog lg = log4net.LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 
-            List<DelayedCall> l = lstCalls.Get();
-            l.Sort();
-            
-            if (l.Count > 0)
+            // The lock spans the snapshot, NextExecution and the timer replacement, so a thread
+            // holding an older list cannot replace the timer a later Add armed for an earlier call.
+            lock (setNextTimerLock)
             {
-                // first Record keine kopie
-                DelayedCall youngestDc = l[0];
-                lg.Debug("Next Execution Time: " + youngestDc.ExecuteTime.ToString());
+                List<DelayedCall> l = lstCalls.Get();
+                l.Sort();
 
-                TimeSpan ts = youngestDc.ExecuteTime - DateTime.Now;
-                double rt = ts.TotalMilliseconds;
-                // An overdue call gets 10 ms, because a timer Interval must be greater than zero.
-                if (rt < 0) rt = 10;
-
-                // The lock keeps NextExecution and the timer replacement together when Add and the
-                // timer callback arrive concurrently.
-                lock (setNextTimerLock)
+                if (l.Count > 0)
                 {
+                    // first Record keine kopie
+                    DelayedCall youngestDc = l[0];
+                    lg.Debug("Next Execution Time: " + youngestDc.ExecuteTime.ToString());
+
+                    TimeSpan ts = youngestDc.ExecuteTime - DateTime.Now;
+                    double rt = ts.TotalMilliseconds;
+                    // An overdue call gets 10 ms, because a timer Interval must be greater than
+                    // zero; a call further off than a timer can wait (about 24.8 days) is checked
+                    // again then.
+                    if (rt < 0) rt = 10;
+                    if (rt > int.MaxValue) rt = int.MaxValue;
+
                     NextExecution = youngestDc.ExecuteTime;
                     try
                     {
@@ -313,12 +320,12 @@ namespace Zenriren.Basic
                     // im elapsed muss jeweils bei leerlauf oder durchgriff anschliessend
                     // wenn was neues in der queue ist wird automatisch settimer aufgerufen
                 }
-            }
-            else
-            {
-                lg.Debug("No Delayed Calls, No Timer!");
-                // The next Add will arm a timer again.
-                lock (setNextTimerLock) NextExecution = DateTime.MaxValue;
+                else
+                {
+                    lg.Debug("No Delayed Calls, No Timer!");
+                    // The next Add will arm a timer again.
+                    NextExecution = DateTime.MaxValue;
+                }
             }
         }
 
@@ -332,10 +339,13 @@ namespace Zenriren.Basic
         public void ExecuteScheduled()
         {
             // A second pass returns at once without re-arming; the running pass calls SetNextTimer
-            // when it finishes.
-            if (ExecuteScedRunning) return;
-
-            ExecuteScedRunning = true;
+            // when it finishes. The check and the set are one step under the lock, so two timer
+            // callbacks cannot both start a pass.
+            lock (setNextTimerLock)
+            {
+                if (ExecuteScedRunning) return;
+                ExecuteScedRunning = true;
+            }
             ILog lg = log4net.LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 
             try

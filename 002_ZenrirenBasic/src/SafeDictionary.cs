@@ -59,7 +59,7 @@ namespace Zenriren.Basic
             }
         }
 
-        ///<summary>Returns the KeyCollenction within the dictionary object</summary>
+        ///<summary>Returns the keys of a copy taken under the lock</summary>
         /// <remarks>Use this method if you need to iterate through the keys</remarks>
         public Dictionary<TKey, TValue>.KeyCollection Keys
         {
@@ -67,7 +67,7 @@ namespace Zenriren.Basic
             {
                 lock (lockdown)
                 {
-                    return _Dictionary.Keys;
+                    return new Dictionary<TKey, TValue>(_Dictionary).Keys;
                 }
             }
         }

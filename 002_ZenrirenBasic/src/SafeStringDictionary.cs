@@ -89,12 +89,12 @@ namespace Zenriren.Basic {
         }
 
         /// <summary>
-        /// Returns the dictionary's own key collection, not a snapshot. Get() returns a copy.
+        /// Returns the keys of a copy taken under the lock, so callers can enumerate them freely.
         /// </summary>
         public Dictionary<string, TValue>.KeyCollection Keys {
             get {
                 lock (lockdown) {
-                    return _Dictionary.Keys;
+                    return new Dictionary<string, TValue>(_Dictionary).Keys;
                 }
             }
         }
@@ -146,11 +146,14 @@ namespace Zenriren.Basic {
         /// casing.
         /// </summary>
         public bool Add(string key, TValue value, bool ReplaceExisting) {
-            if (!ReplaceExisting && ContainsKey(key)) {
-                return false;
+            // The check and the set are one step under the lock (which the two calls take again).
+            lock (lockdown) {
+                if (!ReplaceExisting && ContainsKey(key)) {
+                    return false;
+                }
+                this[key] = value;
+                return true;
             }
-            this[key] = value;
-            return true;
         }
 
         public void Add(string key, TValue value) {

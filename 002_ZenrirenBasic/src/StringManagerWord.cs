@@ -34,10 +34,11 @@ namespace Zenriren.Basic
 
         /// <summary>
         /// Returns true when every character is in parent.digitChars. This means "," or "+-" also
-        /// counts as a number, and a word with null Text throws.
+        /// counts as a number; an empty word, whose Text is null, is none.
         /// </summary>
         public bool IsZahl()
         {
+            if (string.IsNullOrEmpty(Text)) return false;
             for (int i = 0; i < Text.Length; i++)
             {
                 int b = Text[i];

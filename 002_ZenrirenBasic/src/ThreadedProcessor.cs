@@ -270,8 +270,16 @@ namespace Zenriren.Basic
                 object context;
                 if (objProcessor.TryDequeue(out context))
                 {
-                    Process(context);
-                    perf.Inc();
+                    // An item whose Process throws is logged; the thread goes on with the next.
+                    try
+                    {
+                        Process(context);
+                        perf.Inc();
+                    }
+                    catch (Exception ex)
+                    {
+                        logger.Error(NetBaseObjects.PpString(ex));
+                    }
                     openObjects.Dec();
                 }
 

@@ -127,7 +127,7 @@ namespace Zenriren.FrData {
       }
     }
 
-    public string ToString() {
+    public override string ToString() {
       return Get();
     }
   }

@@ -18,18 +18,18 @@ namespace Zenriren.FrData {
         /// </summary>
         public bool ContainsKey(string name) {
             ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-            if (cacheLocks.ContainsKey(name)) {
-                // The flag is read outside myLock, so two callers can both see it clear and both
-                // claim the name.
-                while (cacheLocks[name]) {
-                    log.Debug("Cache '" + name + "' other-locked ... wait 50ms");
-                    System.Threading.Thread.Sleep(50);
+            while (true) {
+                // The flag is read and claimed in one step under myLock, so only one caller at a
+                // time gets the name.
+                lock (myLock) {
+                    if (!cacheLocks.ContainsKey(name) || !cacheLocks[name]) {
+                        cacheLocks[name] = true;
+                        return cacheDict.ContainsKey(name);
+                    }
                 }
+                log.Debug("Cache '" + name + "' other-locked ... wait 50ms");
+                System.Threading.Thread.Sleep(50);
             }
-            lock (myLock) {
-                cacheLocks[name] = true;
-            }
-            return cacheDict.ContainsKey(name);
         }
 
         /// <summary>

@@ -172,6 +172,7 @@ namespace Zenriren.FrData
                     if (SendUpdatesToDb)
                     {
                         Update_FrRow(c);
+                        dataGrid.Rows[e.RowIndex].ErrorText = "";
                     }
 
                 }
@@ -179,6 +180,9 @@ namespace Zenriren.FrData
             catch (Exception ex)
             {
                 log.Error(ex.PpString());
+                // The row shows the failure; it stays dirty and is sent again on its next
+                // validation.
+                if (e.RowIndex >= 0 && e.RowIndex < dataGrid.Rows.Count) dataGrid.Rows[e.RowIndex].ErrorText = ex.Message;
             }
         }
         /// <summary>
@@ -274,8 +278,9 @@ namespace Zenriren.FrData
                 }
 
                 if (selectedGridRow == null) return null;
+                // The empty new-row line at the bottom has no bound item.
                 FrDataGridVew_Row dataRow = (FrDataGridVew_Row)selectedGridRow.DataBoundItem;
-                return dataRow.row;
+                return dataRow == null ? null : dataRow.row;
             }
         }
         public FrRow FrRowByIndex(int ix)
@@ -372,7 +377,12 @@ namespace Zenriren.FrData
             // constructor. The sort happens in place on that list.
             List<FrDataGridVew_Row> itemsList = ((List<FrDataGridVew_Row>)(object)this.Items);
             itemsList.Sort(new FrDataGridView_RowSorter(prop.Name, direction));
+            // Kept for the grid, which reads them to toggle the next header click, and told to
+            // show the new order.
+            this.sortProperty = prop;
+            this.sortDirection = direction;
             this.isSorted = true;
+            OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
         }
 
         protected override bool SupportsSortingCore

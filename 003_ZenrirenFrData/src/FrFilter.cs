@@ -162,14 +162,16 @@ namespace Zenriren.FrData
         		//Füge alle SubFilter hinzu
 	        	foreach (FrFilter filter in Filters)
 	        	{
+					//Rekursion holt Statement für die Conditions des SubFilters
+	        		FrParaStatement subFilterStatement=filter.ToWhereClause(db);
+	        		// A sub-filter without conditions writes nothing, not "()".
+	        		if (subFilterStatement.Sqltext.Length==0) continue;
+
 	        		//Falls auch Conditions hinzugefügt wurden
 	        		//und das aktuelle Filter nicht das erste ist
 	        		//muss AND/OR eingefügt werden ..
 	        		if (WrittenElementsCounter++>0)
 	        			Statement.Sqltext+= AndOr.ToString()+" ";
-	        		
-					//Rekursion holt Statement für die Conditions des SubFilters
-	        		FrParaStatement subFilterStatement=filter.ToWhereClause(db);
 
 	        		Statement.Sqltext+="(";
 	        		// Migrate brings the sub-filter's parameters into this statement and returns

@@ -143,9 +143,9 @@ namespace Zenriren.FrData {
                         // Plain text replace, so the name is also replaced anywhere else it
                         // appears inside the other SQL text.
                         otherStatement = otherStatement.Replace(para.Name, newParaName);
-                        // This renames the parameter object that the other statement still holds.
-                        para.Name = newParaName;
-                        newOthers.Add(para);
+                        // A copy carries the temporary name; the other statement keeps its own
+                        // parameter as it is.
+                        newOthers.Add(new FrObject(newParaName, para.Get_Value()));
                     }
                 }
                 foreach (var other_para in newOthers) {
@@ -172,7 +172,7 @@ namespace Zenriren.FrData {
 			return otherStatement;
 		}
 		/// <summary>
-		/// Übernimmt die übergebenen Parameter bzw ersetzt den SQL-Text wo notwendig (Parameter-Name-Kollision)
+		/// Übernimmt die übergebenen Parameter; bei einer Parameter-Name-Kollision unter neuem Namen, der eigene SQL-Text bleibt
 		/// </summary>
 		/// <param name="Paras"></param>
 		public void MigrateParameter(List<FrObject> Paras) {
@@ -183,11 +183,10 @@ namespace Zenriren.FrData {
 					if (Para_IndexOf(para.Name) == -1) {
 						Add_Para(para.Name, para.Get_Value());
 					} else {
+						// This statement's own text keeps pointing at its own parameter; the
+						// incoming one is added under a new name.
 						string newParaName = AutoPara_GetNext();
 						Add_Para(newParaName, para.Get_Value());
-						// This rewrites this statement's own text, not the text the parameters
-						// came from.
-						Sqltext = Sqltext.Replace(para.Name, newParaName);
 					}
 				}
 			}

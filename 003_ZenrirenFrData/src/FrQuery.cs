@@ -278,8 +278,8 @@ namespace Zenriren.FrData
       }
       // Where
       FrParaStatement where = null;
-      // Where.Statement is used by reference, so the AND merge below changes the statement owned
-      // by Where.
+      // Where.Statement is used by reference; the AND merge below builds a new statement, so the
+      // one owned by Where stays as it is when the statement is built again.
       if (Where != null && !Where.IsEmpty()) where = Where.Statement;
       //Filter
       if (Filter != null && !Filter.IsEmpty())
@@ -293,7 +293,9 @@ namespace Zenriren.FrData
           }
           else
           {
-            where.Sqltext = "(" + where.Sqltext + ") AND (" + where.Migrate(filterStatement) + ")";
+            FrParaStatement both = new FrParaStatement();
+            both.Sqltext = "(" + both.Migrate(where) + ") AND (" + both.Migrate(filterStatement) + ")";
+            where = both;
           }
         }
       }
@@ -326,7 +328,9 @@ namespace Zenriren.FrData
     {
       var log = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
       if (dolog) log.Debug("Get_Statement: '" + Typ.ToString());
-      // This changes the query itself, so TopCount is also gone for later Get_Statement calls.
+      // TopCount is set aside while the count is built and restored below, so the query keeps
+      // its limit for the next Get_Statement call.
+      int topCount = TopCount;
       TopCount = 0; // Limit wird für Count normalerweise nicht verwendet
       FrParaStatement adqStat = null;
 
@@ -339,11 +343,12 @@ namespace Zenriren.FrData
       }
       else if (Typ == FrQueryTyp.SqlSelect)
       {
-        // Uses the raw statement, so Where and Filter set on a SqlSelect query are not in the
+        // Built like the query itself, so Where and Filter set on a SqlSelect query are in the
         // count. For types other than TableWizard and SqlSelect, adqStat stays null and the next
         // line throws.
-        adqStat = Statement;
+        adqStat = Get_Statement();
       }
+      TopCount = topCount;
 
       //Modify for select count(*)
 

@@ -69,14 +69,14 @@ namespace Zenriren.FrData {
                     for (int i = 0; i < res2.Count; i++) {
                         FrSchemaColumn col = new FrSchemaColumn(res2.Rows[i]);
 
-                        // Contains checks plain table names, while FullTableName may include the
-                        // schema prefix, so with schema names enabled columns can be skipped here.
-                        if (!this.Contains(col.FullTableName())) {
+                        // Tables are matched on their full name, which carries the schema prefix
+                        // just like FullTableName when schema names are enabled.
+                        if (!this.tableSchemas.Exists(t => t.FullName == col.FullTableName())) {
                             continue;
                         }
 
                         if (col.FullTableName() != lastTabSchema.FullName) {
-                            lastTabSchema = this[col.FullTableName()];
+                            lastTabSchema = this.tableSchemas.Find(t => t.FullName == col.FullTableName());
                         }
 
                         lastTabSchema.Columns.Add(col); //append column to table

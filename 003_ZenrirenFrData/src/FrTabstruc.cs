@@ -243,13 +243,14 @@ namespace Zenriren.FrData {
     }
 
     /// <summary>
-    /// Deep copy through a JSON round trip; the database link is not serialised, so the same object
-    /// is attached again.
+    /// Deep copy through a JSON round trip; the database link and the name cache are not
+    /// serialised, so the same object is attached again and the cache rebuilt.
     /// </summary>
     public FrTabstruc Clone() {
       string json = Func.ToJson(this);
       FrTabstruc sc = Func.FromJson<FrTabstruc>(json);
       sc.Db(Db());
+      sc.InitalizeAfterColumnSettings();
       return sc;
     }
 

@@ -23,7 +23,7 @@ namespace Zenriren.FrData {
       return (DiffType.ToString() + ObjectName).GetHashCode();
     }
 
-    public string ToString() {
+    public override string ToString() {
       string s = DiffType.ToString();
       s += ": " + ObjectName;
       if (!string.IsNullOrEmpty(Description)) s += "(" + Description + ")";

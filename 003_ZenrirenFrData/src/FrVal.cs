@@ -433,10 +433,11 @@ namespace Zenriren.FrData
             {
                 Type targetType = typeof(System.Guid);
 
-                // The cache is read on the target type alone; every setter of Value clears it
+                // The cache is read on the target type and only after a successful conversion, so
+                // a failed one gives the default of each call; every setter of Value clears it
                 // through Value_ResetInformation, so it never serves a result left from an earlier
                 // value.
-                if (LastConversionType == targetType)
+                if (LastConversionType == targetType && LastConversionSuccess)
                     result = (System.Guid)this.LastConversionGet<System.Guid>();
                 else
                 {
@@ -497,7 +498,8 @@ namespace Zenriren.FrData
             {
                 Type targetType = typeof(string);
 
-                if (LastConversionType == targetType)
+                // A result made with a format, or from the default, is not reused.
+                if (LastConversionType == targetType && LastConversionSuccess && string.IsNullOrEmpty(Format))
                     return this.LastConversionGet<string>();
                 else
                 {
@@ -548,9 +550,9 @@ namespace Zenriren.FrData
                         result = Value.ToString();
                     }
 
-                    // Conversion to string is always recorded as a success, even for null types
-                    // where the default was used.
-                    LastConversionSet(true, result, targetType);
+                    // Only a result without a format is kept; for null types the default was used,
+                    // which is recorded as no success.
+                    if (string.IsNullOrEmpty(Format)) LastConversionSet(!IsNullType, result, targetType);
                     return result;
                 }
             }
@@ -580,7 +582,7 @@ namespace Zenriren.FrData
             {
                 Type targetType = typeof(bool);
 
-                if (LastConversionType == targetType)
+                if (LastConversionType == targetType && LastConversionSuccess)
                     return this.LastConversionGet<bool>();
                 else
                 {
@@ -644,7 +646,8 @@ namespace Zenriren.FrData
             {
                 Type targetType = typeof(T);
 
-                if (LastConversionType == targetType)
+                // A failed conversion is not reused, so each call gets its own default.
+                if (LastConversionType == targetType && LastConversionSuccess)
                     return (T)LastConversionResult;
                 else
                 {
@@ -813,7 +816,7 @@ namespace Zenriren.FrData
             {
                 Type targetType = typeof(System.DateTime);
 
-                if (LastConversionType == targetType)
+                if (LastConversionType == targetType && LastConversionSuccess)
                     return (System.DateTime)this.LastConversionGet<System.DateTime>();
                 else
                 {
@@ -955,7 +958,7 @@ namespace Zenriren.FrData
 
                 int len = str.Length;
                 int sPos = 0;
-                long i1 = 0; int i2, i3;
+                long i1 = 0; decimal i2, i3;
                 bool neg = false;
                 while (sPos < len && (str[sPos] < '0' || str[sPos] > '9') && str[sPos] != '-' && str[sPos] != dSep) sPos++;
                 if (str[sPos] == '-') { neg = true; sPos++; } // Negative?
@@ -970,8 +973,8 @@ namespace Zenriren.FrData
                     {
                         i2 = i2 * 10 + (str[sPos] - '0');
                         // i3 grows by a factor of 10 for each fraction digit, so "2,25" gives i2 =
-                        // 25 and i3 = 100, making 2 + 0.25 = 2.25; long fractions overflow the int
-                        // counters.
+                        // 25 and i3 = 100, making 2 + 0.25 = 2.25; the counters are decimal, so
+                        // long fractions fit too.
                         i3 *= 10;
                         sPos++;
                     };
@@ -1016,7 +1019,7 @@ namespace Zenriren.FrData
 
                 int len = str.Length;
                 int sPos = 0;
-                long i1 = 0; int i2, i3;
+                long i1 = 0; double i2, i3;
                 bool neg = false;
                 while (sPos < len && (str[sPos] < '0' || str[sPos] > '9') && str[sPos] != '-' && str[sPos] != dSep) sPos++;
                 if (str[sPos] == '-') { neg = true; sPos++; } // Negative?
@@ -1137,18 +1140,18 @@ namespace Zenriren.FrData
         {
             // Two values of different types are never equal, even when they hold the same number,
             // so Int32 1 and Int64 1 differ.
-            if (this.ValueType != other.ValueType) return false;
+            if (other == null || this.ValueType != other.ValueType) return false;
 
             // _Value can be null here, since a null value has ValueType DBNull and both sides pass
-            // the type check; the call then throws.
-            return _Value.Equals(other._Value);
+            // the type check; two nulls are equal.
+            return object.Equals(_Value, other._Value);
         }
 
         public override int GetHashCode()
         {
             // The hash comes only from the wrapped value, so values that Equals treats as
-            // different types may still share a hash; a null _Value throws here.
-            return _Value.GetHashCode();
+            // different types may still share a hash; a null _Value gives 0.
+            return _Value == null ? 0 : _Value.GetHashCode();
         }
 
 
@@ -1192,9 +1195,9 @@ namespace Zenriren.FrData
         }
         public static object DeserializeFromString(string str)
         {
-            // Everything after the first '=' is dropped by taking t[1], so a value whose text
-            // contains '=' comes back cut short; input without '=' throws.
-            string[] t = str.Split('=');
+            // Split at the first '=' only, so a value whose text contains '=' comes back whole;
+            // input without '=' throws.
+            string[] t = str.Split(new char[] { '=' }, 2);
             // The payload is always wrapped as a string, so the result comes from the lenient
             // string parsers and not from the original object.
             FrVal v = new FrVal(t[1]);

@@ -241,6 +241,13 @@ namespace Zenriren.FrData
                 DbName = "";
                 fileType = FileType.ConfigFrPackage;
             }
+            else if (_cfg is ConfigFrSync)
+            {
+                ConfigFrSync cfg = (ConfigFrSync)_cfg;
+                Name = cfg.frSync.Name;
+                DbName = "";
+                fileType = FileType.ConfigFrSync;
+            }
 
             Create_FileName();
 

@@ -453,8 +453,8 @@ namespace Zenriren.Project
 					{
 						// The name has minute resolution, e.g. DokMan-Autobackup-240115-1430.db. A
 						// second backup in the same minute fails in File.Copy, because Copy does
-						// not overwrite; that failure returns early and skips both the cleanup and
-						// the rescheduling.
+						// not overwrite; that failure is logged, and the cleanup and the next run
+						// below still follow.
 						string newDbFile = DocWorker.PathCombine(new string[] { Zenriren.Project.Rn.cfgProj.DatabaseDir, fileName + DateTime.Now.ToString("yyMMdd-HHmm") + ".db" });
 						File.Copy(DbCfg.Database, newDbFile);
 					}
@@ -462,7 +462,6 @@ namespace Zenriren.Project
 					{
 						log.Error(ex.PpString());
 						log.Debug("Backup-Abgebrochen");
-						return;
 					}
 				}
 				// clear, more than 10
@@ -1311,6 +1310,10 @@ where d.doclogid=@doclogid
 					return;
 				}
 			}
+			// The step's row is kept before the change, so the Post stage below still knows the
+			// folder of a deleted step.
+			if (args.TableName == "step" && args.Stage == FrActionStage.Pre)
+				args.rowOrg = step.CacheGet(args.rowChanges.Get<Guid>("stepid"));
 			if (args.Stage == FrActionStage.Post)
 			{
 				// Every table that has a cache reloads it after a change, and every table except
@@ -1350,12 +1353,12 @@ where d.doclogid=@doclogid
 			}
 			// Runs after the cache block above, so step.CacheGet reads the reloaded step cache; a
 			// newly created step is found there. After a step delete the row is gone from the
-			// reloaded cache, so the lookup for the catid depends on what the cache returns for a
-			// missing key. The single & evaluates both sides, which is harmless here because both
-			// are plain comparisons.
+			// reloaded cache, so its folder comes from the row kept in the Pre stage. The single &
+			// evaluates both sides, which is harmless here because both are plain comparisons.
 			if (args.Stage == FrActionStage.Post & args.TableName == "step")
 			{
-				Guid catid = step.CacheGet(args.rowChanges.Get<Guid>("stepid")).Get<Guid>("catid");
+				FrRow stepRow = args.Action == FrAction.Delete ? args.rowOrg : step.CacheGet(args.rowChanges.Get<Guid>("stepid"));
+				Guid catid = stepRow.Get<Guid>("catid");
 				log.Debug("StepUpdate ... Recalc all Docs in " + catid.ToString());
 				DocFunc df = new DocFunc();
 				// ActiveUserId is cast straight to Guid; if the args were built without a user

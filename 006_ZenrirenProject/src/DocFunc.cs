@@ -93,8 +93,7 @@ namespace Zenriren.Project
         /// </summary>
         public string ToString(int indent)
         {
-            string identblank = "                                                    ";
-            string s = identblank.Substring(0, indent);
+            string s = new string(' ', indent);
             s += ToString();
             s += "\r\n";
             string ss = "";

@@ -36,9 +36,9 @@ namespace Zenriren.Project
             docRow["docid"] = Guid.NewGuid();
             // The name is the file name without its extension, e.g. "Scan 12.PDF" gives "Scan 12".
             docRow["name"] = fi.Name.Substring(0, (fi.Name.Length - fi.Extension.Length) );
-            // Drops the leading dot and lowercases, e.g. ".PDF" gives "pdf"; FileNameWithExt
-            // appends it again after a dot.
-            docRow["ext"] = fi.Extension.Substring(1).ToLower();
+            // Drops the leading dot and lowercases, e.g. ".PDF" gives "pdf", and a file without
+            // one gives ""; FileNameWithExt appends it again after a dot.
+            docRow["ext"] = fi.Extension.TrimStart('.').ToLower();
             // Filename ist wichtig, ist auch finale Name im Ablage-System
             // Wird aus Instring herausgeschnitten, wichtig wegen NetBackup !!
             docRow["filename"] = FilenameWithoutBasePath(fi.FullName, Rn.cfgProj.InboxDir);

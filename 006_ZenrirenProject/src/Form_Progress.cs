@@ -70,6 +70,12 @@ namespace Zenriren.Project
 
         private static void trackAction()
         {
+            // Showing runs on the window's thread, like tx and txClear.
+            if (frm.InvokeRequired)
+            {
+                frm.Invoke(new Action(trackAction));
+                return;
+            }
             if (!frm.Visible) ShowForm();
             // Resetting the count puts off both the auto-enable and the auto-hide in timer_Tick.
             frm.tickCounter.Set(0);

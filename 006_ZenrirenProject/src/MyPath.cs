@@ -25,7 +25,7 @@ namespace Zenriren.Project
             char sep = Path.DirectorySeparatorChar;
             string r = pathPart.Replace('/', sep).Replace('\\', sep);
             r = r.Replace(new string(sep, 2), sep.ToString());
-            if (r[0] == sep)
+            if (r.Length > 0 && r[0] == sep)
                 r = r.Substring(1);
             if (r.Length > 0 && r[r.Length - 1] == sep)
                 r = r.Substring(0, r.Length - 1);

@@ -230,13 +230,13 @@ namespace Zenriren.Project
 				return;
 			}
 
-			int deleted = Rn.Db.Exe_NonQuery("delete from scripts");
-			log.Debug("Deleted old Content:" + deleted);
-
 			string wwwroot = wwwDevRoot;
-			// scan all scripts
+			// scan all scripts; a missing folder throws here, before anything is deleted
 
 			string[] files = System.IO.Directory.GetFiles(wwwroot, "*.*", SearchOption.AllDirectories);
+
+			int deleted = Rn.Db.Exe_NonQuery("delete from scripts");
+			log.Debug("Deleted old Content:" + deleted);
 
 			log.Debug("Found new ContentDocuments: " + files.Length);
 			int cntIns = 0;
@@ -264,7 +264,7 @@ namespace Zenriren.Project
 
 		/// <summary>
 		/// Partial refresh: deletes rows whose name contains scriptname anywhere and re-inserts
-		/// files whose full path contains it, case-insensitively.
+		/// the files whose script name contains it, case-insensitively.
 		/// </summary>
 		public void Refresh_Script(string scriptname)
 		{
@@ -283,13 +283,13 @@ namespace Zenriren.Project
 			// Quotes are doubled for the SQL literal; LIKE wildcards in the name still act as
 			// patterns.
 			string safeName = (scriptname ?? "").Replace("'", "''");
-			int deleted = Rn.Db.Exe_NonQuery("delete from scripts where scriptname LIKE '%"+safeName+"%'");
-			log.Debug("Deleted old Content for '"+scriptname+"':" + deleted);
-
 			string wwwroot = wwwDevRoot;
-			// scan all scripts
+			// scan all scripts; a missing folder throws here, before anything is deleted
 
 			string[] files = System.IO.Directory.GetFiles(wwwroot, "*.*", SearchOption.AllDirectories);
+
+			int deleted = Rn.Db.Exe_NonQuery("delete from scripts where scriptname LIKE '%"+safeName+"%'");
+			log.Debug("Deleted old Content for '"+scriptname+"':" + deleted);
 
 			log.Debug("Found new ContentDocuments: " + files.Length);
 			int cntIns = 0;
@@ -298,12 +298,12 @@ namespace Zenriren.Project
 			long tasci = 0;
 			foreach (string lpath in files)
 			{
-				// Matching uses the full local path, so a name also matching part of wwwroot
-				// selects every file.
-				if (lpath.ToLowerInvariant().Contains( scriptname.ToLowerInvariant()))
+				// Matches the stored script name, as the delete above does, so exactly the deleted
+				// rows come back; no name matches every file.
+				WebScript ws = new WebScript(lpath, wwwroot);
+				if (ws.ScriptName.ToLowerInvariant().Contains((scriptname ?? "").ToLowerInvariant()))
 				{
 					log.Debug("Found Script: " + lpath );
-					WebScript ws = new WebScript(lpath, wwwroot);
 
 					tBin += ws.BinSize();
 					tasci += ws.TotalSize();

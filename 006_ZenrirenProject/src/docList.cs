@@ -76,14 +76,14 @@ namespace Zenriren.Project
         }
 
 
-        // Get as dict for ajax output
+        // Get as dict for ajax output, keyed by the file name, which is unique in the list
         public Dictionary<string, DateTime> Get_Filename_Created()
         {
             List<DocEntry> sorted = this.Get().OrderBy(fi => fi.name).ToList();
             Dictionary<string, DateTime> ret = new Dictionary<string, DateTime>();
             foreach(DocEntry d in sorted)
             {
-                ret.Add(d.name, d.created);
+                ret.Add(d.filename, d.created);
             }
             return ret;
         }

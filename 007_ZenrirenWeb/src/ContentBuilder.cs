@@ -111,10 +111,10 @@ namespace Zenriren.Web
             s.Append(obj.s);
         }
         /// <summary>
-        /// Hides object.ToString without override, so a call through an object reference does not
-        /// reach it and the string + operator may not return the content.
+        /// Overrides object.ToString, so formatting a builder through an object reference also
+        /// gives its content.
         /// </summary>
-        public string ToString()
+        public override string ToString()
         {
             return s.ToString();
         }

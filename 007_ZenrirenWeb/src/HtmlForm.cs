@@ -390,7 +390,7 @@ namespace Zenriren.Web {
           if (dolog) { log.Debug("READ ONLY FIELD..."); }
           string value = (string)InputTag.Value;
           bool founded = false;
-          if (FieldType == Typ.select) {
+          if (FieldType == Typ.select && SelectOptions != null) {
             if (dolog) { log.Debug("ReadOnly Select ... searching value '" + InputTag.Value + "' in " + SelectOptions.Count + " Select Entries ..."); }
             foreach (System.Collections.DictionaryEntry kvi in SelectOptions) { if ((string)kvi.Key == InputTag.Value) { value = (string)kvi.Value; founded = true; } }
             if (dolog) { log.Debug("Found: " + founded); }

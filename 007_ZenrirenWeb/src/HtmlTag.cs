@@ -427,7 +427,7 @@ namespace Zenriren.Web {
 		#endregion
 	public static string AttachSessionToHref(string _Href, ISessionServer sss) {
 				bool b = false;
-				if (!_Href.StartsWith("http://") && !_Href.StartsWith("javascript:") && _Href.IndexOf("sessionid") < 1)
+				if (!_Href.StartsWith("http://") && !_Href.StartsWith("https://") && !_Href.StartsWith("javascript:") && _Href.IndexOf("sessionid") < 1)
 			{
 				b = true;
 			}
@@ -444,9 +444,9 @@ namespace Zenriren.Web {
 			}
 				if (b)
 			{
-				// A "?" at position 0 is treated as having no query yet, so "?" is appended rather
-				// than "&".
-				if (_Href.IndexOf("?") > 0)
+				// Any "?", also one at position 0 such as "?page=2", means a query is there, so "&"
+				// is appended.
+				if (_Href.IndexOf("?") >= 0)
 				{
 					_Href += "&";
 				}

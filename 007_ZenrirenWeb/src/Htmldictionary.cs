@@ -6,6 +6,7 @@ using log4net;
 using System.Reflection;
 using Zenriren.Basic;
 using System.Web;
+using System.Text.RegularExpressions;
 
 namespace Zenriren.Web
 {
@@ -53,8 +54,9 @@ namespace Zenriren.Web
         }
 
         /// <summary>
-        /// Field separator and key/value separator both use '|', so a value containing '|' cannot
-        /// round-trip; "a|1||b|2" splits into the fields "a|1" and "b|2".
+        /// Field separator and key/value separator both use '|'; "a|1||b|2" splits into the fields
+        /// "a|1" and "b|2". Keys and values are written URI-escaped, so they hold no '|', and an
+        /// empty value ("a|||b|2") still splits after "a|".
         /// </summary>
         public string DelimitterFields = "||";
         public char DelimitterEqual = '|';
@@ -101,7 +103,10 @@ namespace Zenriren.Web
             Collection = new NameValueCollection();
             // An empty input yields one empty field, which has no second part and is logged as an
             // error instead of being added.
-            var keyvalues = KeyValueSplittetBy.Split(new string[1] { DelimitterFields }, StringSplitOptions.None);
+            // A field separator followed by one more separator char ends an empty value, so the
+            // split takes the later one.
+            string fieldSplit = Regex.Escape(DelimitterFields) + "(?!" + Regex.Escape(DelimitterEqual.ToString()) + ")";
+            var keyvalues = Regex.Split(KeyValueSplittetBy, fieldSplit);
             log.Debug("Found Fields in KVString: " + keyvalues.Length);
             foreach (string kv in keyvalues)
             {
@@ -112,7 +117,7 @@ namespace Zenriren.Web
                     string[] fields = kv.Split(DelimitterEqual);
                     // Add appends, so a key repeated in the text keeps both values, read back
                     // comma-joined, e.g. "a|1||a|2" gives "1,2".
-                    Collection.Add(fields[0], fields[1]);
+                    Collection.Add(Uri.UnescapeDataString(fields[0]), Uri.UnescapeDataString(fields[1]));
                 }
                 catch (Exception)
                 {
@@ -246,9 +251,9 @@ namespace Zenriren.Web
             {
                 try
                 {
-                    // Parsing is culture-dependent: under a culture with comma decimals "1.5" is
-                    // not read as 1.5.
-                    return Convert.ToDouble(Collection[property].ToString());
+                    // Query and form values use the dot as decimal point whatever the server's
+                    // culture, so "1.5" is 1.5.
+                    return Convert.ToDouble(Collection[property].ToString(), System.Globalization.CultureInfo.InvariantCulture);
                 }
                 catch
                 {
@@ -345,9 +350,9 @@ namespace Zenriren.Web
                 {
                     var += DelimitterFields;
                 }
-                // Multi-valued keys are written comma-joined, e.g. key "a" with 1 and 2 gives
-                // "a|1,2".
-                var += key + DelimitterEqual.ToString() + GetString(key);
+                // Multi-valued keys are written comma-joined and escaped, e.g. key "a" with 1 and 2
+                // gives "a|1%2C2", read back as "1,2".
+                var += Uri.EscapeDataString(key) + DelimitterEqual.ToString() + Uri.EscapeDataString(GetString(key));
             }
             return var;
         }

@@ -53,7 +53,7 @@ namespace Zenriren.Web {
 		public bool Equals(HttpMime other) {
 			return FileExtention.Equals(other.FileExtention);
 		}
-		public string ToString() {
+		public override string ToString() {
 			return MimeType;
 		}
 		static Dictionary<string, HttpMime> _dct {

@@ -77,6 +77,7 @@ namespace Zenriren.Web
                 ret += "    <input type='hidden' name='PageAction' value='' />\r\n";
                 ret += "    <input type='hidden' name='PageActionParameter' value='' />\r\n";
                 ret += "    <div id='menu'>{menu}</div>\r\n";
+                ret += "    <div id='flashinfo'>{flashinfo}</div>\r\n";
                 ret += "    <div id='headline'>{headline}</div>\r\n";
                 ret += "    <div id='contentBefore'>{contentBefore}</div>\r\n";
                 ret += "    <div id='content'>{content}</div>\r\n";
@@ -102,7 +103,7 @@ namespace Zenriren.Web
             dct.Add("globalhead", globalhead);
 
             string[] keys = new string[] { "title", "head", "headscripts",
-                "menu", "headline", "contentBefore", "content", "contentAfter", "footer" };
+                "menu", "flashinfo", "headline", "contentBefore", "content", "contentAfter", "footer" };
 
             // Standard areas that are missing become empty strings, so their placeholders are
             // blanked rather than left in the output.

@@ -114,12 +114,11 @@ namespace Zenriren.Web
             listener.Prefixes.Add("http://+:" + this.port + "/");
             listener.Start();
             lg.Debug("Activate Auth Scheme:" + this.AuthScheme.ToString());
-             // The scheme is set on the listener of Rn, not of this object, so it only takes
-             // effect when this instance is Rn.
+             // The scheme is set on this server's own listener.
              if (this.AuthScheme == HttpSrvAuthScheme.Ntlm)
-                Rn.listener.AuthenticationSchemes = System.Net.AuthenticationSchemes.Ntlm;
+                listener.AuthenticationSchemes = System.Net.AuthenticationSchemes.Ntlm;
              else if (this.AuthScheme == HttpSrvAuthScheme.Basic)
-                 Rn.listener.AuthenticationSchemes = System.Net.AuthenticationSchemes.Basic;
+                 listener.AuthenticationSchemes = System.Net.AuthenticationSchemes.Basic;
             serverTask = new Task(
                 () =>
                 {
@@ -790,9 +789,10 @@ namespace Zenriren.Web
             // cannot name a drive.
             if (localpath.Contains("..")) throw new Exception("Error in Request-Url: '..'");
             if (localpath.Contains(":")) throw new Exception("Error in Request-Url: ':'");
-            if (localpath.StartsWith("/")) localpath = localpath.Substring(1);
             localpath = localpath.Replace('/', Path.DirectorySeparatorChar).Replace('\\', Path.DirectorySeparatorChar);
             if (localpath.Contains(new string(Path.DirectorySeparatorChar, 2))) throw new Exception("Error in Request-Url: '\\'");
+            // Checked first, so after the one leading separator goes the path is never rooted.
+            if (localpath.StartsWith(Path.DirectorySeparatorChar.ToString())) localpath = localpath.Substring(1);
 
             // With an empty wwwroot the path is relative to the current working directory.
             localpath = Path.Combine(this.wwwroot, localpath);
@@ -1068,8 +1068,8 @@ namespace Zenriren.Web
                     else
                     {
                         // Accepts direct subclasses of HttpPage2 and subclasses one level deeper;
-                        // a type that is not a class and has no base type would throw here.
-                        if (type.BaseType.BaseType != null && type.BaseType.BaseType == baseProcClass)
+                        // an interface has no base type and is skipped.
+                        if (type.BaseType != null && type.BaseType.BaseType == baseProcClass)
                             _add = true;
                         foreach (var innerType in type.GetNestedTypes())
                         {

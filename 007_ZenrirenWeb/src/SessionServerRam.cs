@@ -90,6 +90,7 @@ namespace Zenriren.Web {
         // Fields are copied from the cached instance; the dictionary and result object stay shared
         // with it.
         userid = ssa.userid;
+        filialenid = ssa.filialenid;
         LastProcessId = ssa.LastProcessId;
         LastProcessResult = ssa.LastProcessResult;
         queued_flashinfo = ssa.queued_flashinfo;

@@ -42,15 +42,19 @@ namespace Zenriren.Web {
 		public void Request_Recieve() {
 			ILog logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 			logger.Debug(socket.PpToShort() + " Start Receive... ");
-			// Reads once into at most 1024 bytes; longer requests are cut off, and a timeout
+			// Reads in 1024-byte steps for as long as more data follows within 100 ms, so a long
+			// request or one in several segments arrives whole; a timeout on the first read
 			// throws out of the constructor.
 			Byte[] bytes = new Byte[1024];
 			socket.ReceiveTimeout = 500;
 			int anz = 0;
-			anz += socket.Receive(bytes, bytes.Length, SocketFlags.None);
-			string anfrage = Encoding.ASCII.GetString(bytes);
-			// The buffer starts zeroed, so the first NUL marks the end of the received bytes
-			// unless the data itself holds one.
+			System.IO.MemoryStream received = new System.IO.MemoryStream();
+			do {
+				anz = socket.Receive(bytes, bytes.Length, SocketFlags.None);
+				received.Write(bytes, 0, anz);
+			} while(anz > 0 && socket.Poll(100000, SelectMode.SelectRead));
+			string anfrage = Encoding.ASCII.GetString(received.ToArray());
+			// Only the received bytes are decoded; a NUL in the data still ends the text.
 			int nullPos = anfrage.IndexOf('\0');
 			Request_RawString = nullPos > -1 ? anfrage.Substring(0, nullPos) : anfrage;
 			logger.Debug(socket.PpToShort() + " Request-Length: " + Request_RawString.Length);

@@ -17,8 +17,9 @@ namespace Zenriren.Web {
 			DataControlTag.Style.height = "50px";
 		}
 		public override HtmlTag RenderTag() {
-			// The content is added on each render, so rendering twice repeats the text.
-			DataControlTag.ContentAdd = Value;
+			// The content is added on each render, so rendering twice repeats the text. It is
+			// encoded like the value attribute of the other controls.
+			DataControlTag.ContentAdd = System.Net.WebUtility.HtmlEncode(Value);
 			if(Disabled) {
 				DataControlTag.Attr("readonly", "readonly");
 				DataControlTag.Class += " WcReadonly";

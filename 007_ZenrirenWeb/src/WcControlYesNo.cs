@@ -16,11 +16,10 @@ namespace Zenriren.Web {
 		public string TrueText = "Ja";
 		public string FalseText = "Nein";
 		/// <summary>
-		/// Only "true" in any case or "1" count as true; anything else is false, and a null Value
-		/// throws.
+		/// Only "true" in any case or "1" count as true; anything else, a null Value too, is false.
 		/// </summary>
 		public bool IsTrue() {
-			if(Value.ToLower() == "true") { return true; }
+			if(Value != null && Value.ToLower() == "true") { return true; }
 			if(Value == "1") { return true; }
 			return false;
 		}

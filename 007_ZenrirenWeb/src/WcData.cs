@@ -164,7 +164,7 @@ namespace Zenriren.Web
         }
 
 
-        public void Add_RowPrimaryKeyHidden(String c)
+        public void Add_RowPrimaryKeyHidden(ref String c)
         {
             c += GetRowPrimaryKeyHidden().Get();
         }

@@ -1,6 +1,6 @@
 // Stand-in for the NAppUpdate.Framework updater, which no registry here serves: only the members
-// DokMan's tray menu "Auf Updates prüfen" calls. It reads a feed over HTTP, counts the updates it
-// lists, downloads them (prepare) and copies them into the program folder (apply).
+// DokMan's tray menu "Auf Updates prüfen" calls. It reads a feed over HTTP(S), counts the updates
+// it lists, downloads them (prepare) and copies them into the program folder (apply).
 //
 // Feed format (XML), file names relative to the program folder, urls absolute or relative to the
 // feed:

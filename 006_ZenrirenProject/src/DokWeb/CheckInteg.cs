@@ -56,113 +56,117 @@ namespace Zenriren.Project.DokWeb
             log.Debug("Start");
             if (_running) return;
             _running = true;
-
-            this.CheckStart = DateTime.Now;
-            var deni0 = new DirectoryInfo(Rn.cfgProj.DoksDir);
-            var deni = deni0.GetFiles("*", SearchOption.AllDirectories);
-            this.FilesFound = deni.Length;
-            log.Debug("Files in DokRoot:" + this.FilesFound);
-
-            var dr = DB.Rn.doc.Get_All();
-            this.DocsFound = dr.Count;
-            log.Debug("Docs in Database: " + this.DocsFound);
-
-            // Starts as every file found on disk; each file claimed by a database row is removed,
-            // so what remains has no database entry.
-            this.FilesWithoutDoc = new HashSet<string>(deni.Select(f => f.FullName).ToArray());
-            this.ErrorFound = new List<IntegError>();
-            this.DocsOk = 0;
-
-            for (int i = 0; i < dr.Count; i++)
+            try
                 {
-                log.Debug("Check " + i + "/" + this.DocsFound);
+                this.CheckStart = DateTime.Now;
+                var deni0 = new DirectoryInfo(Rn.cfgProj.DoksDir);
+                var deni = deni0.GetFiles("*", SearchOption.AllDirectories);
+                this.FilesFound = deni.Length;
+                log.Debug("Files in DokRoot:" + this.FilesFound);
 
-                var row = dr.Rows[i];
-                string sOkText = "";
-                try
+                var dr = DB.Rn.doc.Get_All();
+                this.DocsFound = dr.Count;
+                log.Debug("Docs in Database: " + this.DocsFound);
+
+                // Starts as every file found on disk; each file claimed by a database row is removed,
+                // so what remains has no database entry.
+                this.FilesWithoutDoc = new HashSet<string>(deni.Select(f => f.FullName).ToArray());
+                this.ErrorFound = new List<IntegError>();
+                this.DocsOk = 0;
+
+                for (int i = 0; i < dr.Count; i++)
                     {
-                    // Main  Test
-                    var fi = DocWorker.PathCombine(Rn.cfgProj.DoksDir, row.Get<string>("filename"));
-                    // A missing file skips the history test, so that row gets only a FileNotFound
-                    // finding.
-                    if (!this.FilesWithoutDoc.Contains(fi))
+                    log.Debug("Check " + i + "/" + this.DocsFound);
+
+                    var row = dr.Rows[i];
+                    string sOkText = "";
+                    try
                         {
-                        this.ErrorFound.Add(new IntegError(CheckIntegError.FileNotFound, "Keine Dokument zu Datenbankeintrag", row));
-                        continue;
-                        }
-                    // Main Test OK
-                    this.FilesWithoutDoc.Remove(fi);
-                    sOkText += "Dokument OK (DB+File), ";
+                        // Main  Test
+                        var fi = DocWorker.PathCombine(Rn.cfgProj.DoksDir, row.Get<string>("filename"));
+                        // A missing file skips the history test, so that row gets only a FileNotFound
+                        // finding.
+                        if (!this.FilesWithoutDoc.Contains(fi))
+                            {
+                            this.ErrorFound.Add(new IntegError(CheckIntegError.FileNotFound, "Keine Dokument zu Datenbankeintrag", row));
+                            continue;
+                            }
+                        // Main Test OK
+                        this.FilesWithoutDoc.Remove(fi);
+                        sOkText += "Dokument OK (DB+File), ";
 
-                    // History Test
-                    var fih = DocWorker.PathCombine(Rn.cfgProj.DoksDir, DocWorker.FileHistoryName(row));
-                    if (!this.FilesWithoutDoc.Contains(fih))
+                        // History Test
+                        var fih = DocWorker.PathCombine(Rn.cfgProj.DoksDir, DocWorker.FileHistoryName(row));
+                        if (!this.FilesWithoutDoc.Contains(fih))
+                            {
+                            sOkText +=  "History nicht gefunden";
+                            this.ErrorFound.Add(new IntegError(CheckIntegError.HistoryNotFound, sOkText, row));
+                            continue;
+                            }
+                        // History Test OK
+                        this.FilesWithoutDoc.Remove(fih);
+                        sOkText += "History OK (DB+File)";
+
+                        // Rows that pass both tests are recorded too, with CheckIntegError.OK, so
+                        // ErrorFound holds one entry per database row.
+                        this.ErrorFound.Add(new IntegError(CheckIntegError.OK, sOkText, row));
+                        this.DocsOk++; ;
+                        }
+                    catch(Exception ex)
                         {
-                        sOkText +=  "History nicht gefunden";
-                        this.ErrorFound.Add(new IntegError(CheckIntegError.HistoryNotFound, sOkText, row));
-                        continue;
+                        // An exception ends checking only for this row; the loop goes on with the next
+                        // one.
+                        this.ErrorFound.Add(new IntegError(CheckIntegError.Exception, NetBaseObjects.PpString(ex, false), row));
                         }
-                    // History Test OK
-                    this.FilesWithoutDoc.Remove(fih);
-                    sOkText += "History OK (DB+File)";
 
-                    // Rows that pass both tests are recorded too, with CheckIntegError.OK, so
-                    // ErrorFound holds one entry per database row.
-                    this.ErrorFound.Add(new IntegError(CheckIntegError.OK, sOkText, row));
-                    this.DocsOk++; ;
-                    }
-                catch(Exception ex)
-                    {
-                    // An exception ends checking only for this row; the loop goes on with the next
-                    // one.
-                    this.ErrorFound.Add(new IntegError(CheckIntegError.Exception, NetBaseObjects.PpString(ex, false), row));
                     }
 
-                }
-
-            // Sorted so file findings appear in path order.
-            var sepin = this.FilesWithoutDoc.OrderBy(f => f).ToList();
+                // Sorted so file findings appear in path order.
+                var sepin = this.FilesWithoutDoc.OrderBy(f => f).ToList();
            
-            // Interim count of all unclaimed files; it is replaced below by the count left after
-            // the exclusions.
-            this.FilesFoundLeft   = sepin.Count;
-            log.Debug("Found left Files: " + this.FilesFoundLeft);
+                // Interim count of all unclaimed files; it is replaced below by the count left after
+                // the exclusions.
+                this.FilesFoundLeft   = sepin.Count;
+                log.Debug("Found left Files: " + this.FilesFoundLeft);
 
-            var copyPath = Get_CopyPathStart();
-            int iFilesFoundLeft = 0;
-            foreach (string file in sepin)
-                {
-                string filen = DocWorker.FilenameWithoutBasePath(file, Rn.cfgProj.DoksDir);
-
-                log.Debug("Check fn:" + filen);
-                bool bGood = true;
-                foreach (string sCpDir in copyPath)
+                var copyPath = Get_CopyPathStart();
+                int iFilesFoundLeft = 0;
+                foreach (string file in sepin)
                     {
-                    // Plain prefix match on the path relative to DoksDir: a copy path "Arch" also
-                    // excludes "Archive\x.pdf".
-                    if(filen.StartsWith(sCpDir))
+                    string filen = DocWorker.FilenameWithoutBasePath(file, Rn.cfgProj.DoksDir);
+
+                    log.Debug("Check fn:" + filen);
+                    bool bGood = true;
+                    foreach (string sCpDir in copyPath)
                         {
-                        bGood = false;
+                        // Plain prefix match on the path relative to DoksDir: a copy path "Arch" also
+                        // excludes "Archive\x.pdf".
+                        if(filen.StartsWith(sCpDir))
+                            {
+                            bGood = false;
+                            }
+                        }
+                    // Thumbnail caches are ignored wherever they appear.
+                    if (filen.EndsWith("Thumbs.db")) bGood = false;
+
+                    if (bGood)
+                        {
+                        this.ErrorFound.Add(new IntegError(CheckIntegError.FileWithoutDb, "Datei ohne Zuordnung in der Datenbank", file));
+                        iFilesFoundLeft++;
                         }
                     }
-                // Thumbnail caches are ignored wherever they appear.
-                if (filen.EndsWith("Thumbs.db")) bGood = false;
 
-                if (bGood)
-                    {
-                    this.ErrorFound.Add(new IntegError(CheckIntegError.FileWithoutDb, "Datei ohne Zuordnung in der Datenbank", file));
-                    iFilesFoundLeft++;
-                    }
+                this.FilesFoundLeft = iFilesFoundLeft;
+                this.CheckDuration = NetBaseObjects.PpElapsed(this.CheckStart);
+
+                log.Debug("Fertig!");
+                LastRun = this;
                 }
-
-            this.FilesFoundLeft = iFilesFoundLeft;
-            this.CheckDuration = NetBaseObjects.PpElapsed(this.CheckStart);
-
-            log.Debug("Fertig!");
-            // Set only at the end: if anything above throws, _running stays true and later calls
-            // to Start return at once.
-            _running = false;
-            LastRun = this;
+            finally
+                {
+                // Cleared also when the run throws, so a later Start can run again.
+                _running = false;
+                }
             }
 
         /// <summary>

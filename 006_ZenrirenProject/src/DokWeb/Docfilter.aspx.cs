@@ -46,7 +46,7 @@ namespace Zenriren.Project.DokWeb
         // Abarbeiten der für diese Seite gültigen Aufrufparameter
         private bool ProcessPageParameter()
         {
-            if (PageAction.Length > 0)
+            if (PageAction.StartsWith("Action_"))
             {
                 try
                 {

@@ -53,8 +53,9 @@ namespace Zenriren.Project.DokWeb
 					FrData.FrRow _user = DB.Rn.user.Get_ByLogon(AuthUserName);
 
 					// A logon with no stored row is registered on first visit as a non-admin whose
-					// name equals the logon.
-					if (_user.IsNewRow == true)
+					// name equals the logon, only while the licence allows new users (AU), as in
+					// PageFull; otherwise the id stays empty.
+					if (_user.IsNewRow == true && Rn.dokCacheResult.AU)
 					{
 						log.Debug("Found new User:" + AuthUserName);
 						_user["userid"] = Guid.NewGuid();

@@ -51,7 +51,7 @@ namespace Zenriren.Project.DokWeb
 
         private bool ProcessPageParameter()
         {
-            if (PageAction.Length > 0)
+            if (PageAction.StartsWith("Action_"))
             {
                 try
                 {
@@ -419,21 +419,21 @@ namespace Zenriren.Project.DokWeb
                         {
                             Dictionary<string, string> antworten = DB.Rn.step.Get_StepAnswers(hRow.Get<Guid>("stepid"));
                             if (antworten.ContainsKey(hRow.Get<string>("stepanswer"))) {
-                                o += antworten[hRow.Get<string>("stepanswer")];
+                                o += System.Web.HttpUtility.HtmlEncode(antworten[hRow.Get<string>("stepanswer")]);
                             }
                             else
                             {
-                                o += hRow.Get<string>("stepanswer");
+                                o += System.Web.HttpUtility.HtmlEncode(hRow.Get<string>("stepanswer"));
                             }
                         }
                         else
                         {
-                            o += hRow.Get<string>("stepanswer");
+                            o += System.Web.HttpUtility.HtmlEncode(hRow.Get<string>("stepanswer"));
                         }
                     }
                     else
                     {
-                        o += hRow.Get<string>("stepanswer");
+                        o += System.Web.HttpUtility.HtmlEncode(hRow.Get<string>("stepanswer"));
                     }
                     o += "<br/><br/>";
                 }
@@ -543,6 +543,8 @@ namespace Zenriren.Project.DokWeb
                     if (!string.IsNullOrEmpty(stepAnswer))
                     {
                         Guid stepId = new Guid(key.Substring(4));
+                        // Only steps this user may answer, the check Get_Schritte shows them by.
+                        if (!userRights.AllowStep(DB.Rn.step.CacheGet(stepId))) continue;
 
                         dw.Create_DocLog(stepId, stepAnswer, AuthUserId);
                         CountSave++;
@@ -579,6 +581,8 @@ namespace Zenriren.Project.DokWeb
             {
                 Guid doclogid = new Guid(PageActionParameter);
                 FrRow doclogRow = DB.Rn.doclog.Get_Key(doclogid);
+                // Only entries of the shown document, for a user who may see it.
+                if (doclogRow.Get<Guid>("docid") != id || !userRights.AllowView(row)) return;
                 doclogRow["storniert"] = 1;
                 DB.Rn.Db.QueryBuilder.Update(doclogRow).Exe_NonQuery();
 

@@ -62,7 +62,7 @@ namespace Zenriren.Project.DokWeb
 		// PageAction ist abhaengig von den QueryValues, und wird hier ausgewerte
 		private bool ProcessPageParameter()
 		{
-			if (this.PageAction.Length > 0)
+			if (this.PageAction.StartsWith("Action_"))
 			{
 				try
 				{
@@ -95,6 +95,8 @@ namespace Zenriren.Project.DokWeb
 			StringAdd sa = "";
 			try
 			{
+				// The inbox right, as for the inbox folder in the lists.
+				if (!userRights.Allow("inbox")) return sa;
 				var fi = Inbox.Rn.inboxFiles.Get_ByHash(hash).ToFileInfo();
 				byte[] docByte = null;
 				FileStream fs = new FileStream(fi.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
@@ -119,7 +121,8 @@ namespace Zenriren.Project.DokWeb
 			try
 			{
 				var drow = DB.Rn.doc.Get_Key(id);
-				if (drow.IsNewRow) return sa;
+				// The folder's view right, as in the document grid.
+				if (drow.IsNewRow || !userRights.AllowView(drow)) return sa;
 
 				var fi = new System.IO.FileInfo(System.IO.Path.Combine(Rn.cfgProj.DoksDir, drow.Get<string>("filename")));
 

@@ -52,7 +52,7 @@ namespace Zenriren.Project.DokWeb
 		// PageAction ist abhaengig von den QueryValues, und wird hier ausgewerte
 		private bool ProcessPageParameter()
 		{
-			if (this.PageAction.Length > 0)
+			if (this.PageAction.StartsWith("Action_"))
 			{
 				try
 				{

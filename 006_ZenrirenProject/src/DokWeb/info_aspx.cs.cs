@@ -29,7 +29,7 @@ namespace Zenriren.Project.DokWeb
 
         bool ProcessPageParameter()
         {
-            if (this.PageAction.Length > 0)
+            if (this.PageAction.StartsWith("Action_"))
             {
                 try
                 {

@@ -30,7 +30,7 @@ namespace Zenriren.Project.DokWeb
 
         bool ProcessPageParameter()
         {
-            if (PageAction.Length>0)
+            if (PageAction.StartsWith("Action_"))
             {
                 try
                 {

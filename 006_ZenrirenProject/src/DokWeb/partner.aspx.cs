@@ -32,7 +32,7 @@ namespace Zenriren.Project.DokWeb
 
     private bool ProcessPageParameter()
     {
-      if (PageAction.Length > 0)
+      if (PageAction.StartsWith("Action_"))
       {
         try
         {

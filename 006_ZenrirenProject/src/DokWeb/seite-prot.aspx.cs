@@ -126,6 +126,8 @@ namespace Zenriren.Project.DokWeb
           var log = log4net.LogManager.GetLogger(System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);
 
           this.headline.Text = "<h1>PpTools21 " + System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.Name + ":</h1>";
+          // The protocol lists user logons and addresses, like the user pages.
+          if (!userRights.Allow("user")) return;
 
           StringAdd text = new StringAdd("");
 

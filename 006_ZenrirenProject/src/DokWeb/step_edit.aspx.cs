@@ -35,7 +35,7 @@ namespace Zenriren.Project.DokWeb
 
     private bool ProcessPageParameter()
     {
-      if (PageAction.Length > 0)
+      if (PageAction.StartsWith("Action_"))
       {
         try
         {

@@ -34,7 +34,8 @@ namespace Zenriren.Project.DokWeb {
                     var log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
                     
                     var userRow = DB.Rn.user.Get_ByLogon(AuthUserName);
-                    if(userRow.IsNewRow) {
+                    // Registered only while the licence allows new users (AU), as in PageFull.
+                    if(userRow.IsNewRow && Rn.dokCacheResult.AU) {
                         log.Debug("Found new User:" + AuthUserName);
                         userRow["userid"] = Guid.NewGuid();
                         userRow["domainlogon"] = AuthUserName;
@@ -77,9 +78,11 @@ namespace Zenriren.Project.DokWeb {
             SR.Set(ServiceResponse.RespCode.ERROR, "Unknown Call");
             if(cmd.Length > 0) {
                 try {
-                    MethodInfo mi = MethodBase.GetCurrentMethod().ReflectedType.GetMethod(cmd);
+                    MethodInfo mi = MethodBase.GetCurrentMethod().ReflectedType.GetMethod(cmd, BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
                     log.Debug("Start: " + cmd);
-                    if(mi != null) {
+                    // Commands are the service's own methods; overrides such as Page_Load and
+                    // property getters are not.
+                    if(mi != null && !mi.IsVirtual && !mi.IsSpecialName) {
                         mi.Invoke(this, new object[] { });
                         log.Debug("Done: " + mi.Name);
                     }
@@ -130,6 +133,10 @@ namespace Zenriren.Project.DokWeb {
         public void get_prot_grid() {
             var log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
             try {
+                if(!userRights.Allow("user")) {
+                    SR.Set(ServiceResponse.RespCode.AUTH, "Sie haben keine Zugriffsrechte");
+                    return;
+                }
                 string settingsDb = @"C:\UserSharedProjects\SampleClient\1611-MocTest\_Db-MocTest.db";
                 var cfg = FrDbmsManager.Rn.Get_ConfigNew(FrDbTypeEnum.Sqlite);
                 cfg.Database = settingsDb;

@@ -41,7 +41,8 @@ namespace Zenriren.Project.DokWeb
                 {
                     var log = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
                     FrRow fur = DB.Rn.user.Get_ByLogon(AuthUserName);
-                    if (fur.IsNewRow)
+                    // Registered only while the licence allows new users (AU), as in PageFull.
+                    if (fur.IsNewRow && Rn.dokCacheResult.AU)
                     {
                         log.Debug("Found new User:" + AuthUserName);
                         fur["userid"] = Guid.NewGuid();
