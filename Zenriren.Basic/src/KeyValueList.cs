@@ -99,7 +99,7 @@ namespace Zenriren.Basic
 
         public string ToJson()
         {
-            return Func.ToJson((object)this);
+            return Func.ToJson(this);
         }
 
         public static KeyValueList FromJson(string json)

@@ -903,8 +903,7 @@ namespace Zenriren.Basic
             {
                 lock (myLock)
                 {
-                    var res = ((double)ProgressActual.Val) / (DateTime.Now - ProcessStart).TotalSeconds;
-                    return res;
+                    return ((double)ProgressActual.Val) / (DateTime.Now - ProcessStart).TotalSeconds;
                 }
             }
         }
@@ -915,8 +914,7 @@ namespace Zenriren.Basic
             {
                 lock (myLock)
                 {
-                    var res = ((double)RoundActual.Val) / (DateTime.Now - RoundStart).TotalSeconds;
-                    return res;
+                    return ((double)RoundActual.Val) / (DateTime.Now - RoundStart).TotalSeconds;
                 }
             }
         }
@@ -934,9 +932,8 @@ namespace Zenriren.Basic
                 {
                     var perf = RoundPerformance;
                     var rest = ProgressMax.Val - ProgressActual.Val;
-                    var tmpi = perf == 0 ? 0 : rest / perf;
-                    var res = TimeSpan.FromSeconds(tmpi);
-                    return res;
+                    var seconds = perf == 0 ? 0 : rest / perf;
+                    return TimeSpan.FromSeconds(seconds);
                 }
                 catch (Exception)
                 {

@@ -102,8 +102,7 @@ namespace Zenriren.Basic
         {
             lock (lockdown)
             {
-                Dictionary<TKey, TValue> Copy = new Dictionary<TKey, TValue>(_Dictionary);
-                return Copy;
+                return new Dictionary<TKey, TValue>(_Dictionary);
             }
         }
 
@@ -111,8 +110,7 @@ namespace Zenriren.Basic
         {
             lock (lockdown)
             {
-                List<TValue> Copy = _Dictionary.Values.ToList();
-                return Copy;
+                return _Dictionary.Values.ToList();
             }
         }
 
@@ -120,8 +118,7 @@ namespace Zenriren.Basic
         {
             lock (lockdown)
             {
-                TValue[] Copy = _Dictionary.Values.ToArray();
-                return Copy;
+                return _Dictionary.Values.ToArray();
             }
         }
 

@@ -60,8 +60,7 @@ namespace Zenriren.Basic {
         /// </summary>
         public List<TValue> Get() {
             lock (lockdown) {
-                List<TValue> copy = _lst.ToArray().ToList();
-                return copy;
+                return _lst.ToArray().ToList();
             }
         }
 

@@ -122,22 +122,19 @@ namespace Zenriren.Basic {
         /// </summary>
         public Dictionary<string, TValue> Get() {
             lock (lockdown) {
-                Dictionary<string, TValue> copy = new Dictionary<string, TValue>(_Dictionary);
-                return copy;
+                return new Dictionary<string, TValue>(_Dictionary);
             }
         }
 
         public List<TValue> GetValueList() {
             lock (lockdown) {
-                List<TValue> values = _Dictionary.Values.ToList();
-                return values;
+                return _Dictionary.Values.ToList();
             }
         }
 
         public TValue[] GetValueArray() {
             lock (lockdown) {
-                TValue[] values = _Dictionary.Values.ToArray();
-                return values;
+                return _Dictionary.Values.ToArray();
             }
         }
 

@@ -51,8 +51,7 @@ namespace Zenriren.Basic {
         public string this[int ix] {
             get {
                 lock (lockdown) {
-                    KeyValuePair<string, string> entry = _dict.ElementAt(ix);
-                    return entry.Value;
+                    return _dict.ElementAt(ix).Value;
                 }
             }
         }
@@ -73,8 +72,7 @@ namespace Zenriren.Basic {
 
         public List<string> Get() {
             lock (lockdown) {
-                List<string> values = _dict.Values.ToList();
-                return values;
+                return _dict.Values.ToList();
             }
         }
 

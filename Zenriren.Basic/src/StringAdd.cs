@@ -40,8 +40,7 @@ namespace Zenriren.Basic
         /// </summary>
         public static implicit operator string (StringAdd ab)
         {
-            string h = ab.ToString();
-            return h;
+            return ab.ToString();
         }
 
         /// <summary>
@@ -49,8 +48,7 @@ namespace Zenriren.Basic
         /// </summary>
         public static implicit operator StringAdd(string s)
         {
-            StringAdd step1 = new StringAdd(s);
-            return step1;
+            return new StringAdd(s);
         }
     }
 }

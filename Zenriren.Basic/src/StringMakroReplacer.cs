@@ -107,9 +107,8 @@ namespace Zenriren.Basic
 
             String first = Result.Substring(0, match.start);
 
-            int xx = match.end + endTag.Length;
-            int rest = Result.Length - xx;
-            String last = Result.Substring(xx,rest);
+            int afterEndTag = match.end + endTag.Length;
+            String last = Result.Substring(afterEndTag);
 
             if (dolog) logger.Debug("First: '" + first + "'");
             if (dolog) logger.Debug("Last: '" + last + "'");
