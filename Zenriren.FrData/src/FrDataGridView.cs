@@ -21,7 +21,7 @@ namespace Zenriren.FrData
         public FrResult frResult { get; set; }
         public FrTabstruc frTabstruc { get; set; }
         public PropertyDescriptorCollection columns { get; set; }
-        public List<FrDataGridVew_Row> rows { get; set; }
+        public List<FrDataGridView_Row> rows { get; set; }
         public FrDataGridView_List dataSource { get; set; }
         public bool SendUpdatesToDb { get; set; }
 
@@ -34,7 +34,7 @@ namespace Zenriren.FrData
             columns = new PropertyDescriptorCollection(props.ToArray());
             // This list becomes the backing store of dataSource. BindingList wraps the list it is
             // given, so rows added in the grid land here too.
-            rows = _frResult.Rows.Get().Select(r => new FrDataGridVew_Row(r, this)).ToList();
+            rows = _frResult.Rows.Get().Select(r => new FrDataGridView_Row(r, this)).ToList();
             dataSource = new FrDataGridView_List(this, rows);
             dataSource.AllowNew = true;
             SendUpdatesToDb = true;
@@ -122,7 +122,7 @@ namespace Zenriren.FrData
             {
                 // The database delete runs before the grid removes the row. Errors are only logged
                 // and e.Cancel is never set, so the row leaves the grid even if the delete failed.
-                FrDataGridVew_Row dataRow = (FrDataGridVew_Row)e.Row.DataBoundItem;
+                FrDataGridView_Row dataRow = (FrDataGridView_Row)e.Row.DataBoundItem;
                 FrRow c = dataRow.row;
                 log.Debug("User Deleting Row...");
                 // Rows of a table without a primary key disappear from the grid only.
@@ -279,30 +279,30 @@ namespace Zenriren.FrData
 
                 if (selectedGridRow == null) return null;
                 // The empty new-row line at the bottom has no bound item.
-                FrDataGridVew_Row dataRow = (FrDataGridVew_Row)selectedGridRow.DataBoundItem;
+                FrDataGridView_Row dataRow = (FrDataGridView_Row)selectedGridRow.DataBoundItem;
                 return dataRow == null ? null : dataRow.row;
             }
         }
         public FrRow FrRowByIndex(int ix)
         {
-            FrDataGridVew_Row erg = RowByIndex(ix);
+            FrDataGridView_Row erg = RowByIndex(ix);
             if (erg != null) return erg.row;
             return null;
         }
-        public FrDataGridVew_Row RowByIndex(int ix)
+        public FrDataGridView_Row RowByIndex(int ix)
         {
             if (ix < 0) return null;
             if (ix >= dataGrid.Rows.Count) return null;
-            FrDataGridVew_Row erg = (FrDataGridVew_Row)dataGrid.Rows[ix].DataBoundItem;
+            FrDataGridView_Row erg = (FrDataGridView_Row)dataGrid.Rows[ix].DataBoundItem;
             return erg;
         }
     }
 
     /// <summary>
     /// ITypedList makes the grid take its columns from parent.columns instead of reflecting over
-    /// FrDataGridVew_Row.
+    /// FrDataGridView_Row.
     /// </summary>
-    public class FrDataGridView_List : BindingList<FrDataGridVew_Row>, IBindingList, IList, ICollection, IEnumerable, ITypedList
+    public class FrDataGridView_List : BindingList<FrDataGridView_Row>, IBindingList, IList, ICollection, IEnumerable, ITypedList
     {
         public FrDataGridView parent { get; set; }
 
@@ -310,7 +310,7 @@ namespace Zenriren.FrData
         private ListSortDirection sortDirection;
         private PropertyDescriptor sortProperty;
 
-        public FrDataGridView_List(FrDataGridView _parent, IList<FrDataGridVew_Row> rows)
+        public FrDataGridView_List(FrDataGridView _parent, IList<FrDataGridView_Row> rows)
             : base(rows)
         {
             parent = _parent;
@@ -334,7 +334,7 @@ namespace Zenriren.FrData
             log4net.ILog log = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
             log.Debug("AddNewCore ... called");
             FrRow newFrRow = parent.frResult.New_Row();
-            FrDataGridVew_Row a = new FrDataGridVew_Row(newFrRow, parent);
+            FrDataGridView_Row a = new FrDataGridView_Row(newFrRow, parent);
             this.Add(a);
             return a;
         }
@@ -373,9 +373,9 @@ namespace Zenriren.FrData
         {
             log4net.ILog log = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
             log.Debug("ApplySortCore: " + prop.Name + ", Direction:" + direction.ToString());
-            // This cast works only because Items is the List<FrDataGridVew_Row> passed to the
+            // This cast works only because Items is the List<FrDataGridView_Row> passed to the
             // constructor. The sort happens in place on that list.
-            List<FrDataGridVew_Row> itemsList = ((List<FrDataGridVew_Row>)(object)this.Items);
+            List<FrDataGridView_Row> itemsList = (List<FrDataGridView_Row>)this.Items;
             itemsList.Sort(new FrDataGridView_RowSorter(prop.Name, direction));
             // Kept for the grid, which reads them to toggle the next header click, and told to
             // show the new order.
@@ -415,11 +415,11 @@ namespace Zenriren.FrData
     /// the wrapper itself. The IEditableObject methods do nothing, and saving happens in
     /// dataGrid_RowValidated.
     /// </summary>
-    public class FrDataGridVew_Row : ICustomTypeDescriptor, IEditableObject
+    public class FrDataGridView_Row : ICustomTypeDescriptor, IEditableObject
     {
         public FrRow row { get; set; }
         public FrDataGridView parent { get; set; }
-        public FrDataGridVew_Row(FrRow _row, FrDataGridView _parent)
+        public FrDataGridView_Row(FrRow _row, FrDataGridView _parent)
         {
             row = _row;
             parent = _parent;
@@ -430,11 +430,11 @@ namespace Zenriren.FrData
         }
         string ICustomTypeDescriptor.GetClassName()
         {
-            return typeof(FrDataGridVew_Row).FullName;
+            return typeof(FrDataGridView_Row).FullName;
         }
         string ICustomTypeDescriptor.GetComponentName()
         {
-            return typeof(FrDataGridVew_Row).Name;
+            return typeof(FrDataGridView_Row).Name;
         }
         TypeConverter ICustomTypeDescriptor.GetConverter()
         {

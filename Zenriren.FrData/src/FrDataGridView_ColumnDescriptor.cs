@@ -7,7 +7,7 @@ using System.ComponentModel;
 namespace Zenriren.FrData
 {
 	/// <summary>
-	/// Exposes one column of a row as a bindable property, so a grid can show FrDataGridVew_Row
+	/// Exposes one column of a row as a bindable property, so a grid can show FrDataGridView_Row
 	/// objects by column name.
 	/// </summary>
 	public class FrDataGridView_ColumnDescriptor : PropertyDescriptor
@@ -28,14 +28,14 @@ namespace Zenriren.FrData
 
 		public override object GetValue(object component)
 		{
-			// The component must be a FrDataGridVew_Row; any other type throws an
+			// The component must be a FrDataGridView_Row; any other type throws an
 			// InvalidCastException.
-			return ((FrDataGridVew_Row)component).row[this.Name];
+			return ((FrDataGridView_Row)component).row[this.Name];
 		}
 
 		public override void SetValue(object component, object value)
 		{
-			((FrDataGridVew_Row)component).row[this.Name] = value;
+			((FrDataGridView_Row)component).row[this.Name] = value;
 		}
 
 		public override bool IsReadOnly
@@ -46,7 +46,7 @@ namespace Zenriren.FrData
 
 		public override Type ComponentType
 		{
-			get { return typeof(FrDataGridVew_Row); }
+			get { return typeof(FrDataGridView_Row); }
 		}
 		public override void ResetValue(object component)
 		{throw new NotSupportedException();}

@@ -15,7 +15,7 @@ namespace Zenriren.FrData
 	/// Orders grid rows by one field. Rows missing the field sort first, then rows with null in it,
 	/// then the rest by FrVal.CompareTo.
 	/// </summary>
-	public class FrDataGridView_RowSorter : IComparer<FrDataGridVew_Row>
+	public class FrDataGridView_RowSorter : IComparer<FrDataGridView_Row>
 	{
 		
 		private string fldName {get; set;}
@@ -45,13 +45,13 @@ namespace Zenriren.FrData
 		
 		
 		
-		public int Compare(FrDataGridVew_Row a, FrDataGridVew_Row b)
+		public int Compare(FrDataGridView_Row a, FrDataGridView_Row b)
 		{
 			// Descending is done by swapping the two operands, so the missing and null rules
 			// reverse as well and those rows move to the end.
 			if (this.sortOrder==SortOrder.Descending)
 			{
-				FrDataGridVew_Row dummy=a;
+				FrDataGridView_Row dummy=a;
 				a=b;
 				b=dummy;
 			}

@@ -48,7 +48,7 @@ namespace Zenriren.FrData
                     {
                         // Compares references, because a column is in the key only when it is the
                         // same DataColumn object.
-                        if ((Object)dc2 == (Object)dc) s += " PrimaryKey";
+                        if (dc2 == dc) s += " PrimaryKey";
                     }
                     s += " " + dc.Ordinal;
                     Result += s + "\r\n";
@@ -191,10 +191,10 @@ namespace Zenriren.FrData
 
         public static string Fr_ShowRow(List<FrRow> rows)
         {
-            StringAdd result = (StringAdd)"";
+            StringAdd result = "";
             foreach (FrRow r in rows)
-                result += (object)Fr_ShowRow(r);
-            return (string)result;
+                result += Fr_ShowRow(r);
+            return result;
         }
 
         #endregion
@@ -266,9 +266,9 @@ namespace Zenriren.FrData
 
         public static void TrimStringFields(FrRow row)
         {
-            SafeList<FrRow> x = new SafeList<FrRow>();
-            x.Add(row);
-            TrimStringFields(x);
+            SafeList<FrRow> rows = new SafeList<FrRow>();
+            rows.Add(row);
+            TrimStringFields(rows);
         }
 
 

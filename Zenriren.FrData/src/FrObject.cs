@@ -66,7 +66,7 @@ namespace Zenriren.FrData {
 		}
 		private object GetTypedValue(string valueString) {
 			Type typ = FrVal.GetValueType_ByName(ValueType);
-			FrVal val = new FrVal((object)valueString);
+			FrVal val = new FrVal(valueString);
 			return val.Get(typ);
 		}
 
