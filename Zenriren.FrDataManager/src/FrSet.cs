@@ -323,9 +323,9 @@ namespace Zenriren.FrData
             return pck;
         }
 
-        public ConfigFrPackage Load_ToPackage(FrSetFile fm, ExMan maxEx)
+        public ConfigFrPackage Load_ToPackage(FrSetFile fm, ExMan manEx)
         {
-            return Load_ToPackage(new List<FrSetFile>() { fm }, maxEx);
+            return Load_ToPackage(new List<FrSetFile>() { fm }, manEx);
         }
 
         public ConfigFrPackage Load_ToPackage(string fullFileName, ExMan manEx)
