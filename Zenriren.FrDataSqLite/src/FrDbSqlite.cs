@@ -264,16 +264,14 @@ namespace Zenriren.FrData
 		{
 			// SQLite has no TRUNCATE; DELETE without WHERE empties the table and VACUUM then
 			// shrinks the file. The returned count is that of the DELETE.
-			string s1 = "DELETE FROM " + Esc(tableName);
-			int res = Exe_NonQuery(s1);
+			int res = Exe_NonQuery("DELETE FROM " + Esc(tableName));
 			Exe_NonQuery("VACUUM");
 			return res;
 		}
 
 		public override string Get_CreateTable(FrTabstruc ts)
 		{
-			string s = "";
-			s = "CREATE TABLE ";
+			string s = "CREATE TABLE ";
 
 			s += Esc(ts.TableName);
 			s += "(\r\n";
@@ -314,9 +312,7 @@ namespace Zenriren.FrData
 
 		public override string Get_CreateColumn(FrColumn col)
 		{
-			string s = "";
-
-			s = Esc(col.ColumnName);
+			string s = Esc(col.ColumnName);
 
 			if (col.DataType() == typeof(Guid))
 			{
