@@ -293,8 +293,7 @@ namespace Zenriren.FrData
         {
             if (ix < 0) return null;
             if (ix >= dataGrid.Rows.Count) return null;
-            FrDataGridView_Row erg = (FrDataGridView_Row)dataGrid.Rows[ix].DataBoundItem;
-            return erg;
+            return (FrDataGridView_Row)dataGrid.Rows[ix].DataBoundItem;
         }
     }
 

@@ -71,8 +71,7 @@ namespace Zenriren.FrData
         }
         public string ToString()
         {
-            string erg = ColumnName + " (" + TypeName + " " + Size + ")";
-            return erg;
+            return ColumnName + " (" + TypeName + " " + Size + ")";
         }
     }
 }

@@ -84,8 +84,7 @@ namespace Zenriren.FrData {
 
     public FrResult Get_All() {
       FrQuery q = Get_BaseQuery();
-      FrResult rs = q.Exe_QueryTable();
-      return rs;
+      return q.Exe_QueryTable();
     }
 
     /// <summary>
@@ -115,9 +114,7 @@ namespace Zenriren.FrData {
       matchValue = Tabstruc.ConvertValueFor(columnName, matchValue);
 
       q.Filter.Add_Cond(columnName, FrComp.Equal, matchValue);
-      FrResult rs = q.Exe_QueryTable();
-
-      return rs;
+      return q.Exe_QueryTable();
     }
 
     public FrRow Get_MatchValue1st(string columnName, object matchValue) {
@@ -133,15 +130,13 @@ namespace Zenriren.FrData {
     /// Works only with a single-column key; otherwise PriKey() is "" and GetColumn throws.
     /// </summary>
     public FrRow Get_Key(object primaryKeyValue) {
-      FrRow res = Get_MatchValue1st(Tabstruc.PriKey(), primaryKeyValue);
-      return res;
+      return Get_MatchValue1st(Tabstruc.PriKey(), primaryKeyValue);
     }
 
     public FrResult Get_Filter(FrFilter filter) {
       FrQuery q = Get_BaseQuery();
       q.Filter = filter;
-      FrResult rs = q.Exe_QueryTable();
-      return rs;
+      return q.Exe_QueryTable();
     }
 
     public FrRow Get_Filter1st(FrFilter filter) {

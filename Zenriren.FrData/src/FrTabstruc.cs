@@ -189,8 +189,7 @@ namespace Zenriren.FrData {
     /// </summary>
     public object ConvertValueFor(string columnName, object newValue) {
       FrValueType ft = GetColumn(columnName).OriginalDataType();
-      object s = new FrVal(newValue).Get(ft);
-      return s;
+      return new FrVal(newValue).Get(ft);
     }
 
     public string ToJson() {

@@ -418,8 +418,7 @@ namespace Zenriren.FrData
         public string ToInfo()
         {
             // This throws on a null value, since Value.ToString() needs an object.
-            string result = "(" + ValueType.Name + ")" + Value.ToString();
-            return result;
+            return "(" + ValueType.Name + ")" + Value.ToString();
         }
 
         #region ToGuid
@@ -928,8 +927,7 @@ namespace Zenriren.FrData
             while (i < len && (str[i] <= '9' && !(str[i] < '0'))) ans = ans * 10 + (str[i++] - '0');
 
             // Apply sign and return
-            long ret = negFlag ? ans * -1 : ans;
-            return ret;
+            return negFlag ? ans * -1 : ans;
         }
 
         public static decimal String2Decimal(string str)
