@@ -134,8 +134,7 @@ namespace Zenriren.FrData
             if (File.Exists(assemblyPath))
             {
                 log.Debug("found ... try to load");
-                Assembly assembly = Assembly.LoadFrom(assemblyPath);
-                return assembly;
+                return Assembly.LoadFrom(assemblyPath);
             }
             return null;
         }
