@@ -96,7 +96,7 @@ namespace Zenriren.Project.DokWeb
             m.Add(rowindex++, 0, dat.GetControl("created", "Erstellt am", WcControlTyp.Text, true));
             m.Add(rowindex++, 0, dat.GetControl("userights", "Zugriff einschränken", WcControlTyp.CheckBox));
 
-            return r + (string)m.ToString()
+            return r + m.ToString()
                 + "<h5>Vorschau-Pfad:</h5>"
                 + "<p id='fnpreview'>\\ER-{jahr}\\{partner}\\{partner}-{monat}-{belegnr}-{zusatz}</p>"
                 + "<h5>Beispiel-Pfad (mit verfügbaren Variablen):</h5>"
