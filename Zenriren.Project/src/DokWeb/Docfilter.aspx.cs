@@ -95,7 +95,7 @@ namespace Zenriren.Project.DokWeb
             openstep.DataControlTag.onchange = "docfilter_FilterSet(this)";
             filter.Add(irow++, 0, "Offen", openstep.ToString());
             WcControlSelect partnerid = new WcControlSelect("actFilter_partnerid", actFilter.partnerid.ToString(), DB.Rn.partner.DropDict());
-            partnerid.DataControlTag.onchange = partnerid.DataControlTag.onchange = "docfilter_FilterSet(this)";
+            partnerid.DataControlTag.onchange = "docfilter_FilterSet(this)";
             filter.Add(irow++, 0, "Partner", partnerid.ToString());
             WcControlText suche = new WcControlText("actFilter_suche", actFilter.suche);
             suche.DataControlTag.onchange = "docfilter_FilterSet(this)";

@@ -83,22 +83,22 @@ namespace Zenriren.Project.DokWeb
 			// ------------------------------------------------------
 			var cat_dict = DB.Rn.cat.DropDict_View(this.userRights, Guid.Empty, true);
 
-			var a1 = new WcControlSelect("actFilter_catid", actFilter.catid.ToString(), cat_dict);
-			a1.DataControlTag.onchange = "docs_FilterSet(this)";
-			matrix.Add(y++, 0, "Ordner:", a1.ToString());
+			var catid = new WcControlSelect("actFilter_catid", actFilter.catid.ToString(), cat_dict);
+			catid.DataControlTag.onchange = "docs_FilterSet(this)";
+			matrix.Add(y++, 0, "Ordner:", catid.ToString());
 
 
 			// ------------------------------------------------------
 			var openstep_dict1 = new Dictionary<string, string>() { { "0", "-" }, { "1", "Mit offenen Arbeitssschritten" }, { "2", "Meine offenen Arbeitsschritte" }, { "3", "Ohne offene Arbeitsschritte" } };
 
-			var a21 = new WcControlSelect("actFilter_openstep", actFilter.openstep.ToString(), openstep_dict1);
-			a21.DataControlTag.onchange = "docs_FilterSet(this)";
-			matrix.Add(y++, 0, "Offen", a21.ToString());
+			var openstep = new WcControlSelect("actFilter_openstep", actFilter.openstep.ToString(), openstep_dict1);
+			openstep.DataControlTag.onchange = "docs_FilterSet(this)";
+			matrix.Add(y++, 0, "Offen", openstep.ToString());
 
 			// ------------------------------------------------------
-			var a20 = new WcControlText("actFilter_suche", actFilter.suche);
-			a20.DataControlTag.onchange = "docs_FilterSet(this)";
-			matrix.Add(y++, 0, "Suche:", a20.ToString());
+			var suche = new WcControlText("actFilter_suche", actFilter.suche);
+			suche.DataControlTag.onchange = "docs_FilterSet(this)";
+			matrix.Add(y++, 0, "Suche:", suche.ToString());
 
 
 
