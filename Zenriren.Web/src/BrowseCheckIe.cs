@@ -185,13 +185,12 @@ namespace Zenriren.Web
             int ieMode = 0;
             try
             {
-                string s1 = "SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION";
-                string s2 = programName;
+                string keyPath = "SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION";
                 // Read-only key under HKLM; if the key or value is missing the exception or null
                 // leaves the result at 0.
-                RegistryKey featureControlKey = Registry.LocalMachine.OpenSubKey(s1, false);
-                Object ieFlagValueObj = featureControlKey.GetValue(s2);
-                if (featureControlKey.GetValue(s2, 0) != null)
+                RegistryKey featureControlKey = Registry.LocalMachine.OpenSubKey(keyPath, false);
+                Object ieFlagValueObj = featureControlKey.GetValue(programName);
+                if (featureControlKey.GetValue(programName, 0) != null)
                 {
                     ieMode = (int)ieFlagValueObj;
                     log.Debug("ieFlag: " + ieMode.ToString());
@@ -218,22 +217,21 @@ namespace Zenriren.Web
             int step = 0;
             try
             {
-                string s1 = "SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION";
-                string s2 = programName;
+                string keyPath = "SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION";
                 step = 1;
                 OperatingSystem osInfo = System.Environment.OSVersion;
                 step = 2;
                 string version = osInfo.Version.Major.ToString() + "." + osInfo.Version.Minor.ToString();
                 step = 3;
                 step = 4;
-                RegistryKey featureControlKey = Registry.LocalMachine.OpenSubKey(s1, false);
+                RegistryKey featureControlKey = Registry.LocalMachine.OpenSubKey(keyPath, false);
                 step = 5;
                     step = 61;
-                    RegistryKey featureBrowserEmulationKey = Registry.LocalMachine.OpenSubKey(s1, true);
+                    RegistryKey featureBrowserEmulationKey = Registry.LocalMachine.OpenSubKey(keyPath, true);
                     step = 62;
                     // Needs write access to HKLM, which usually requires running elevated; the
                     // step number in the error shows where it failed.
-                    featureBrowserEmulationKey.SetValue(s2, (int)ieFlagValue, RegistryValueKind.DWord);
+                    featureBrowserEmulationKey.SetValue(programName, ieFlagValue, RegistryValueKind.DWord);
                     step = 63;
                     log.Debug("Einstellungen erfolgreich gesetzt.");
                     MessageBox.Show("Die Internetbrowsereinstellungen wurden erfolgreich gesetzt.");
@@ -259,8 +257,7 @@ namespace Zenriren.Web
             int step = 0;
             try
             {
-                string s1 = "SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION";
-                string s2 = programName;
+                string keyPath = "SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION";
                 step = 1;
                 OperatingSystem osInfo = System.Environment.OSVersion;
                 step = 2;
@@ -269,16 +266,16 @@ namespace Zenriren.Web
                 // Defaults to 10000 only when the OS version is 6.2, otherwise 9000.
                 UInt32 defZoom = (uint)(version == "6.2" ? 10000 : 9000);
                 step = 4;
-                RegistryKey featureControlKey = Registry.LocalMachine.OpenSubKey(s1, false);
+                RegistryKey featureControlKey = Registry.LocalMachine.OpenSubKey(keyPath, false);
                 step = 5;
                 // Writes only when no value exists yet, so an existing setting is never
                 // overwritten.
-                if (featureControlKey.GetValue(s2) == null)
+                if (featureControlKey.GetValue(programName) == null)
                 {
                     step = 61;
-                    RegistryKey featureBrowserEmulationKey = Registry.LocalMachine.OpenSubKey(s1, true);
+                    RegistryKey featureBrowserEmulationKey = Registry.LocalMachine.OpenSubKey(keyPath, true);
                     step = 62;
-                    featureBrowserEmulationKey.SetValue(s2, (int)defZoom, RegistryValueKind.DWord);
+                    featureBrowserEmulationKey.SetValue(programName, (int)defZoom, RegistryValueKind.DWord);
                     step = 63;
                     MessageBox.Show("Die Internetbrowsereinstellungen wurden erfolgreich gesetzt.");
                 }

@@ -176,8 +176,7 @@ namespace Zenriren.Web
                     AddSubHtmlTag(div);
                 }
 
-                String re = base.Get();
-                return re;
+                return base.Get();
             }
             public String ToString()
             {

@@ -191,13 +191,13 @@ namespace Zenriren.Web
             {
                 if (dolog)
                 {
-                    logger.Debug(this.name + "/" + this.id + ": " + kv.value + " == " + Value + " » " + ((string)(object)kv.value == Value).ToString());
+                    logger.Debug(this.name + "/" + this.id + ": " + kv.value + " == " + Value + " » " + ((string)kv.value == Value).ToString());
                 }
 
                 HtmlTag htm = new HtmlTag("Option");
-                htm.Value = (string)(object)kv.value;
+                htm.Value = (string)kv.value;
                 htm.Content.Append(WebUtility.HtmlEncode(kv.key));
-                if ((string)(object)kv.value == Value)
+                if ((string)kv.value == Value)
                 {
                     htm.Selected = true;
                 }
