@@ -151,9 +151,7 @@ namespace Zenriren.FrData
 
         public override string Get_CreateColumn(FrColumn col)
         {
-            string sqlcol = "";
-
-            sqlcol = Esc(col.ColumnName);
+            string sqlcol = Esc(col.ColumnName);
             // Types are compared exactly, so nullable or other types fall to the exception at the
             // end.
             if (col.DataType() == typeof(System.Guid))
